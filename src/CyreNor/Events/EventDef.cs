@@ -1,0 +1,47 @@
+namespace CyreNor.Events {
+	/// <summary>
+	/// Values are implicit, so inserting a member shifts every later number; append new events at
+	/// the end.
+	/// </summary>
+	public enum EventDef {
+		PlayerSelected = 0,
+		AircraftSelected,
+		CountdownProgression,
+		TurnPlaybackStarted,
+		TurnPlaybackFinished,
+		GameReadyToStart,
+		ReviewStarted,
+		ReviewFinished,
+		ScrubStart,
+		ScrubFinish,
+		FrameScrubbed,
+		TurnIncremented,
+		ShowCurtain,
+		HideCurtain,
+		CountdownZero,
+		ShowUI,
+		HideUI,
+		EnemyAircraftTracked,
+		PlanningPhaseStarted,
+		PlanningPhaseEnded,
+		RingTriggered,
+		UIMasterUpdate,
+		LocalControlsSubmitted,
+		LocalReviewSubmitted,
+		LocalPlayerEnteredPlanning,
+		RequestAircraftSelection,
+		ObserveModeStarted,
+		EndPhaseButtonTrigger,
+		ForceEndGame,
+		InactiveModeStarted,
+		MatchRulesSet,
+		DamageDealt,
+		RemoteControlsSubmitted,
+		RemoteReviewSubmitted,
+		MatchEnded,
+		TurnSubmissionEntered,
+		TurnSubmissionCancelled,
+		TacticalViewEntered,
+		TacticalViewExited,
+	}
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[System.Serializable]
+public class GlyphGroup : MonoBehaviour
+{
+    public List<GameObject> PAD_Elements;
+    public List<GameObject> KBM_Elements;
+
+    /// <summary>
+    /// Exactly one of the two lists is active after this call.
+    /// </summary>
+    public void UpdateElements(bool isUsingController)
+    {
+        foreach(GameObject prompytBOYO in PAD_Elements)
+        {
+            prompytBOYO.SetActive(isUsingController);
+        }
+
+        foreach (GameObject prompytBOYO in KBM_Elements)
+        {
+            prompytBOYO.SetActive(!isUsingController);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+//interface class for highligh groups
+public interface IHighlightable
+{
+    /// <summary>
+    /// Implementers show a highlight here and clear it in Unhighlight.
+    /// </summary>
+    void Highlight();
+    void Unhighlight();
+}

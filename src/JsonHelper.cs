@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class JsonHelper
+{
+    public static Dictionary<T, U> FromJson<T, U>(string json)
+    {
+        var result = new Dictionary<T, U>();
+        // Entries are separated by '|', so no serialized key or value may contain that character.
+        var values = json.Split('|');
+        foreach (var value in values)
+        {
+            var wrapped = JsonUtility.FromJson<KeyValuePairWrapper<T, U>>(value);
+            // Duplicate keys throw from Dictionary.Add.
+            result.Add(wrapped.Key, wrapped.Value);
+        }
+
+        return result;
+    }
+
+    public static string ToJson<T, U>(Dictionary<T, U> dictionary)
+    {
+        // JsonUtility does not serialize Dictionary fields, so this output does not carry the
+        // entries and does not match the '|' format the reader expects.
+        return JsonUtility.ToJson(new DictionaryWrapper<T, U>() { dictionary = dictionary });
+    }
+
+    [Serializable]
+    private class DictionaryWrapper<T, U>
+    {
+        public Dictionary<T, U> dictionary;
+    }
+
+    [Serializable]
+    private class KeyValuePairWrapper<T, U>
+    {
+        public T Key;
+        public U Value;
+    }
+
+    public static T[] FromJson<T>(string json)
+    {
+        // The writer ends every item with '|', so splitting its output leaves one extra empty
+        // entry at the end.
+        string[] separated = json.Split('|');
+        T[] output = new T[separated.Length];
+        for (int i = 0; i < separated.Length; i++)
+        {
+            output[i] = JsonUtility.FromJson<T>(separated[i]);
+        }
+        return output;
+    }
+
+    public static string ToJson<T>(T[] array)
+    {
+        string result = "";
+        for (int i = 0; i < array.Length; i++)
+        {
+            ItemWrapper<T> itemWrapper = new ItemWrapper<T>();
+            itemWrapper.Item = array[i];
+            // Each item is wrapped as {"Item":...}, because JsonUtility cannot serialize a bare
+            // array or primitive.
+            result += JsonUtility.ToJson(itemWrapper);
+
+            result += "|";
+        }
+        return result;
+    }
+
+    [Serializable]
+    private class ItemWrapper<T>
+    {
+        public T Item;
+    }
+
+    [Serializable]
+    private class ArrayWrapper<T>
+    {
+        public T[] Items;
+    }
+}

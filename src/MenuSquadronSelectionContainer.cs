@@ -1,0 +1,34 @@
+using CyreNor;
+using UnityEngine;
+
+/// <summary>
+/// Adds one tab per squadron each time the squadrons menu loads.
+/// </summary>
+public class MenuSquadronSelectionContainer : MonoBehaviour
+{
+    [SerializeField]
+    private MenuAvailableSquadronSelectionButton tabSelectionPrefab;
+
+    void OnEnable()
+    {
+        ScrambleMenu.OnMenuLoad += PopulateSquadronTabs;
+    }
+
+    private void OnDisable()
+    {
+        ScrambleMenu.OnMenuLoad -= PopulateSquadronTabs;
+    }
+
+    private void PopulateSquadronTabs(ScrambleMenuType loadedMenuType)
+    {
+        if (loadedMenuType == ScrambleMenuType.ScrambleSquadrons)
+        {
+            for (int i = 0; i < SquadronManager.Instance.Squadrons.Count; i++)
+            {
+                // Old tabs are not removed here, so each load appends a further set.
+                var button = Instantiate(tabSelectionPrefab, transform);
+                button.Initialize(SquadronManager.Instance.Squadrons[i]);
+            }
+        }
+    }
+}
