@@ -1,4 +1,5 @@
 using UnityEngine;
+using CyreNor;
 using CyreNor.Events;
 using CyreNor.Actions;
 

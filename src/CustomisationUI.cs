@@ -420,7 +420,7 @@ public class CustomisationUI : MonoBehaviour
         // The camo is only written to the squadron aircraft when the selection came from the
         // hangar. Otherwise the instance is created but not saved.
         if (MenuScrambledSquadronsManager.Instance.ScrambledSquadronSelectionButton.origin ==
-            ScrambledSquadronsSelectionButton.Origin.Hangar)
+            MenuScrambledSquadronSelectionButton.SquadronOrigin.Player)
 
         {
             SquadronManager.Instance.CurrentSquadron.SaveCamoInAircraft(

@@ -1,4 +1,5 @@
 using UnityEngine;
+using CyreNor;
 
 /// <summary>
 /// Stores data needed to render a piece of debris and simulate its physics

@@ -56,7 +56,7 @@ public class DevCheat_Atmospherics : MonoBehaviour
 	/// </summary>
 	void Update ()
 	{
-		if(BrInput.Player.GetButtonDown((int) InputAction.F4))
+		if(BrInput.Player.GetButtonDown((int) CyreNor.InputConsts.Actions.F4))
 		{
 			AtmosCheatsCanvas.enabled = !AtmosCheatsCanvas.enabled;
 		}

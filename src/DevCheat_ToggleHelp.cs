@@ -59,14 +59,14 @@ public class DevCheat_ToggleHelp : MonoBehaviour
 		// Gamepads use a double press of ShowHelp, while other controllers use a single F1 press.
 		if(BrInput._currentControllerType == ControllerType.Joystick)
 		{
-			if(BrInput.Player.GetButtonDoublePressDown((int) GamepadInputAction.ShowHelp))
+			if(BrInput.Player.GetButtonDoublePressDown((int) CyreNor.InputConsts.Actions.ShowHelp))
 			{
 				ToggleHelp();
 			}
 		}
 		else
 		{
-			if(BrInput.Player.GetButtonDown((int) InputAction.F1))
+			if(BrInput.Player.GetButtonDown((int) CyreNor.InputConsts.Actions.F1))
 			{
 				ToggleHelp();
 			}

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CyreNor.AISystem;
 using UnityEngine;
+using CyreNor;
 
 /// <summary>
 /// Chooses to escort the nearest friendly bomber, unless the target is within engagement range or the bomber is threatened

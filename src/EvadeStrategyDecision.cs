@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CyreNor.AISystem;
 using UnityEngine;
+using CyreNor;
 
 /// <summary>
 /// Chooses an enemy aircraft (who wishes to inhibit our own) to "evade" - basically, we want to increase distance

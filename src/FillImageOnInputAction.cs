@@ -1,4 +1,5 @@
 using Rewired;
+using CyreNor;
 using CyreNor.Events;
 using System.Collections.Generic;
 using UnityEngine;

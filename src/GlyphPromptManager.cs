@@ -63,7 +63,7 @@ public class GlyphPromptManager : MonoBehaviour
         }
 
         // Toggling re-reads permission first so prompts cannot be switched on from a stale flag.
-        if (BrInput.Player.GetButtonDown((int)InputInterface.UI.Action.IncreaseZoom)) // display/hide prompts
+        if (BrInput.Player.GetButtonDown((int)CyreNor.InputConsts.Actions.IncreaseZoom)) // display/hide prompts
         {
             CheckUIMaster();
             allowPrompts = !allowPrompts;
@@ -177,34 +177,34 @@ public class GlyphPromptManager : MonoBehaviour
 
         // Holding a modifier swaps the base prompts for its own group; release brings the base
         // prompts back.
-        if (BrInput.Player.GetButtonDown((int)WeaponsAction.UIRoseModifier)) // UI Rose Modifier
+        if (BrInput.Player.GetButtonDown((int)CyreNor.InputConsts.Actions.UIRoseModifier)) // UI Rose Modifier
         {
             showBasePrompts = false;
             FadePrompt(_UIRoseModifierGroup, 1);
         }
-        else if (BrInput.Player.GetButtonUp((int)WeaponsAction.UIRoseModifier))
+        else if (BrInput.Player.GetButtonUp((int)CyreNor.InputConsts.Actions.UIRoseModifier))
         {
             showBasePrompts = true;
             FadePrompt(_UIRoseModifierGroup, 0);
         }
 
-        if (BrInput.Player.GetButtonDown((int)WeaponsAction.TargetSwitchModifier)) // Target Selection Modifier
+        if (BrInput.Player.GetButtonDown((int)CyreNor.InputConsts.Actions.TargetSwitchModifier)) // Target Selection Modifier
         {
             showBasePrompts = false;
             FadePrompt(_TargetSelectionModifierGroup, 1);
         }
-        else if (BrInput.Player.GetButtonUp((int)WeaponsAction.TargetSwitchModifier))
+        else if (BrInput.Player.GetButtonUp((int)CyreNor.InputConsts.Actions.TargetSwitchModifier))
         {
             showBasePrompts = true;
             FadePrompt(_TargetSelectionModifierGroup, 0);
         }
 
-        if (BrInput.Player.GetButtonDown((int)ChangeAircraft.ChangeAircraftModifier)) // Aircraft Selection Modifier
+        if (BrInput.Player.GetButtonDown((int)CyreNor.InputConsts.Actions.ChangeAircraftModifier)) // Aircraft Selection Modifier
         {
             showBasePrompts = false;
             FadePrompt(_AircraftSelectionModifierGroup, 1);
         }
-        else if (BrInput.Player.GetButtonUp((int)ChangeAircraft.ChangeAircraftModifier))
+        else if (BrInput.Player.GetButtonUp((int)CyreNor.InputConsts.Actions.ChangeAircraftModifier))
         {
             showBasePrompts = true;
             FadePrompt(_AircraftSelectionModifierGroup, 0);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static Scramble.Events.EventParameters;
+using CyreNor;
 
 [System.Serializable]
 public class IncomingDamageInformation {
@@ -102,6 +102,22 @@ public class HasHealth : MonoBehaviour {
         }
         
         _aircraft.HandleDamageType(eventInfo);
+    }
+
+    /// <summary>
+    /// Receiver of the "ReceiveDamage" message that damaging particles broadcast. It has no part
+    /// information, so Detonate gets only the amount and origin.
+    /// </summary>
+    public void ReceiveDamage(IncomingDamageInformation info)
+    {
+        _currentHealth -= info.Amount;
+        HealthChange?.Invoke(this, info);
+
+        if (_currentHealth <= 0) {
+            Debug.LogWarning("AIRCRAFT DESTROYED");
+            _hasDetonated = true;
+            Detonate?.Invoke(this, new DamageInfo { DamagePoints = info.Amount, Position = info.Origin });
+        }
     }
 
     /// <summary>

@@ -225,7 +225,7 @@ public class MenuAircraftSelectionButton : MonoBehaviour, IHighlightable
         removePlaneButton.gameObject.SetActive(false);
     }
 
-    public void SetButtonData(int associatedModelIndex, SquadronAircraftData aircraftData, bool isScrambled)
+    public void SetButtonData(int associatedModelIndex, SquadronAircraftData aircraftData, bool isScrambled = false)
     {
         this.isScrambled = isScrambled;
         this.aircraftData = aircraftData;

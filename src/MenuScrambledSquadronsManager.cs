@@ -1,8 +1,6 @@
 using Rewired;
 using CyreNor;
 using Torletro.RoutingServer;
-using Torletro.RoutingServer.Matchmaking;
-using Torletro.RoutingServer.Network;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -162,12 +160,12 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
         if (isRAF && !transform.GetChild((int)AirForceType.RoyalAirForce).gameObject.activeInHierarchy)
         {
             transform.GetChild((int)AirForceType.RoyalAirForce).gameObject.SetActive(true);
-            transform.GetChild((int)AirForceType.LuftWaffle).gameObject.SetActive(false);
+            transform.GetChild((int)AirForceType.Luftwaffe).gameObject.SetActive(false);
         }
-        else if (!isRAF && !transform.GetChild((int)AirForceType.LuftWaffle).gameObject.activeInHierarchy)
+        else if (!isRAF && !transform.GetChild((int)AirForceType.Luftwaffe).gameObject.activeInHierarchy)
         {
             transform.GetChild((int)AirForceType.RoyalAirForce).gameObject.SetActive(false);
-            transform.GetChild((int)AirForceType.LuftWaffle).gameObject.SetActive(true);
+            transform.GetChild((int)AirForceType.Luftwaffe).gameObject.SetActive(true);
         }
 
         // This must run before currentActiveAircraft is overwritten, because ActiveAircraft
@@ -309,8 +307,8 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
         }
         else
         {
-            airforce = (int)AirForceType.LuftWaffle;
-            parent = transform.GetChild((int)AirForceType.LuftWaffle);
+            airforce = (int)AirForceType.Luftwaffe;
+            parent = transform.GetChild((int)AirForceType.Luftwaffe);
         }
 
         aircraftModels.Add(new List<SimpleCustomisationManager>());
@@ -327,7 +325,7 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
         }
 
         transform.GetChild((int)AirForceType.RoyalAirForce).gameObject.SetActive(false);
-        transform.GetChild((int)AirForceType.LuftWaffle).gameObject.SetActive(false);
+        transform.GetChild((int)AirForceType.Luftwaffe).gameObject.SetActive(false);
         MenuAircraftSelectionButton selected = null;
         for (int i = 0; i < aircrafts.Count; i++)
         {
@@ -507,7 +505,7 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
         bool wasAircraftMoved = false;
         bool moveAircraft = true;
         int maxNumberofPlanes = ScrambledSquadronSelectionButton.Section.PlaneSlots.Count;
-        Squadron squadron = ScrambledSquadronSelectionButton.AssociatedSquadron;
+        SquadronData squadron = ScrambledSquadronSelectionButton.AssociatedSquadron;
 
         // Moving a plane requires a free slot in the section, a matching air force, and a section
         // that is either controlled by the local player or unowned while the player holds no other

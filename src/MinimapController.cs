@@ -443,7 +443,7 @@ public class MinimapController : UIBaseObject
                 newIcon.name = "Icon " + sections[s_i]._Planes[i].NameForDisplay();
                 icons.Add(new Tuple<int, RectTransform>(sections[s_i]._Planes[i].info.AirspaceID, newIcon));
                 // Color them by force
-                if (sections[s_i]._AirForce == AirForce.Blue)
+                if (sections[s_i]._AirForce == AirForceType.RoyalAirForce)
                 {
                     newIcon.GetComponent<Image>().color = Color.blue;
                     mainIndicator.GetComponent<Image>().color = Color.blue;

@@ -281,7 +281,7 @@ public sealed class PaletteManagerSO : MonoBehaviour
     {
        
 
-        ParserFile parserFile = new ParserFile(Application.streamingAssetsPath + "/Config/PaletteConfig.txt");
+        ParserFile.CParserFile parserFile = new ParserFile.CParserFile(Application.streamingAssetsPath + "/Config/PaletteConfig.txt");
         ParserFile.CParserFileChunk chunk = parserFile.GetChunk("PaletteConfig");
 
         // A missing PaletteConfig chunk leaves the scheme and all palettes at their serialized
@@ -389,7 +389,7 @@ public sealed class PaletteManagerSO : MonoBehaviour
         Debug.Log("Load palette config: " + versionConfigPath);
         try
         {
-            ParserFile parserFile = new ParserFile(versionConfigPath);
+            ParserFile.CParserFile parserFile = new ParserFile.CParserFile(versionConfigPath);
 
             ParserFile.CParserFileChunk chunk;
 
@@ -627,7 +627,7 @@ public sealed class PaletteManagerSO : MonoBehaviour
         // scheme, because friend and foe are not meaningful there.
         if (_instance._coloringScheme == ColoringScheme.RAFvsLuftwaffe || CyreNor.ScrambleEngineManager.ActiveGameplayManager is CyreNor.ScenarioEditorManager || CyreNor.ScrambleEngineManager.RunMatchesAsBotMatches)
         {
-            if (airForceType == CyreNor.AirForceType.RAF)
+            if (airForceType == CyreNor.AirForceType.RoyalAirForce)
             {
                 return _instance.PaletteRAF;
             }
@@ -683,7 +683,7 @@ public sealed class PaletteManagerSO : MonoBehaviour
         // section colors and text colors agree.
         if (_instance._coloringScheme == ColoringScheme.RAFvsLuftwaffe || CyreNor.ScrambleEngineManager.ActiveGameplayManager is CyreNor.ScenarioEditorManager || CyreNor.ScrambleEngineManager.RunMatchesAsBotMatches)
         {
-            if (sectionToSubscribe._AirForce == CyreNor.AirForceType.RAF)
+            if (sectionToSubscribe._AirForce == CyreNor.AirForceType.RoyalAirForce)
             {
                 if (sectionToSubscribe._ControllingPlayer is CyreNor.LocalPlayerManager)
                 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static Scramble.Events.EventParameters;
 
 [RequireComponent(typeof(ParticleSystem))]
 public class ParticleSystemDealsDamage : MonoBehaviour {

@@ -74,7 +74,7 @@ public class PilotPanel : MonoBehaviour
             string pilotName = pdata.Name;
             string shortName = pdata.ShortName;
             string pilotSquadron = _currentAircraft.info.squadronID;
-            string nationality = pdata.Nationality;
+            string nationality = pdata.Nationality.ToString();
             int pilotImageID = pdata.ImageID;
             List<PilotTrait> traits = pdata.Traits;
 
@@ -102,7 +102,7 @@ public class PilotPanel : MonoBehaviour
             }
 
             // show airforce staus icon
-            _ref_airforceImage.sprite = (_currentAircraft.info.airForce == AirForce.RAF) ? 
+            _ref_airforceImage.sprite = (_currentAircraft.info.airForce == AirForceType.RoyalAirForce) ? 
                 PrefabLibrary.Instance().LibraryData.RAFIcon : PrefabLibrary.Instance().LibraryData.LuftwaffeIcon;
 
             List<PilotTrait> traitList = pdata.Traits;

@@ -1,4 +1,3 @@
-using Scramble.Helpers;
 using UnityEngine;
 
 namespace CyreNor

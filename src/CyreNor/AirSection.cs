@@ -159,7 +159,7 @@ namespace CyreNor
 				_Planes.Remove(planeToRemove);
 	    }
 
-	    public Aircraft SpawnPlane(GameObject aircraftPrefab, Vector3 position, Quaternion orientation, AircraftLivery livery)
+	    public Aircraft SpawnPlane(GameObject aircraftPrefab, Vector3 position, Quaternion orientation, AircraftLivery livery = null)
 	    {
 
 	        Aircraft instantiatedAircraft = GameObject.Instantiate(aircraftPrefab, position, orientation, _GameTransform).GetComponent<Aircraft>();

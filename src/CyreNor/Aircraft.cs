@@ -1,18 +1,13 @@
 using Crest;
 using FMODUnity;
 using FMOD;
-using Scramble.Plugins.MomentsRecorder.Runtime;
 using CyreNor.AISystem;
-using CyreNor.JalroDex;
 using CyreNor.Events;
 using CyreNor.Options;
-using CyreNor.Plugins.ExtendedMonoBehaviour.Runtime;
-using CyreNor.QoL;
 using CyreNor.UI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Event = CyreNor.QoL.Event;
 
 namespace CyreNor
 {
@@ -764,7 +759,7 @@ namespace CyreNor
                         partType == DamagePartType.Wing_Left ||
                         partType == DamagePartType.Wing_Right ||
                         partType == DamagePartType.Tail ||
-                        partType == DamagePartType.Body
+                        partType == DamagePartType.Fuselage
                         )
                     {
                         majorStructureFailure = true;
@@ -1462,7 +1457,7 @@ namespace CyreNor
                         case DamagePartType.Wing_Left:
                         case DamagePartType.Wing_Right:
                         case DamagePartType.Tail:
-                        case DamagePartType.Body:
+                        case DamagePartType.Fuselage:
                             {
                                 InitiateEjection();
                                 break;
@@ -2179,7 +2174,7 @@ namespace CyreNor
                 var type = comp.Type();
                 switch (type)
                 {
-                    case DamagePartType.Body:
+                    case DamagePartType.Fuselage:
                     case DamagePartType.Wing_Left:
                     case DamagePartType.Wing_Right:
                     case DamagePartType.Tail:
@@ -3245,7 +3240,7 @@ namespace CyreNor
         {
             if (_pilot.Name == "")
             {
-                _pilot.Name = GetComponent<PilotNameGenerator>().GenerateName(_pilot.Nationality);
+                _pilot.Name = new PilotNameGenerator().GenerateName(_pilot.Nationality);
             }
         }
 

@@ -792,14 +792,14 @@ namespace CyreNor
             AirForceType airforce = AirForceType.Unknown;
             switch (typeToCast)
             {
-                case AirframeType.wf109g:
-                case AirframeType.wf190a8:
+                case AirframeType.Me109:
+                case AirframeType.Me110:
                     airforce = AirForceType.Luftwaffe;
                     break;
-                case AirframeType.spitfiremk1a:
-                case AirframeType.spitfiremkIIb:
-                case AirframeType.hurricanemk1:
-                case AirframeType.da652:
+                case AirframeType.Spitfire:
+                case AirframeType.Defiant:
+                case AirframeType.Hurricane:
+                case AirframeType.Gladiator:
                     airforce = AirForceType.RoyalAirForce;
                     break;
             }
@@ -826,7 +826,7 @@ namespace CyreNor
         {
             // Planes that are already registered are ignored; every new plane gets its own
             // single-plane section named by air force shorthand and airframe, for example "RAF
-            // spitfiremk1a".
+            // Spitfire".
             if (AllPlanes().Contains(planeToRegister))
                 return;
 
@@ -929,14 +929,5 @@ namespace CyreNor
             AirForceType opposingAirforce = PlayerModel.GetEnemyAirforce();
             return AllPlanes().Where(plane => plane.info.airForce == opposingAirforce).ToList();
         }
-    }
-
-    public struct AirspaceExtents
-    {
-        public Vector3 Centroid;
-        public float Altitude_Min;
-        public float Altitude_Max;
-        public float Radius_Average;
-        public float Radius_Max;
     }
 }

@@ -1,8 +1,3 @@
-using Scramble;
-using Scramble.Audio;
-using Scramble.Effects;
-using Scramble.Helpers;
-using Scramble.Input;
 using Torletro.RoutingServer;
 using System;
 using System.Collections.Generic;

@@ -87,7 +87,7 @@ namespace CyreNor
 
             // Only these two air forces switch icons. Any other keeps the icon state it already
             // had.
-            if (airForce == AirForceType.RAF_Spitfires)
+            if (airForce == AirForceType.RoyalAirForce)
             {
                 foreach (GameObject rafIcon in _rafIcons)
                 {

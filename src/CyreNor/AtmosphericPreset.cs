@@ -1,7 +1,7 @@
 using UnityEngine;
 using Enviro;
 using Shapes;
-using HorizonBlender;
+using static CyreNor.HorizonBlender;
 using UnityEngine.PostProcessing;
 
 namespace CyreNor

@@ -32,7 +32,7 @@ namespace CyreNor
         /// <summary>
         /// Drives wings level and the velocity pitch toward desiredClimbAngle at full throttle.
         /// </summary>
-        public static ControlInputs AutoLevel(Aircraft plane, float desiredClimbAngle)
+        public static ControlInputs AutoLevel(Aircraft plane, float desiredClimbAngle = 0f)
         {
             AircraftPhysicsStates currentPlaneStates = plane._simStates.PhysicsStates;
 

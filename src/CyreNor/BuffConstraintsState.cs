@@ -1,6 +1,4 @@
 using System;
-using CyreNor.AircraftDynamics;
-using CyreNor.AircraftPhysics;
 using UnityEngine;
 
 namespace CyreNor

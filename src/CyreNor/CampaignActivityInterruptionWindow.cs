@@ -35,6 +35,12 @@ namespace CyreNor
             });
         }
 
+        public void SetupWindow(System.Action onConfirmed, System.Action onCanceled)
+        {
+            OnActivityInterruptionConfirmed = onConfirmed;
+            OnActivityInterruptionCanceled = onCanceled;
+        }
+
         public void ShowInterruptionWarning(CampaignPilotToken pilotTokenData)
         {
             _activityInterruptionWindowContainer.SetActive(true);

@@ -318,7 +318,7 @@ namespace CyreNor
             CampaignScheduleTask nextTimeCampaignScheduleTask = PersistentSingleton<CampaignManager>.Instance.DailySchedule.ScheduledTasks[0];
             // A task is offered when its time matches the clock. A channel patrol is also offered
             // at any time outside a briefing while no pilots are out on patrol.
-            if ((nextTimeCampaignScheduleTask.taskType != ScheduleTaskType.None) && nextTimeCampaignScheduleTask.scenarioTimeOccurrence.CompareTime(timeHours, Mathf.RoundToInt(timeMinutes)))
+            if ((nextTimeCampaignScheduleTask.taskType != ScheduleTaskType.StandDown) && nextTimeCampaignScheduleTask.scenarioTimeOccurrence.CompareTime(timeHours, Mathf.RoundToInt(timeMinutes)))
             {
                 _manageSquadronButton.gameObject.SetActive(false);
                 _advanceTimeButton.gameObject.SetActive(false);

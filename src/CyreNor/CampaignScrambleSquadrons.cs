@@ -292,7 +292,7 @@ namespace CyreNor
             // example a section, so only pilot drops can open the window.
             _ = pilotData as CampaignPilotToken is var pilotTokenData;
 
-            if (pilotTokenData != null && pilotTokenData.state == PilotCampaignState.Activity)
+            if (pilotTokenData != null && pilotTokenData.state is PilotCampaignState.Resting or PilotCampaignState.Training or PilotCampaignState.Hospitalized or PilotCampaignState.OnLeave)
             {
                 _activityInterruptionWindow.gameObject.SetActive(true);
 

@@ -299,15 +299,15 @@ namespace CyreNor
             int[] _royalAirforceTypes = new int[] //This is not elegant - fighter types from Airframes enum.
             {
                 (int)AirframeType.Spitfire,
-                (int)AirframeType.SpitfireMKIXB,
+                (int)AirframeType.Spitfire,
                 (int)AirframeType.Hurricane,
-                (int)AirframeType.Tempest,
+                (int)AirframeType.Hurricane,
             };
             int[] _luftwaffeTypes = new int[]
             {
-                (int)AirframeType.Messerschmitt_Bf109_G6,
-                (int)AirframeType.FW190A_8,
-                (int)AirframeType.Messerschmitt_Bf109_K4,
+                (int)AirframeType.Me109,
+                (int)AirframeType.Me109,
+                (int)AirframeType.Me109,
             };
             int[] airframesAvailable = PersistentSingleton<CampaignManager>.Instance.CampaignData._campaignDefinition.CampaignAirforce == AirForceType.RoyalAirForce ? _royalAirforceTypes : _luftwaffeTypes;
             // The upper bound of the integer Random.Range is exclusive, so every index 0 to
@@ -329,7 +329,7 @@ namespace CyreNor
         public CampaignPilotToken GenerateNewAvailablePilotToken(int pilotLevel)
         {
             // Any air force other than RoyalAirForce yields German pilots.
-            NationType chosenNation = PersistentSingleton<CampaignManager>.Instance.CampaignData._campaignDefinition.CampaignAirforce == AirForceType.RoyalAirForce ? NationType.British : NationType.NaziGermany;
+            NationType chosenNation = PersistentSingleton<CampaignManager>.Instance.CampaignData._campaignDefinition.CampaignAirforce == AirForceType.RoyalAirForce ? NationType.British : NationType.German;
             CampaignPilotToken newPilotToken = new CampaignPilotToken(chosenNation, pilotLevel);
             return newPilotToken;
         }

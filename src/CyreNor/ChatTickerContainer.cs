@@ -42,13 +42,13 @@ namespace CyreNor
         private void Update()
         {
             if(ScrambleServerManager.Instance.IsConnectedToLobby || ScrambleServerManager.Instance.IsInMultiplayerMatch()){
-                if (BrInput.Player.GetButtonDown((int)RewiredConsts.Action.AdminPauseGame) && !_textInputContainer.gameObject.activeInHierarchy)
+                if (BrInput.Player.GetButtonDown((int)InputConsts.Actions.AdminPauseGame) && !_textInputContainer.gameObject.activeInHierarchy)
                 {
                     ToggleInputOn();
                 }
                 else if(_textInputContainer.gameObject.activeInHierarchy)
                 {
-                    if(BrInput.Player.GetButtonDown((int)RewiredConsts.Action.SubmitField)){
+                    if(BrInput.Player.GetButtonDown((int)InputConsts.Actions.SubmitField)){
                         SubmitText();
                     }
 

@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static ScrambleCam;
+using static CyreNor.ScrambleCam;
 
 namespace CyreNor
 {
@@ -195,12 +195,12 @@ namespace CyreNor
         {
             if (_graphicsParent.activeInHierarchy)
             {
-                if (BrInput.Player.GetButtonDown(ControlsMapMaster.ACTION_CINEMATIC_TOGGLE_UI))
+                if (BrInput.Player.GetButtonDown(InputConsts.Actions.ACTION_CINEMATIC_TOGGLE_UI))
                 {
                     CycleVisibilityMode();
                 }
 
-                if (BrInput.Player.GetButtonDown(ControlsMapMaster.ACTION_CINEMATIC_CYCLE_DOWN))
+                if (BrInput.Player.GetButtonDown(InputConsts.Actions.ACTION_CINEMATIC_CYCLE_DOWN))
                 {
                     int index = _allButtons.IndexOf(_selectedButton);
                     index++;
@@ -209,7 +209,7 @@ namespace CyreNor
                     index %= _allButtons.Count;
                     _allButtons[index].onClick.Invoke();
                 }
-                else if (BrInput.Player.GetButtonDown(ControlsMapMaster.ACTION_CINEMATIC_CYCLE_UP))
+                else if (BrInput.Player.GetButtonDown(InputConsts.Actions.ACTION_CINEMATIC_CYCLE_UP))
                 {
                     int index = _allButtons.IndexOf(_selectedButton);
                     index--;

@@ -55,7 +55,7 @@ namespace CyreNor
 
                 if (_parentAircraft == null)
                 {
-                    if (_colorObjectType == ColorObjectType.StaticGhost || _colorObjectType == ColorObjectType.None || _colorObjectType == ColorObjectType.PlanningTrail)
+                    if (_colorObjectType == ColorObjectType.StaticGhost || _colorObjectType == ColorObjectType.MovingGhost || _colorObjectType == ColorObjectType.PlanningTrail)
                     {
                         var ghost = GetComponentInParent<Ghost>();
                         if (ghost != null)

@@ -116,14 +116,14 @@ namespace CyreNor
             if (MIDDLE_MOUSE_TO_DO_MOUSE_INPUT)
             {
                 // A middle-button press starts a drag even when the pointer is off the widget.
-                if (BrInput.Player.GetButtonDown(ControlsMapMaster.ACTION_MENU_MIDDLE_MOUSE_CLICK))
+                if (BrInput.Player.GetButtonDown(InputConsts.Actions.ACTION_MENU_MIDDLE_MOUSE_CLICK))
                 {
                     _mouseDown = true;
                     _lastMousePosition = Input.mousePosition;
                     _toggleSelectedLookCallback?.Invoke(true);
                 }
 
-                if (BrInput.Player.GetButtonUp(ControlsMapMaster.ACTION_MENU_MIDDLE_MOUSE_CLICK))
+                if (BrInput.Player.GetButtonUp(InputConsts.Actions.ACTION_MENU_MIDDLE_MOUSE_CLICK))
                 {
                     _mouseDown = false;
                     // A left or middle release clears the drag, whichever button started it.

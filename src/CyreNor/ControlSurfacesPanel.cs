@@ -5,7 +5,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using CyreNor.Events;
 using CyreNor.Options;
-using CyreNor.Tutorial;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -523,24 +522,24 @@ namespace CyreNor
             ControlInputs cmd = _currentlySelectedAircraft.ControlInputCommands;
             var rewirePlayer = BrInput.Player;
 
-            float pitchAxis = rewirePlayer.GetAxis((int) BrInput.BrActions.BRCONTROLINPUT_P);
-            float rollAxis = rewirePlayer.GetAxis((int) BrInput.BrActions.BRCONTROLINPUT_R);
-            float yawAxis = rewirePlayer.GetAxis((int) BrInput.BrActions.BRCONTROLINPUT_Y);
-            float throttleAxis = rewirePlayer.GetAxis((int) BrInput.BrActions.BRCONTROLINPUT_T);
+            float pitchAxis = rewirePlayer.GetAxis((int) InputConsts.Actions.BRCONTROLINPUT_P);
+            float rollAxis = rewirePlayer.GetAxis((int) InputConsts.Actions.BRCONTROLINPUT_R);
+            float yawAxis = rewirePlayer.GetAxis((int) InputConsts.Actions.BRCONTROLINPUT_Y);
+            float throttleAxis = rewirePlayer.GetAxis((int) InputConsts.Actions.BRCONTROLINPUT_T);
 
-            bool fireGunButton = BrInput.Player.GetButtonUp((int) BrInput.BrActions.BRCONTROLINPUT_SHOOT);
-            bool fireGunButtonLongPress = BrInput.Player.GetButtonShortPress((int) BrInput.BrActions.BRCONTROLINPUT_SHOOT);
-            bool bailoutButton = rewirePlayer.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_BAILOUT);
-            bool throttleButton = rewirePlayer.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_THROTTLE_TOGGLE);
-            bool escapeButton = rewirePlayer.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_ESCAPE_TOGGLE);
-            bool wingsLevelButton = rewirePlayer.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_WINGS_LEVEL_FLIGHT);
+            bool fireGunButton = BrInput.Player.GetButtonUp((int) InputConsts.Actions.BRCONTROLINPUT_SHOOT);
+            bool fireGunButtonLongPress = BrInput.Player.GetButtonShortPress((int) InputConsts.Actions.BRCONTROLINPUT_SHOOT);
+            bool bailoutButton = rewirePlayer.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_BAILOUT);
+            bool throttleButton = rewirePlayer.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_THROTTLE_TOGGLE);
+            bool escapeButton = rewirePlayer.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_ESCAPE_TOGGLE);
+            bool wingsLevelButton = rewirePlayer.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_WINGS_LEVEL_FLIGHT);
 
             float controlModifier = 1.0f;
 
-            bool maxSpeedModifier = BrInput.Player.GetButton((int) BrInput.BrActions.BRCONTROLINPUT_SPEED_MODIFIER_FAST);
+            bool maxSpeedModifier = BrInput.Player.GetButton((int) InputConsts.Actions.BRCONTROLINPUT_SPEED_MODIFIER_FAST);
             // Slow takes precedence over fast when both are held. The chosen multiplier is then
             // scaled by the user's sensitivity option.
-            if (BrInput.Player.GetButton((int) BrInput.BrActions.BRCONTROLINPUT_SPEED_MODIFIER_SLOW))
+            if (BrInput.Player.GetButton((int) InputConsts.Actions.BRCONTROLINPUT_SPEED_MODIFIER_SLOW))
             {
                 controlModifier = _param_slowModifierMultiplier;
             }
@@ -618,7 +617,7 @@ namespace CyreNor
             // too.
             if (!(bool)tmp_cmdToSet.Bailout)
             {
-                bool cancelWingsLevel = BrInput.Player.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_CANCEL);
+                bool cancelWingsLevel = BrInput.Player.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_CANCEL);
                 if (aircraftControlMode)
                 {
                     var nocmdWingsLevel = (bool) tmp_cmdToSet.WingsLevelOverride;
@@ -1046,15 +1045,15 @@ namespace CyreNor
         /// </summary>
         private void RunPilotActionsArc()
         {
-            float axisValue = BrInput.Player.GetAxis((int) BrInput.BrActions.BRCONTROLINPUT_ELLIPSIS_SCROLL_AXIS);
+            float axisValue = BrInput.Player.GetAxis((int) InputConsts.Actions.BRCONTROLINPUT_ELLIPSIS_SCROLL_AXIS);
 
             bool menuDown = axisValue < -_param_arcMenuIncrementAxisThreshold;
             bool menuUp = axisValue > _param_arcMenuIncrementAxisThreshold;
 
             float realtimeNow = Time.time;
 
-            bool selectButton = BrInput.Player.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_SELECT);
-            bool cancelButton = BrInput.Player.GetButtonDown((int) BrInput.BrActions.BRCONTROLINPUT_CANCEL);
+            bool selectButton = BrInput.Player.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_SELECT);
+            bool cancelButton = BrInput.Player.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_CANCEL);
 
             if (realtimeNow > _state_arcMenuDebounceTimestamp)
             {
@@ -1674,8 +1673,8 @@ namespace CyreNor
             foreach (DamageComponent component in _currentlySelectedAircraft._damageableComponents)
             {
                 DamagePartType type = component.Type();
-                // Flaps and both engines all drive the throttle marker.
-                if (type == DamagePartType.Flaps || type == DamagePartType.Engine_Left || type == DamagePartType.Engine_Right)
+                // All three engines drive the throttle marker.
+                if (type == DamagePartType.Engine_Center || type == DamagePartType.Engine_Left || type == DamagePartType.Engine_Right)
                 {
                     damageState = CheckStatus(component);
                     if (ThrottleMarker != null)

@@ -18,12 +18,12 @@ namespace CyreNor
             // Placeholder only; it is used only when a button sets damageInput.
             DamagePartType selectedPart = DamagePartType.Engine_Center;
 
-            if(BrInput.Player.GetButtonDown(PlayerButton.SelectorRollLeft))
+            if(BrInput.Player.GetButtonDown(InputConsts.Actions.SelectorRollLeft))
             {
                 damageInput = true;
                 selectedPart = DamagePartType.Wing_Left;
             }
-            if (BrInput.Player.GetButtonDown(PlayerButton.SelectorRollRight))
+            if (BrInput.Player.GetButtonDown(InputConsts.Actions.SelectorRollRight))
             {
                 damageInput = true;
                 selectedPart = DamagePartType.Wing_Right;

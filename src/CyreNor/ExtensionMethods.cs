@@ -137,7 +137,7 @@ namespace CyreNor
             return list.Count - 1;
         }
 
-        public static FMOD.VECTOR UnityVectorToFmodVector(Vector3 unityVector){
+        public static FMOD.VECTOR UnityVectorToFmodVector(this Vector3 unityVector){
 
             FMOD.VECTOR fmodVector = new FMOD.VECTOR
             {
@@ -150,7 +150,7 @@ namespace CyreNor
 
         }
 
-        public static FMOD.ATTRIBUTES_3D CreateFmodAttributes_3D(Vector3 position, Vector3 velocity, Vector3 forward, Vector3 up){
+        public static FMOD.ATTRIBUTES_3D CreateFmodAttributes_3D(this Vector3 position, Vector3 velocity, Vector3 forward, Vector3 up){
 
             FMOD.VECTOR positionVector = UnityVectorToFmodVector(position);
             FMOD.VECTOR velocityVector = UnityVectorToFmodVector(velocity);
@@ -240,6 +240,10 @@ namespace CyreNor
             float newAlpha = colorToFade.a * alphaScalar;
             colorToFade.a = newAlpha;
             return colorToFade;
+        }
+
+        public static RectTransform AsRT(this Transform transform) {
+            return transform as RectTransform;
         }
 
         public static string WrapInColorHTMLTag( this string textString, Color color ) {

@@ -96,7 +96,7 @@ public class FiringAid : MonoBehaviour {
         bool discRender = false;
         bool gunlineRender = false;
         
-        if (Airspace.GetMode() == AirspaceMode.Plotting) {
+        if (Airspace.GetMode() == AirspaceMode.Preview) {
             if (_masterRenderOverride) {
                 if (_selectedAircraft != null) {
                     if (_selectedAircraft.ControlInputCommands.FireGuns) {

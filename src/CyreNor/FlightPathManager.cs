@@ -579,7 +579,7 @@ namespace CyreNor
 
       // Ghosts exist only for controlled aircraft in Planning. Everywhere else an existing ghost
       // is hidden but kept for reuse.
-      if ( mode == AirspaceMode.Planning && aircraft._simStates.IsControlled )
+      if ( mode == AirspaceMode.Preview && aircraft._simStates.IsControlled )
       {
         Ghost ghostObject = GetGhostObject(aircraft);     
         ghostObject.GhostAlphaGradient = showTruth ? settings._knownMoveGhostAlphaGradient : settings._unknownMoveGhostAlphaGradient;

@@ -33,14 +33,14 @@ namespace CyreNor
 			fmodEventInstance.setTimelinePosition(timelinePosition);
 			// Explosion parameters are set immediately, ignoring seek speed, before start so the
 			// first audible frame uses them.
-			if(_definition.Schema.SoundType == OneshotSoundSchema.OneshotSoundType.ExplosionSimple){
+			if(_definition.Schema.SoundType == OneShotSoundType.Explosion){
 				fmodEventInstance.setParameterByName("ExplosionIntensity", _definition.ExplosionIntensity, true);
 				fmodEventInstance.setParameterByName("ExplosionSize", _definition.ExplosionSize, true);
 			}
 			fmodEventInstance.start();
 
 	
-			if(_definition.Schema.SoundType == OneshotSoundSchema.OneshotSoundType.ExplosionSimple){
+			if(_definition.Schema.SoundType == OneShotSoundType.Explosion){
 				float intensity;
 				fmodEventInstance.getParameterByName("ExplosionIntensity", out intensity);
 				float size;

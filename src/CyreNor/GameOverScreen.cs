@@ -1,5 +1,5 @@
 using CyreNor;
-using Scramble.Simulation;
+using CyreNor.Events;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -309,7 +309,7 @@ public class GameOverScreen : UIBaseObject
         List<AirforceObjectives> objectives = ScrambleEngineManager.CurrentScenario.FactionsObjectives;
         
         // Find which airforce object to display
-        AirForceType playerAirforce = Airspace.AllSections() != null ?  Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is CyreNor.LocalPlayerManager)._AirForce : AirForceType.LUF; 
+        AirForceType playerAirforce = Airspace.AllSections() != null ?  Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is CyreNor.LocalPlayerManager)._AirForce : AirForceType.Luftwaffe; 
         
         foreach (AirforceObjectives item in objectives)
         {
@@ -341,7 +341,7 @@ public class GameOverScreen : UIBaseObject
         // Anything not RAF is placed in the Luftwaffe containers.
         foreach (var plane in allPlanes)	//It checks the globally stored information and assigns aircraft to each of their held teams
         {
-            if (plane.info.airForce == AirForceType.RAF)
+            if (plane.info.airForce == AirForceType.RoyalAirForce)
             {
                 if (plane.IsBomber)
                 {

@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CyreNor.AircraftDynamics;
-using CyreNor._Scripts.Players.BotPlayers;
-using CyreNor.HUD;
 using UnityEngine;
 
 namespace CyreNor
@@ -124,8 +121,8 @@ namespace CyreNor
 
         public void ResetPath()
         {
-            // A stop then start restarts playback from frame zero. This only happens in game mode.
-            if (Airspace.GetMode() == EditorModes.Game)
+            // A stop then start restarts playback from frame zero. This only happens while planning.
+            if (Airspace.GetMode() == AirspaceMode.Preview)
             {
                 StopGhosts();
                 StartGhosts();

@@ -260,7 +260,7 @@ namespace CyreNor
                 }
                 else
                 {
-                    if (BrInput.Player.GetButtonDown(P_Input.ScrubEnableLooping))
+                    if (BrInput.Player.GetButtonDown(InputConsts.Actions.ScrubEnableLooping))
                     {
                         ToggleLooping();
                     }
@@ -269,19 +269,19 @@ namespace CyreNor
                     // On other devices, holding a frame button steps every Update.
                     if (BrInput._currentControllerType == Rewired.ControllerType.Joystick)
                     {
-                        if (BrInput.Player.GetButton(P_Input.ModifierKey))
+                        if (BrInput.Player.GetButton(InputConsts.Actions.ModifierKey))
                         {
-                            if (BrInput.Player.GetButtonDown(P_Input.ScrubFrameForward))
+                            if (BrInput.Player.GetButtonDown(InputConsts.Actions.ScrubFrameForward))
                             {
                                 ScrubSingleFrame(true);
                             }
-                            if (BrInput.Player.GetButtonDown(P_Input.ScrubFrameReverse))
+                            if (BrInput.Player.GetButtonDown(InputConsts.Actions.ScrubFrameReverse))
                             {
                                 ScrubSingleFrame(false);
                             }
 
                             // An axis magnitude of 0.2 is the thumbstick dead zone.
-                            if (Mathf.Abs(BrInput.Player.GetAxis(P_Input.ScrubThumbstickHorizontal)) > 0.2f)
+                            if (Mathf.Abs(BrInput.Player.GetAxis(InputConsts.Actions.ScrubThumbstickHorizontal)) > 0.2f)
                             {
                                 isAceCombatScrub = true;
                             }
@@ -298,11 +298,11 @@ namespace CyreNor
                     }
                     else
                     {
-                        if (BrInput.Player.GetButton(P_Input.ScrubFrameForward))
+                        if (BrInput.Player.GetButton(InputConsts.Actions.ScrubFrameForward))
                         {
                             ScrubSingleFrame(true);
                         }
-                        if (BrInput.Player.GetButton(P_Input.ScrubFrameReverse))
+                        if (BrInput.Player.GetButton(InputConsts.Actions.ScrubFrameReverse))
                         {
                             ScrubSingleFrame(false);
                         }
@@ -324,16 +324,16 @@ namespace CyreNor
         public bool ScrubAceCombatControls()
         {
             bool isActive = false;
-            bool thumbStickPress = Mathf.Abs(BrInput.Player.GetAxis(P_Input.AceCombatScrubThumbstickHorizontal)) > 0.2f;
+            bool thumbStickPress = Mathf.Abs(BrInput.Player.GetAxis(InputConsts.Actions.AceCombatScrubThumbstickHorizontal)) > 0.2f;
             float scrubHoldTime = GameplayParameters.ScrubButtonHoldTime;
-            bool anyScrubButton = BrInput.Player.GetButton(P_Input.AceCombatScrubFrameReverse) || BrInput.Player.GetButton(P_Input.AceCombatScrubFrameForward);
-            bool singleScrubForward = BrInput.Player.GetButtonUp(P_Input.AceCombatScrubFrameForward) && !_scrubbing;
-            bool singleScrubReverse = BrInput.Player.GetButtonUp(P_Input.AceCombatScrubFrameReverse) && !_scrubbing;
-            bool scrubShortPressForward = BrInput.Player.GetButtonTimedPress(P_Input.AceCombatScrubFrameForward, scrubHoldTime);
-            bool scrubShortPressReverse = BrInput.Player.GetButtonTimedPress(P_Input.AceCombatScrubFrameReverse, scrubHoldTime);
+            bool anyScrubButton = BrInput.Player.GetButton(InputConsts.Actions.AceCombatScrubFrameReverse) || BrInput.Player.GetButton(InputConsts.Actions.AceCombatScrubFrameForward);
+            bool singleScrubForward = BrInput.Player.GetButtonUp(InputConsts.Actions.AceCombatScrubFrameForward) && !_scrubbing;
+            bool singleScrubReverse = BrInput.Player.GetButtonUp(InputConsts.Actions.AceCombatScrubFrameReverse) && !_scrubbing;
+            bool scrubShortPressForward = BrInput.Player.GetButtonTimedPress(InputConsts.Actions.AceCombatScrubFrameForward, scrubHoldTime);
+            bool scrubShortPressReverse = BrInput.Player.GetButtonTimedPress(InputConsts.Actions.AceCombatScrubFrameReverse, scrubHoldTime);
             bool scrubButtonPress = thumbStickPress && (scrubShortPressForward || scrubShortPressReverse);
-            bool shortPressToggleLooping = BrInput.Player.GetButtonShortPress(P_Input.ScrubEnableLooping);
-            bool singleToggleLooping = BrInput.Player.GetButtonUp(P_Input.ScrubEnableLooping) && !BrInput.Player.GetButtonShortPressUp(P_Input.ScrubEnableLooping);
+            bool shortPressToggleLooping = BrInput.Player.GetButtonShortPress(InputConsts.Actions.ScrubEnableLooping);
+            bool singleToggleLooping = BrInput.Player.GetButtonUp(InputConsts.Actions.ScrubEnableLooping) && !BrInput.Player.GetButtonShortPressUp(InputConsts.Actions.ScrubEnableLooping);
 
             // After a scrub button is held, the thumbstick alone won't start a scrub until the
             // stick is released, which stops button and stick scrubs from mixing.
@@ -460,7 +460,7 @@ namespace CyreNor
             {
                 // The step is speed times axis, rounded. At speed 2, an axis of 0.6 moves 1 frame
                 // and 0.8 moves 2. Between the 0.2 dead zone and 0.25, the step rounds to 0.
-                int adjustment = Mathf.RoundToInt(ControllerScrubSpeed * BrInput.Player.GetAxis(P_Input.AceCombatScrubThumbstickHorizontal));
+                int adjustment = Mathf.RoundToInt(ControllerScrubSpeed * BrInput.Player.GetAxis(InputConsts.Actions.AceCombatScrubThumbstickHorizontal));
                 ScrubFrame += adjustment;
                 int minFrame = 0;
                 int maxFrame = TurnTimeHistory.Length - 1;

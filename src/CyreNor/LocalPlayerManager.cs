@@ -1,6 +1,5 @@
 using Rewired.Utils.Classes.Utility;
 using CyreNor.Events;
-using Scramble.Helpers;
 using Torletro.RoutingServer;
 using System.Collections.Generic;
 using UnityEngine;

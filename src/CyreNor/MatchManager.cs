@@ -1,9 +1,5 @@
 using DG.Tweening;
-using Scramble.Diagnostics;
-using CyreNor.AI;
-using CyreNor.Data;
 using CyreNor.Events;
-using CyreNor.Squadron;
 using CyreNor.UI;
 using System;
 using System.Collections;
@@ -1267,7 +1263,7 @@ namespace CyreNor
                     }
                 }
 
-                if (sections[i]._AirForce == AirForceType.Player)
+                if (sections[i]._AirForce == AirForceType.RoyalAirForce)
                 {
                     data.PlayerSideCasualties.Add(casualties);
                     playerSideCasualties += casualties;

@@ -5,8 +5,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using CyreNor.Events;
-using ScrambleCam;
-using Scramble.Helpers;
 
 namespace CyreNor
 {
@@ -78,7 +76,7 @@ namespace CyreNor
             foreach (Aircraft plane in Airspace.AllPlanes())
             {
                 GameObject entryCopy = null;
-                if (plane.info.airForce == AirForceType.RAF)
+                if (plane.info.airForce == AirForceType.RoyalAirForce)
                 {
                     entryCopy = Instantiate(_matchSummaryEntryPrefab, _matchSummaryRAFEntriesContainer);
 
@@ -104,7 +102,7 @@ namespace CyreNor
             // side missing from the scenario keeps its old text.
             foreach (AirforceObjectives factionsObjective in ScrambleEngineManager.CurrentScenario.FactionsObjectives)
             {
-                if (factionsObjective.Airforce == AirForceType.RAF)
+                if (factionsObjective.Airforce == AirForceType.RoyalAirForce)
                 {
                     _RAFMatchSummaryObjectivesText.text = "";
 

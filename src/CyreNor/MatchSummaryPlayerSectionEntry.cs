@@ -1,8 +1,5 @@
 using DG.Tweening;
-using Scramble.Helpers;
 using Shapes;
-using ShipCombatDemo;
-using ShipCombatDemo.AI;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -395,7 +392,7 @@ namespace CyreNor
 
             // Marked as selected only in normal gameplay view during live mode, when this aircraft
             // is the selected object.
-            if (ScrambleEngineManager.ScrambleCam_Game.ControlMode == ScrambleBattleCameraController.ViewControlModes.NormalGameplay &&
+            if (ScrambleEngineManager.ScrambleCam_Game.ControlMode == ControlMode.Aircraft &&
                 SelectionTargettingController.GetSelectedObject() != null &&
                 AircraftOnDisplay == (SelectionTargettingController.GetSelectedObject() as Aircraft)
                 && Airspace.GetMode() == AirspaceMode.Live)
@@ -442,7 +439,7 @@ namespace CyreNor
                     Transform newElement = GameObject.Instantiate(_pilotKillsIconPrefab, _pilotKillsIconsContainer);
                     // Each kill icon shows the opposing side's emblem: RAF pilots get Luftwaffe
                     // icons, and all others get RAF icons.
-                    newElement.GetComponent<Image>().sprite = AircraftOnDisplay.info.airForce == AirForceType.RAF ? PrefabLibrary.Instance().LibraryData.LuftwaffeIcon : PrefabLibrary.Instance().LibraryData.RAFIcon;
+                    newElement.GetComponent<Image>().sprite = AircraftOnDisplay.info.airForce == AirForceType.RoyalAirForce ? PrefabLibrary.Instance().LibraryData.LuftwaffeIcon : PrefabLibrary.Instance().LibraryData.RAFIcon;
                     _killIcons.Add(newElement);
                 }
             }

@@ -190,7 +190,7 @@ namespace CyreNor
             float masterVisibilityModifier = 1f;
             // The ratio is 1 outside aircraft control mode. Inside it, hiding the grid takes
             // priority over the selection tween.
-            if (_state_currentControlMode == ES_Visibilitymode.AircraftControlMode)
+            if (_state_currentControlMode == ControlMode.Aircraft)
             {
                 if (_opt_hideNavGridInAircraftControlMode) 
                 {

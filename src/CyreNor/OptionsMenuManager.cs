@@ -119,7 +119,7 @@ namespace CyreNor
 
         public void HideUI_SetParam(bool hideUI)
         {
-            UIMaster.SetVisibilityMode(hideUI ? UIVisibilityMode.HideUI : UIVisibilityMode.ShowUI);
+            UIMaster.SetVisibilityMode(hideUI ? UIVisibilityMode.None : UIVisibilityMode.All);
         }
 
         public void HandleRunAsMatchesAsBotMatches(bool enabled)

@@ -127,7 +127,7 @@ namespace CyreNor
                 AnalyticsManager.Event_MatchEnd( !((ScrambleEngineManager.ActiveGameplayManager as MatchManager).MatchState == MatchState.Postmatch), tally.achievedPoints, SimulationMaster.CurrentTurnInfo.TurnIndex, tally.enemyAircraftDeaths, tally.enemyDamagedButSurvivedCount, tally.enemyEscapedCount, tally.enemyPilotDeaths, tally.enemyPilotsBailed,
                                                 tally.playerAircraftDeaths, tally.playerDamagedButSurvivedCount, tally.playerEscapedCount, tally.playerPilotDeaths, tally.playerPilotsBailed, 
                                                 Airspace.EnemyAircraft().Count, Airspace.FriendlyAircraft().Count + Airspace.PlayerAircraft().Count, tally.playerKills, 
-                                                MatchDetailsPanel.StartCountFromSummary(tally), ( Airspace.AllPlanes().Where((Aircraft plane) => plane._botOverride_FlyAsDrone).Count() > 0), true);
+                                                MatchDetailsPanel.StartCountFromSummary(tally), ( Airspace.AllPlanes().Where((Aircraft plane) => plane._botOverride_FlyAsDrone).Count() > 0), true, false);
             }
             catch {
             }
@@ -146,7 +146,7 @@ namespace CyreNor
             }
 
             if (_pauseMenuOptions != null){
-                _pauseMenuOptions.Show(OnComplete: () => {
+                _pauseMenuOptions.Show(onHideCallback: () => {
 
                     // Select something afterwards to allow for easier keyboard/controller navigation
                     if (UIFocusManager.IsNotUsingMouse()){
@@ -164,7 +164,7 @@ namespace CyreNor
             }
 
             if (_pauseMenuManual != null){
-                _pauseMenuManual.Show(OnComplete: () => {
+                _pauseMenuManual.Show(onHideCallback: () => {
 
                     // Select something afterwards to allow for easier keyboard/controller navigation
                     if (UIFocusManager.IsNotUsingMouse()){

@@ -1,10 +1,8 @@
 namespace CyreNor
 {
     using System.Collections.Generic;
-    using Scramble.Loaders;
     using UnityEngine;
     using Rewired;
-    using Scramble.Helpers;
     using System;
 
     /// <summary>

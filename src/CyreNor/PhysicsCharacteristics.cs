@@ -1,5 +1,4 @@
 using System;
-using CyreNor.AircraftDynamics;
 using UnityEngine;
 
 namespace CyreNor

@@ -110,7 +110,7 @@ namespace CyreNor
         {
             // Nationality follows the current squadron's air force: RAF gives English, anything
             // else gives German.
-            var nationalityToGenerate = PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.AirForce == AirForceType.RoyalAirForce ? NationType.English : NationType.German;
+            var nationalityToGenerate = PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.AirForce == AirForceType.RoyalAirForce ? NationType.British : NationType.German;
             PilotData pilot = new PilotData(nationalityToGenerate, null);
             // Raises the rank one step above PilotOfficer. _pilotLevel and _traitPoints are not
             // changed.

@@ -1,4 +1,3 @@
-using MomentsUnderFire;
 using TMPro;
 using UnityEngine;
 

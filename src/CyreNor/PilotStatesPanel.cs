@@ -162,9 +162,9 @@ namespace CyreNor
 
                 float gHudReferenceG = liveG;
                 bool ghostGAboveLimit = false;
-                // In replay, arrows measure against the ghost G and the ghost line flashes when it
+                // While planning, arrows measure against the ghost G and the ghost line flashes when it
                 // exceeds the blackout floor; elsewhere the line is hidden.
-                if (mode == AirspaceMode.Replay)
+                if (mode == AirspaceMode.Preview)
                 {
                     gHudReferenceG = ghostG;
                     ghostGAboveLimit = ghostG > limitG;

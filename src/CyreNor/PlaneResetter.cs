@@ -20,7 +20,7 @@ namespace CyreNor
 
                 // The reset key works only in planning mode, so live simulation is never
                 // disturbed.
-                if (Airspace.GetMode() == AirspaceMode.Planning)
+                if (Airspace.GetMode() == AirspaceMode.Preview)
                 {
                     if (Input.GetKeyDown(ResetKey))
                     {

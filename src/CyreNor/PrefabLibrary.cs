@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Torletro;
 using Torletro.PlayerLogin;
 using Torletro.RoutingServer;
-using Torletro.Scramble;
 using UnityEngine;
 using CyreNor;
 

@@ -207,7 +207,7 @@ namespace CyreNor
         private void HandleAirspaceModeChange(AirspaceMode modeNowActive)
         {
             
-            if (modeNowActive == AirspaceMode.ACTIVE)
+            if (modeNowActive == AirspaceMode.Preview)
             {
                 CheckForReplayContinuation();
             }
@@ -651,7 +651,7 @@ namespace CyreNor
         /// </summary>
         public void Update()
         {
-            if (_isInReplay && !_ready && _matchManager.MatchState == MatchState.MATCH_START
+            if (_isInReplay && !_ready && _matchManager.MatchState == MatchState.Planning
                 && !ScrambleEngineManager.ScrambleCam_Game.PreMatchControlMode)
             {
                 _ready = true;

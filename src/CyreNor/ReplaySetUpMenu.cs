@@ -228,7 +228,7 @@ namespace CyreNor
 		/// </summary>
 		private void Update()
 		{
-			if (BrInput.Player.GetButtonDown(ControllerAction.Cancel))
+			if (BrInput.Player.GetButtonDown(InputConsts.Actions.Cancel))
 			{
 				GameObject selectedGameObject = UIFocusManager.SelectedObject;
 				if (selectedGameObject != null)

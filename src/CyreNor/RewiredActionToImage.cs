@@ -29,11 +29,11 @@ namespace CyreNor
 		GameObject _holdGraphicsGroup;
 
 		[Header("Configuration")]
-		[ActionIdProperty(typeof(Actions))]
+		[ActionIdProperty(typeof(InputConsts.Actions))]
 		[SerializeField]
 		int _rewiredAction;
 
-		[ActionIdProperty(typeof(Actions))]
+		[ActionIdProperty(typeof(InputConsts.Actions))]
 		[SerializeField]
 		List<int> _secondaryActions = new List<int>();
 

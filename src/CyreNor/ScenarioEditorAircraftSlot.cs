@@ -45,7 +45,7 @@ namespace CyreNor
             
             PilotNameGenerator nameGenerator = new PilotNameGenerator();
             // Any air force other than RAF gets a German pilot name.
-            NationType nation = aircraft.info.airForce == AirForceType.RAF ? NationType.UnitedEngdom : NationType.Germany;
+            NationType nation = aircraft.info.airForce == AirForceType.RoyalAirForce ? NationType.British : NationType.German;
             // A fresh random name is made on every placement, so swapping the aircraft type also
             // renames the pilot; the ID is the aircraft's squadron ID.
             var pilotDefinition = new PilotDefinition { Name = nameGenerator.GenerateName(nation, null), Nationality = nation, ID = aircraft.info.squadronID, TraitIDs = new List<string>(), ImageID = -1, Rank = Rank.PilotOfficer ,};

@@ -269,8 +269,8 @@ namespace CyreNor
 
             _spawnedSections.Add(newSection);
 
-            newSection.AddSlot(airForceType == AirForceType.RoyalAirForce ? AirframeType.Hurricane : AirframeType.Bf109E);
-            newSection.AddSlot(airForceType == AirForceType.RoyalAirForce ? AirframeType.Hurricane : AirframeType.Bf109E);
+            newSection.AddSlot(airForceType == AirForceType.RoyalAirForce ? AirframeType.Hurricane : AirframeType.Me109);
+            newSection.AddSlot(airForceType == AirForceType.RoyalAirForce ? AirframeType.Hurricane : AirframeType.Me109);
 
             // If there is not yet a singleplayer section the first one created is automatically marked SP
             if (airForceType == AirForceType.RoyalAirForce)

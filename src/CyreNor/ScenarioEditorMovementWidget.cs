@@ -1,4 +1,3 @@
-using Scramble.Helpers;
 using Torletro.RoutingServer;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Scramble.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

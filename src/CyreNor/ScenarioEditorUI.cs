@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Scramble.Graphics.UI;
 using CyreNor.UI;
 using TMPro;
 using UnityEngine;

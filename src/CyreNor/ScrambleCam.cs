@@ -922,7 +922,7 @@ namespace CyreNor
             bool trackTarget = BrInput.Player.GetButtonDown(43);
             // Ghost viewing is only allowed while planning; leaving planning forces it off and
             // restores the default zoom.
-            if (Airspace.GetMode() == AirspaceMode.Planning)
+            if (Airspace.GetMode() == AirspaceMode.Preview)
             {
                 if (ghostStateToggered)
                 {
@@ -2536,6 +2536,10 @@ namespace CyreNor
             public float _zoomLevelRaw;
             public bool _topDownViewActive;
             public float _elevationMemory;
+        }
+        [System.Serializable]
+        public struct CameraModePreMatchOptions
+        {
         }
         [System.Serializable]
         public struct CameraModePreMatchVariables

@@ -136,7 +136,9 @@ namespace CyreNor
         Gunner_3,
         Gunner_4,
         Gunner_5,
-        Gunner_6
+        Gunner_6,
+        Wing_Root_L,
+        Wing_Root_R
     }
 
     /// <summary>
@@ -228,7 +230,8 @@ namespace CyreNor
     {
         British,
         Polish,
-        German
+        German,
+        New_Zealand
     }
 
     public enum OneShotSoundType
@@ -449,7 +452,9 @@ namespace CyreNor
         DamageDefensePercent,
         CriticalDefensePercent,
         StaminaGFloor_Delta,
-        BlackoutGFloor_Delta
+        BlackoutGFloor_Delta,
+        DefensiveManeuver_Evade,
+        DefensiveManeuver_DescendingBreak
     }
 
     public enum UIVisibilityMode

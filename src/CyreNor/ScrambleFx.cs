@@ -1,4 +1,3 @@
-using Scramble.Core;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Scramble.Input;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

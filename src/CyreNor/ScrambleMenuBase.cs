@@ -1,5 +1,4 @@
 using System;
-using Scramble.Input;
 using UnityEngine;
 
 namespace CyreNor

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using CyreNor;
-using Scramble.ObjectObservation;
 using TMPro;
 
 namespace CyreNor

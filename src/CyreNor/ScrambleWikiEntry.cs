@@ -1,6 +1,5 @@
 using UnityEngine;
 using CyreNor;
-using Scramble.ObjectObservation;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;

@@ -113,16 +113,16 @@ namespace CyreNor
         }
         public Aircraft NextTargetToSelect { get { return _nextTargetToSelect; } }
 
-        public static void SetSelectionLock(bool isLocked)
+        public static void SetSelectionLock(bool lockSelection)
         {
-            _selectionLocked = isLocked;
+            _selectionLocked = lockSelection;
         }
 
         private void HandleAirspaceModeChange (AirspaceMode currentMode)
         {
             // On entering planning, an enemy or empty selection moves to one of the player's live
             // planes, so orders can be given right away.
-            if (currentMode == AirspaceMode.Planning && !PlayerOwnsSelectedPlane()) {
+            if (currentMode == AirspaceMode.Preview && !PlayerOwnsSelectedPlane()) {
                 IncrementPlaneAliveAndPlayerControlled();
             }
         }
@@ -655,12 +655,12 @@ namespace CyreNor
             bool selectOpposingAf = !selectEnemiesOnly;
             AirForceType airForceWhitelisted;
             if (!selectEnemiesOnly) {
-                airForceWhitelisted = AirForceType.Enemy;
+                airForceWhitelisted = PlayerModel.GetEnemyAirforce();
             } else {
-                if (GetSelectedObjectAirforce() == AirForceType.Enemy) {
-                    airForceWhitelisted = AirForceType.Player;
+                if (GetSelectedObjectAirforce() == PlayerModel.GetEnemyAirforce()) {
+                    airForceWhitelisted = PlayerModel.GetFriendlyAirforce();
                 } else {
-                    airForceWhitelisted = AirForceType.Enemy;
+                    airForceWhitelisted = PlayerModel.GetEnemyAirforce();
                 }
             }
             
@@ -883,7 +883,7 @@ namespace CyreNor
             int increment = incrementBackwards ? -1 : 1;
             // Targets always come from the opposite side. When the selection is not an enemy,
             // including when nothing is selected, enemies are the targets.
-            AirForceType targettableAirforce = GetSelectedObjectAirforce() == AirForceType.Enemy ? AirForceType.Player : AirForceType.Enemy;
+            AirForceType targettableAirforce = GetSelectedObjectAirforce() == PlayerModel.GetEnemyAirforce() ? PlayerModel.GetFriendlyAirforce() : PlayerModel.GetEnemyAirforce();
             var targettableAircrafts = Airspace.AllPlanes().Where(plane => plane._simStates.IsUnresolved && plane.info.airForce == targettableAirforce).ToList();
 
             

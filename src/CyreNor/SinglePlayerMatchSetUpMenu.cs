@@ -4,7 +4,6 @@ using CyreNor.ControllerSupport;
 using UnityEngine;
 using UnityEngine.UI;
 using FMODUnity;
-using CyreNor.Utilities;
 
 
 namespace CyreNor

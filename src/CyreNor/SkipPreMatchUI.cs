@@ -77,7 +77,7 @@ namespace CyreNor
             // Input is read only while the button is visible in the hierarchy.
             if(_uiObjectBase.activeInHierarchy == false) return;
 
-            BrInput.Player.GetButtonDown((int)BrButtons.ui_back);
+            BrInput.Player.GetButtonDown((int)InputConsts.Actions.Cancel);
         }
     }
 }

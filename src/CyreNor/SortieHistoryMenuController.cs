@@ -82,9 +82,9 @@ namespace CyreNor
 
                 detailPilotsList[i].gameObject.SetActive(true);
 
-                // An Active in-play mode is shown as "Lived"; any other mode is shown by its enum
+                // The InPlay mode is shown as "Lived"; any other mode is shown by its enum
                 // name.
-                detailPilotsList[i].text = PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.GetPilotByID(entry.pilotID)._associatedPilot.Name + ": " + (entry.InPlayMode == PilotInPlayMode.Active ? "Lived" : entry.InPlayMode.ToString()) + ". Scored " + entry.Kills + " kills";
+                detailPilotsList[i].text = PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.GetPilotByID(entry.pilotID)._associatedPilot.Name + ": " + (entry.InPlayMode == InPlayMode.InPlay ? "Lived" : entry.InPlayMode.ToString()) + ". Scored " + entry.Kills + " kills";
             }
         }
 

@@ -40,7 +40,7 @@ namespace CyreNor
 
             switch ((AirForceType)airforce)
             {
-                case AirForceType.RAF:
+                case AirForceType.RoyalAirForce:
                     airframeLWContainer.SetActive(false);
                     airframeRAFContainer.SetActive(true);
                     break;

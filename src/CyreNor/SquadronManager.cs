@@ -1,347 +1,505 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
 namespace CyreNor
 {
-    /// <summary>
-    /// Campaign record of one squadron: live and dead aircraft and pilots, keyed by serial number
-    /// and pilot ID.
-    /// </summary>
-    [System.Serializable]
-    public class SquadronData
+    public class SquadronManager : PersistentSingleton<SquadronManager>
     {
-        #region MEMBERS
+        private const int PILOTS_TO_SPAWN = 12;
 
-        public string SquadronID;
-        public AirForceType AirForce;
-        public AirframeType DefaultAircraft;
-        [SerializeField] CamoData defaultCamo;
-        [SerializeField] string version;
+        [SerializeField] private CustomPaintjobSO defaultRAFCamo;
+        [SerializeField] private CustomPaintjobSO defaultLWCamo;
+        [SerializeField] private int maxNumberOfSquadrons = 4;
+        [SerializeField] private int _minPilotPersonalityTraitNumber;
+        [SerializeField] private int _maxPilotPersonalityTraitNumber = 2;
+        [SerializeField] private int _pilotCoordinationTraitNumber = 1;
 
-        public string nextAircraftSequenceID;
+        public List<SquadronData> Squadrons;
+        private SquadronData currentSquadron;
+        private SquadronData scrambledSquadron;
 
-        public CamoData DefaultCamo { get { return defaultCamo; } set { defaultCamo = value; } }
+        [SerializeField] private List<DefaultSquadronSO> defaultSquadrons;
+        [SerializeField] private float wearMaxInitialValue;
+        [SerializeField] private float wearMaxOffset;
+        public Demo_DecalOnClick decalManager;
 
-        public string Version { get { return version; } }
+        private string version = "0.90";
 
-        public System.Action OnSquadronAircraftsChanged;
+        public static Action<string> OnCurrentSquadronChanged;
+        public SquadronData CurrentSquadron => currentSquadron;
 
-        public AircraftDictionary SquadronAircraft = new AircraftDictionary();
-        public AircraftDictionary DeadAircraft = new AircraftDictionary();
-        public PilotDictionary SquadronPilots = new PilotDictionary();
-        public PilotDictionary DeadSquadronPilots = new PilotDictionary();
-        public bool IsRAF => AirForce == AirForceType.RoyalAirForce;
-
-        #endregion
-
-        public SquadronData(string squadronID, AirForceType airforce, CamoData defaultCamo)
+        public SquadronData ScrambledSquadron 
         {
-            if (defaultCamo != null)
-                this.defaultCamo = defaultCamo;
-            else
-                this.defaultCamo = airforce == AirForceType.RoyalAirForce ? SquadronManager.Instance.DefaultRAFCamo.data : SquadronManager.Instance.DefaultLWCamo.data;
-            // First call sign is "A" for RAF and "0" otherwise. GenerateDefaultAircraft and
-            // AddAircraft fall back to "1" when it is missing.
-            if (airforce == AirForceType.RoyalAirForce)
-                nextAircraftSequenceID = "A";
-            else
-                nextAircraftSequenceID = "0";
-            this.version = Application.version;
-            SquadronID = squadronID;
-            AirForce = airforce;
-            SquadronAircraft = new AircraftDictionary();
-            SquadronPilots = new PilotDictionary();
-        }
-
-        public SquadronAircraftData GenerateDefaultAircraft()
-        {
-            if (nextAircraftSequenceID == null)
+            get 
             {
-                if (IsRAF)
-                    nextAircraftSequenceID = "A";
-                else
-                    nextAircraftSequenceID = "1";
+                if (scrambledSquadron == null) 
+                { 
+                    // Created lazily because currentSquadron is only known after Initialize. This
+                    // throws if it is read before a current squadron exists.
+                    scrambledSquadron = new SquadronData("", currentSquadron.AirForce, GetDefaultCamo(currentSquadron.AirForce)); 
+                }
+                return scrambledSquadron;
             }
-            SquadronAircraftData newAircraft = new SquadronAircraftData(SquadronID, DefaultAircraft, defaultCamo, nextAircraftSequenceID);
-            AddAircraft(newAircraft);
-            return newAircraft;
+        }
+        
+        public int MaxNumberOfSquadrons => maxNumberOfSquadrons;
+
+        public CustomPaintjobSO DefaultRAFCamo => defaultRAFCamo;
+        public CustomPaintjobSO DefaultLWCamo => defaultLWCamo;
+        public string Version => version;
+
+        /// <summary>
+        /// Returns an aircraft of the current squadron. Returns null if not found
+        /// </summary>
+        /// <param name="aircraftID"></param>
+        /// <returns></returns>
+        public SquadronAircraftData GetAircraft(string aircraftID)
+        {
+           return currentSquadron.GetAircraftByID(aircraftID);
         }
 
         /// <summary>
-        /// RAF letters wrap Z to A; other numbers wrap 99 to 0, e.g. "99" gives "0". A letter
-        /// outside A-Z leaves the value unchanged.
+        /// Clears all squadrons
         /// </summary>
-        private void ProgressSequenceID()
+        public void ClearSquadrons()
         {
-            if (IsRAF)
+            if (Squadrons != null)
             {
-                char[] alphanewids = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
-                for (int i = 0; i < alphanewids.Length; i++)
+                Squadrons.Clear();
+            }
+            else
+            {
+                Squadrons = new List<SquadronData>();
+            }
+            currentSquadron = null;
+        }
+
+        /// <summary>
+        /// Creates an empty squadron with the specified ID
+        /// </summary>
+        /// <param name="squadronID"></param>
+        /// <returns></returns>
+        public SquadronData CreateEmptySquadron(string squadronID, AirForceType airforce)
+        {
+            if(Squadrons == null)
+            {
+                Squadrons = new List<SquadronData>();
+            }
+            // Returns null when full, and callers that dereference the result will throw.
+            if (Squadrons.Count >= MaxNumberOfSquadrons)
+            {
+                Debug.LogError("Squadron not created. Max number of squadrons reached");
+                return null;
+            }
+            SquadronData newSquadron = new SquadronData(squadronID, airforce, GetDefaultCamo(airforce));
+            // The first squadron created becomes current, so getters that read currentSquadron
+            // have a target.
+            if(Squadrons.Count == 0)
+            {
+                currentSquadron = newSquadron;
+            }
+            Squadrons.Add(newSquadron);
+            return newSquadron;
+        }
+
+        private CamoData GetDefaultCamo(AirForceType airforce)
+        {
+            switch (airforce)
+            {
+                case AirForceType.RoyalAirForce:
+                    return defaultRAFCamo.data;
+                default:
+                    // Every air force other than RAF falls back to the Luftwaffe camo.
+                    return defaultLWCamo.data;
+            }
+        }
+
+        /// <summary>
+        /// Changes the current squadron given its ID
+        /// </summary>
+        /// <param name="newCurrentSquadronID"></param>
+        public void ChangeCurrentSquadron(string newCurrentSquadronID)
+        {
+            for (int i = 0; i < Squadrons.Count; i++)
+            {
+                if(Squadrons[i].SquadronID == newCurrentSquadronID)
                 {
-                    if (alphanewids[i].ToString().Equals(nextAircraftSequenceID))
-                    {
-                        nextAircraftSequenceID = alphanewids[(i + 1) % alphanewids.Length].ToString();
-                        return;
-                    }
+                    currentSquadron = Squadrons[i];
+                    // Switching squadrons discards any aircraft already scrambled.
+                    scrambledSquadron = new SquadronData("", currentSquadron.AirForce, GetDefaultCamo(currentSquadron.AirForce));
+                    OnCurrentSquadronChanged?.Invoke(currentSquadron.SquadronID);
                 }
             }
-            else
+        }
+
+        /// <summary>
+        /// Gets the squadron which matches the specified ID
+        /// </summary>
+        /// <param name="ID"></param>
+        /// <returns></returns>
+        public SquadronData GetSquadronByID(string ID)
+        {
+            for (int i = 0; i < Squadrons.Count; i++)
             {
-                // int.Parse throws if a non-RAF squadron holds a non-numeric sequence ID.
-                nextAircraftSequenceID = ((int.Parse(nextAircraftSequenceID) + 1) % 100).ToString();
+                if (Squadrons[i].SquadronID == ID)
+                {
+                    return Squadrons[i];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// This method must be called before usage in order to load squadrons and aircrafts into memory
+        /// </summary>
+        public void Initialize()
+        {
+            try 
+            { 
+                LoadSquadronsFromDataManager(); 
+            }
+            catch (Exception ex) 
+            {
+                // Any load failure wipes every squadron file and seeds a fresh squadron before the
+                // exception is rethrown, so the next start finds valid data.
+                DataManager.DeleteAllSquadronFiles();
+                Debug.LogError("Deleting all squadron files from disk in order to create a non corrupt squadron");
+                SquadronData newSquadron = CreateEmptySquadron("EA", AirForceType.RoyalAirForce);
+                currentSquadron = newSquadron;
+                CreatePilotsForCurrentSquadron();
+                // Rethrowing this way resets the stack trace to this line.
+                throw ex;
+            }
+
+            // Exactly one squadron is kept. A count of zero (nothing loaded or everything
+            // discarded) or more than one leads to a fresh RAF squadron with a new random roster.
+            if((Squadrons.Count == 0) || (Squadrons.Count > 1))
+            {
+                SquadronData newSquadron = CreateEmptySquadron("EA", AirForceType.RoyalAirForce);
+                currentSquadron = newSquadron;
+                CreatePilotsForCurrentSquadron();
+            }
+            else if (Squadrons[0].GetPilotsAsList().Count < PILOTS_TO_SPAWN)
+            {
+                Debug.LogError("Not enough pilots. Deleting squadron and creating a new one");
+                ClearSquadrons();
+                DataManager.DeleteSquadronFromDisk(new List<int> { 0 });
+                SquadronData newSquadron = CreateEmptySquadron("EA", AirForceType.RoyalAirForce);
+                currentSquadron = newSquadron;
+                CreatePilotsForCurrentSquadron();
+            }
+            
+            // Squadrons[0] is always set here, so this also rebuilds the scrambled squadron and
+            // raises OnCurrentSquadronChanged.
+            ChangeCurrentSquadron(Squadrons[0].SquadronID);
+        }
+
+        /// <summary>
+        /// Clears the current pilot roster
+        /// </summary>
+        public void ClearCurrentPilotRoster()
+        {
+            // If no squadron, create one
+            if (currentSquadron == null)
+            {
+                // CreateEmptySquadron returns null when the limit is reached, which makes the next
+                // line throw.
+                currentSquadron = CreateEmptySquadron("EA", AirForceType.RoyalAirForce);
+            }
+
+            // Clear current squadron roster
+            CurrentSquadron.SquadronPilots.Clear();
+
+            // Delete all match files
+            if (Directory.Exists(Application.persistentDataPath + "/MatchResults/"))
+            {
+                // Every match result file is removed along with the roster, since results refer to
+                // pilots that no longer exist.
+                string[] matchFiles = Directory.GetFiles(Application.persistentDataPath + "/MatchResults/");
+                foreach (string matchFile in matchFiles)
+                {
+                    File.Delete(matchFile);
+                }
             }
         }
 
         /// <summary>
-        /// Adds an aircraft unless its serial is already present, and makes sure any named pilot on
-        /// it belongs to this squadron and points back at it.
+        /// Creates some random pilots for the current squadron
         /// </summary>
-        public void AddAircraft(SquadronAircraftData data)
+        public void CreatePilotsForCurrentSquadron()
         {
-            if (SquadronAircraft == null)
-                SquadronAircraft = new AircraftDictionary();
-            if (data.AircraftSerialNumber == null || data.AircraftSerialNumber == "")
-                data.AircraftSerialNumber = SquadronManager.GenerateInternalID();
-            if (!SquadronAircraft.ContainsKey(data.AircraftSerialNumber))
+            for (int i = 0; i < PILOTS_TO_SPAWN; i++)
             {
-                if (data.pilotToken != null && data.pilotToken._associatedPilot.Name != "")
+                CampaignPilotToken newPilot;
+                // About 30% of the new pilots are Polish and the rest British.
+                if (UnityEngine.Random.value < 0.3f)
                 {
-                    if (!SquadronPilots.ContainsKey(data.pilotToken._associatedPilot.ID))
-                        AddPilot(new CampaignPilotToken(data.pilotToken._associatedPilot));
-                    else
+                    newPilot = new CampaignPilotToken(NationType.Polish);
+                }
+                else
+                {
+                    newPilot = new CampaignPilotToken(NationType.British);
+                }
+
+                newPilot.state = PilotCampaignState.Available;
+
+                // Get a list of all available traits
+                List<PilotTrait> allAvailableTraits = PersistentSingleton<PilotTraitLibrary>.Instance.GetAvailablePilotTraits().Where(thisTrait => thisTrait.TraitType != PilotTraitType.Coordination).ToList();
+
+                // Get a list of only Coordination traits
+                List<PilotTrait> coordinationTraits = PersistentSingleton<PilotTraitLibrary>.Instance.GetAvailablePilotTraits().Where(thisTrait => thisTrait.TraitType == PilotTraitType.Coordination).ToList();
+
+                // Add a random number of personality traits
+                int totalTraits = UnityEngine.Random.Range(_minPilotPersonalityTraitNumber,_maxPilotPersonalityTraitNumber + 1);
+                for (int j = 0; j < totalTraits; j++)
+                {
+                    // Picks without replacement so a pilot never gets the same trait twice. If the
+                    // upper bound is above the number of non-coordination traits, the list runs
+                    // out and indexing throws.
+                    PilotTrait newTrait = allAvailableTraits[UnityEngine.Random.Range(0, allAvailableTraits.Count)];
+                    allAvailableTraits.Remove(newTrait);
+                    PilotTraitDefinition myTraitDefinition = newTrait.LoadedDefinition;
+                    newPilot._associatedPilot.AddTrait(myTraitDefinition);
+                }
+                // Add random coordination traits
+                for (int j = 0; j < _pilotCoordinationTraitNumber; j++)
+                {
+                    // Same draw without replacement from the coordination-only pool. This throws
+                    // if _pilotCoordinationTraitNumber is larger than that pool.
+                    PilotTrait newTrait = coordinationTraits[UnityEngine.Random.Range(0, coordinationTraits.Count)];
+                    coordinationTraits.Remove(newTrait);
+                    PilotTraitDefinition myTraitDefinition = newTrait.LoadedDefinition;
+                    newPilot._associatedPilot.AddTrait(myTraitDefinition);
+                }
+                CurrentSquadron.AddPilot(newPilot);
+            }
+            // The new roster goes to disk at once, so a restart keeps it.
+            SaveSquadrons();
+        }
+
+        public void PrintAllSquadrons()
+        {
+            for (int i = 0; i < Squadrons.Count; i++)
+            {
+                var airforceString = Squadrons[i].IsRAF ? "RAF" : "Luftwaffe";
+                Debug.Log("Squadron with ID:" + Squadrons[i].SquadronID + " and airforce " + airforceString);
+                Squadrons[i].PrintAllAircraftNames();
+            }
+        }
+
+        /// <summary>
+        /// Loads squadrons from disk, discarding them if they are invalid
+        /// </summary>
+        public void LoadSquadronsFromDataManager()
+        {
+            List<SquadronData> squadronsToLoad = DataManager.LoadSquadronsFromDisk();
+            bool corruptSquadronData = false;
+            // if squadronsToLoad is null means that no squadron was saved on disk, then we need to create a new one, like the one at the startup
+            if (squadronsToLoad != null && squadronsToLoad.Count > 0)
+            {
+                Debug.Log("Found squadrons to load from disk");
+
+                int i = 0;
+
+                //verify integrity of the squadron at the current index
+                bool AreExistingFilesValid()
+                {
+                    bool rafExistsOnce = false;
+                    bool lwExistsOnce = false;
+
+                    if (squadronsToLoad[i].AirForce == AirForceType.RoyalAirForce)
                     {
-                        if (data.pilotToken._associatedPilot.assignedAircraftID != data.AircraftSerialNumber)
+                        rafExistsOnce = true;
+                    }
+                    if (squadronsToLoad[i].AirForce == AirForceType.Luftwaffe)
+                    {
+                        lwExistsOnce = true;
+                    }
+
+                    List<SquadronAircraftData> aircraftsList = squadronsToLoad[i].GetAircraftsAsList();
+                    for (int aircraftIndex = 0; aircraftIndex < aircraftsList.Count; aircraftIndex++)
+                    {
+
+                        //in this if we verify every squadron has only aircrafts of the correct airforce AND every aircraft has a AircraftSequenceID which is acceptable for its nationality
+                        //for example a luftwaffe aircraft couldn't have a AircraftSequenceID like "QG" because it's not made out of a number
+                        int canBeParsed;
+                        // Rejected when the aircraft's air force differs from its squadron's or
+                        // from the one its airframe implies, when a Luftwaffe sequence ID is not
+                        // an integer, or when an RAF sequence ID is an integer.
+                        if (aircraftsList[aircraftIndex].airForce != squadronsToLoad[i].AirForce || SquadronAircraftData.GetAirforceFromAirframe(aircraftsList[aircraftIndex].airframeType) != aircraftsList[aircraftIndex].airForce 
+                            || (aircraftsList[aircraftIndex].airForce == AirForceType.Luftwaffe && !int.TryParse(aircraftsList[aircraftIndex].AircraftSequenceID, out canBeParsed))
+                            || (aircraftsList[aircraftIndex].airForce == AirForceType.RoyalAirForce && int.TryParse(aircraftsList[aircraftIndex].AircraftSequenceID, out canBeParsed)))
                         {
-                            // Clears the pilot from the aircraft it was on before, so a pilot sits
-                            // on only one aircraft.
-                            if (data.pilotToken._associatedPilot.assignedAircraftID != null && SquadronAircraft.ContainsKey(data.pilotToken._associatedPilot.assignedAircraftID))
-                                SquadronAircraft[data.pilotToken._associatedPilot.assignedAircraftID].pilotToken = null;
-                            data.pilotToken._associatedPilot.assignedAircraftID = data.AircraftSerialNumber;
+                            Debug.LogError("Invalid squadron data found");
+                            return false;
                         }
                     }
+                    // A short roster does not make this method return false, but it still marks
+                    // the whole load as corrupt through the captured flag.
+                    if(squadronsToLoad[i].GetPilotsAsList().Count < PILOTS_TO_SPAWN)
+                    {
+                        corruptSquadronData = true;
+                    }
+                    // Each call checks a single squadron, so both flags can never be true here and
+                    // this branch never returns false.
+                    if (rafExistsOnce && lwExistsOnce){
+                        return false;
+                    }
+                    return true;
                 }
 
-                if (string.IsNullOrEmpty(nextAircraftSequenceID))
+                //verify if version of squadron files is the same of the game and verify if files are not corrupt
+                for (; i < squadronsToLoad.Count; i++)
                 {
-                    if (IsRAF)
-                        nextAircraftSequenceID = "A";
-                    else
-                        nextAircraftSequenceID = "1";
+                    // A file saved under any other Application.version counts as corrupt, so every
+                    // game update discards existing saves.
+                    if (squadronsToLoad[i].Version != Application.version || !AreExistingFilesValid())
+                    {
+                        corruptSquadronData = true;
+                    }
                 }
 
-                // Only an empty string takes the next call sign; a null sequence ID stays null.
-                if (data.AircraftSequenceID == "")
-                    data.AircraftSequenceID = nextAircraftSequenceID;
-
-                // The counter advances for every added aircraft, even one that kept its own
-                // sequence ID.
-                ProgressSequenceID();
-                data.BelongingSquadronID = SquadronID;
-                SquadronAircraft.Add(data.AircraftSerialNumber, data);
-                OnSquadronAircraftsChanged?.Invoke();
-            }
-        }
-
-        public CampaignPilotToken GetUnassignedPilot()
-        {
-            // Returns null when every pilot is assigned; the default KeyValuePair has a null
-            // Value.
-            var unassignedPilot = SquadronPilots.Where(x => x.Value._associatedPilot.ID != null && x.Value._associatedPilot.assignedAircraftID == null).FirstOrDefault();
-            return unassignedPilot.Value;
-        }
-
-        public void SaveCamoInAircraft(string aircraftID, CamoData newCamo)
-        {
-            // Throws if the ID is missing; every call also writes all squadrons to disk.
-            SquadronAircraft[aircraftID].livery.camoData = newCamo;
-            DataManager.SaveSquadronsToDisk(SquadronManager.Instance.Squadrons);
-        }
-
-        public SquadronAircraftData GetAircraftByID(string aircraftID)
-        {
-            if (string.IsNullOrEmpty(aircraftID))
-                return null;
-            if (SquadronAircraft.ContainsKey(aircraftID))
-                return SquadronAircraft[aircraftID];
-
-            return null;
-        }
-
-        public CampaignPilotToken GetPilotByID(string pilotID)
-        {
-            if (SquadronPilots.ContainsKey(pilotID))
-                return SquadronPilots[pilotID];
-            return null;
-        }
-
-        public List<SquadronAircraftData> GetAircraftsAsList()
-        {
-            List<SquadronAircraftData> planesInSquadron = new List<SquadronAircraftData>();
-            if (SquadronAircraft == null)
-                SquadronAircraft = new AircraftDictionary();
-
-            foreach (KeyValuePair<string, SquadronAircraftData> ac in SquadronAircraft)
-            {
-                planesInSquadron.Add(ac.Value);
-            }
-            return planesInSquadron;
-        }
-
-        public List<CampaignPilotToken> GetPilotsAsList()
-        {
-            List<CampaignPilotToken> pilotsInSquadron = new List<CampaignPilotToken>();
-            if (SquadronPilots == null)
-                SquadronPilots = new PilotDictionary();
-
-            foreach (KeyValuePair<string, CampaignPilotToken> pilot in SquadronPilots)
-            {
-                pilotsInSquadron.Add(pilot.Value);
-            }
-            return pilotsInSquadron;
-        }
-
-        public void PrintAllAircraftNames()
-        {
-            foreach (KeyValuePair<string, SquadronAircraftData> aircraft in SquadronAircraft)
-            {
-                Debug.Log("Aircraft with serial number: " + aircraft.Value.AircraftSerialNumber);
-                Debug.Log("Aircraft of type: " + aircraft.Value.airframeType.ToString());
-                // Throws on an aircraft that has no pilot token.
-                Debug.Log("Aircraft with pilot: " + aircraft.Value.pilotToken._associatedPilot.Name);
-            }
-        }
-
-        public void PrintAllPilotNamesAndFatigue()
-        {
-            foreach (KeyValuePair<string, CampaignPilotToken> pilot in SquadronPilots)
-            {
-                Debug.Log("Pilot with name: " + pilot.Value._associatedPilot.Name);
-                Debug.Log("Has Stamina: " + pilot.Value._stamina);
-                Debug.Log("Has been on mission? " + pilot.Value._hasBeenToMissionThisTimeStep);
-            }
-        }
-
-        /// <summary>
-        /// Keys the pilot by its ID, generating a unique one if empty; an already present ID is
-        /// silently skipped.
-        /// </summary>
-        public void AddPilot(CampaignPilotToken pilotToAdd)
-        {
-            if (pilotToAdd._associatedPilot.ID != null && pilotToAdd._associatedPilot.ID != "")
-            {
-                if (!SquadronPilots.ContainsKey(pilotToAdd._associatedPilot.ID))
-                    SquadronPilots.Add(pilotToAdd._associatedPilot.ID, pilotToAdd);
+                // Loading is all or nothing: one bad squadron discards every file and leaves
+                // Squadrons empty for Initialize to reseed.
+                if (!corruptSquadronData)
+                { 
+                    // OK, no mismatch, let's replace current squadron data with loaded squadron data
+                    this.Squadrons = squadronsToLoad;
+                }
+                else
+                {
+                    //there is a mismatch between save file and the game version, we don't want errors therefore also for the other combinations than 1 as number of squadrons we do a fresh max RNG roster
+                    DataManager.DeleteAllSquadronFiles();
+                    ClearSquadrons();
+                }
             }
             else
             {
-                pilotToAdd._associatedPilot.ID = SquadronManager.GenerateInternalID();
-                while (SquadronPilots.ContainsKey(pilotToAdd._associatedPilot.ID))
-                    pilotToAdd._associatedPilot.ID = SquadronManager.GenerateInternalID();
-                SquadronPilots.Add(pilotToAdd._associatedPilot.ID, pilotToAdd);
+                Debug.Log("Not found squadrons to load from disk.");
+                DataManager.DeleteAllSquadronFiles();
+                ClearSquadrons();
             }
         }
 
-        /// <summary>
-        /// pilotNames is built but not passed to the new pilot, so names can repeat. Add throws if
-        /// the generated ID is already a key.
-        /// </summary>
-        public CampaignPilotToken GenerateRandomPilot()
+        private void LoadDefaultSquadrons()
         {
-            var pilotNames = new List<string>();
-            foreach (var pilot in SquadronPilots)
+            Debug.Log("Loading default squadrons");
+            SquadronData firstLoadedSquadron = null;
+
+            for (int i = 0; i < defaultSquadrons.Count; i++)
             {
-                var nameParts = pilot.Value._associatedPilot.Name.Split("'".ToCharArray());
-                if (nameParts.Length > 1)
+                if (firstLoadedSquadron == null)
                 {
-                    var name = nameParts[1];
-                    pilotNames.Add(name);
+                    // The first default squadron is remembered so it becomes current. An empty
+                    // defaultSquadrons list makes the ChangeCurrentSquadron call below throw.
+                    firstLoadedSquadron = LoadSquadronFromScriptableObject(defaultSquadrons[i]);
+                    continue;
                 }
+
+                LoadSquadronFromScriptableObject(defaultSquadrons[i]);
             }
 
-            var newPilot = new CampaignPilotToken(IsRAF ? NationType.British : NationType.German);
-            SquadronPilots.Add(newPilot._associatedPilot.ID, newPilot);
-            return newPilot;
+            ChangeCurrentSquadron(firstLoadedSquadron.SquadronID);
+            SaveSquadrons();
         }
 
-        public void RemoveAircraft(string aircraftSerialNumber)
-        {
-            SquadronAircraft.Remove(aircraftSerialNumber);
-            OnSquadronAircraftsChanged?.Invoke();
-        }
+        public void SaveSquadrons() => DataManager.SaveSquadronsToDisk(Squadrons);
 
-        /// <summary>
-        /// Aircraft still linked to this pilot keep their token.
-        /// </summary>
-        public void RemovePilot(CampaignPilotToken pilotToken)
+        private SquadronData LoadSquadronFromScriptableObject(DefaultSquadronSO squadronSO)
         {
-            SquadronPilots.Remove(pilotToken._associatedPilot.ID);
-            OnSquadronAircraftsChanged?.Invoke();
-        }
+            SquadronData loadedSquadron = CreateEmptySquadron(squadronSO.data.SquadronID, squadronSO.data.AirForce);
+            loadedSquadron.DefaultAircraft = squadronSO.data.DefaultAircraft;
 
-        /// <summary>
-        /// Replaces the roster; each PilotData gets a new token.
-        /// </summary>
-        public void SetSquadronPilots(List<PilotData> newSquadronPilots)
-        {
-            SquadronPilots.Clear();
-            foreach (PilotData pilot in newSquadronPilots)
+            //load pilots
+            for (int i = 0; i < squadronSO.data.GetPilotsAsList().Count; i++)
             {
-                AddPilot(new CampaignPilotToken(pilot));
+                loadedSquadron.AddPilot(squadronSO.data.GetPilotsAsList()[i]);
             }
-        }
 
-        /// <summary>
-        /// Replaces the fleet through AddAircraft, so the call-sign counter keeps advancing from
-        /// its current value.
-        /// </summary>
-        public void SetSquadronAircraft(List<SquadronAircraftData> newSquadronAircraft)
-        {
-            SquadronAircraft.Clear();
-            foreach (SquadronAircraftData aircraft in newSquadronAircraft)
+            //load aircrafts
+            for (int i = 0; i < squadronSO.data.GetAircraftsAsList().Count; i++)
             {
-                AddAircraft(aircraft);
+                loadedSquadron.AddAircraft(squadronSO.data.GetAircraftsAsList()[i]);
             }
+
+            if (squadronSO.data.DefaultCamo != null && squadronSO.data.DefaultCamo != null)
+            {
+                loadedSquadron.DefaultCamo = squadronSO.data.DefaultCamo;
+            }
+
+            return loadedSquadron;
         }
-    }
 
-    [System.Serializable] public class AircraftDictionary : SerializableDictionary<string, SquadronAircraftData> { }
-    [System.Serializable] public class PilotDictionary : SerializableDictionary<string, CampaignPilotToken> { }
-
-    [System.Serializable]
-    public class SquadronFlight
-    {
-        [SerializeField]
-        private string _belongingSquadronID;
-        public List<SquadronSection> Sections = new List<SquadronSection>();
-
-        public string BelongingSquadronID
+        void Start()
         {
-            get { return _belongingSquadronID; }
-            set { _belongingSquadronID = value; }
+            Initialize();
         }
-
-        public string FlightID;
-
-        [SerializeField] public string FlightLeaderID;
 
         /// <summary>
-        /// Stamps the flight ID onto the section and each pilot in it; RemoveSection clears them.
+        /// Scramble an aircraft to the scrambled squadron
         /// </summary>
-        public void AddSection(SquadronSection section)
+        public void ScrambleAircraft(SquadronAircraftData aircraft)
         {
-            Sections.Add(section);
-            section.BelongingFlightID = FlightID;
-            foreach (var pilot in section.Pilots)
-                pilot.BelongingFlightID = FlightID;
+            // Only aircraft owned by the current squadron can be scrambled. Dictionary.Add throws
+            // if the same serial number is scrambled twice.
+            if (currentSquadron.SquadronAircraft.ContainsKey(aircraft.AircraftSerialNumber))
+            {
+                scrambledSquadron.SquadronAircraft.Add(aircraft.AircraftSerialNumber, aircraft);
+            }
         }
 
-        public void RemoveSection(SquadronSection section)
+        /// <summary>
+        /// Remove the aircraft from the scrambled squadron
+        /// </summary>
+        public void RemoveScrambledAircraft(SquadronAircraftData aircraft)
         {
-            Sections.Remove(section);
-            section.BelongingFlightID = null;
-            foreach (var pilot in section.Pilots)
-                pilot.BelongingFlightID = null;
+            if (scrambledSquadron.SquadronAircraft.ContainsKey(aircraft.AircraftSerialNumber))
+            {
+                scrambledSquadron.RemoveAircraft(aircraft.AircraftSerialNumber);
+            }
+        }
+
+        /// <summary>
+        /// Clear the scrambled squadron
+        /// </summary>
+        public void ClearScrambledSquadron()
+        {
+            if(scrambledSquadron!= null)
+            {
+                scrambledSquadron.SquadronAircraft.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Returns the internal ID of an aircraft or a pilot
+        /// </summary>
+        /// <returns></returns>
+        public static string GenerateInternalID()
+        {
+            char[] chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789".ToCharArray();
+            string internalID = "";
+            // Five characters from 36 symbols give 36^5 = 60,466,176 possible IDs. Uniqueness is
+            // not checked.
+            while (internalID.Length < 5)
+            {
+                internalID += chars[UnityEngine.Random.Range(0, chars.Length)].ToString();
+            }
+            return internalID;
+        }
+
+        public static string GenerateSquadronID()
+        {
+            char[] chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
+            string squadronID = "";
+            // Two letters give 26^2 = 676 possible squadron IDs, also not checked for uniqueness.
+            while (squadronID.Length < 2)
+            {
+                squadronID += chars[UnityEngine.Random.Range(0, chars.Length)].ToString();
+            }
+            return squadronID;
         }
     }
 }

@@ -1,7 +1,3 @@
-using Scramble.Gameplay;
-using Scramble.ObjectObservation;
-using CyreNor.AircraftControlStates;
-using CyreNor.RuntimeData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -6,8 +6,6 @@ using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.Events;
-using CyreNor.Utility;
-using CyreNor.UI.Components;
 using CyreNor.Events;
 
 namespace CyreNor

@@ -61,7 +61,7 @@ namespace CyreNor
         {
             if (Input.GetKeyDown(RecordStatesKey))
             {
-                if (Airspace.GetMode() == TacticalEnvironmentMode.RealTime)
+                if (Airspace.GetMode() == AirspaceMode.Live)
                 {
                     RecordStatesToLesson();
                 }

@@ -3,7 +3,6 @@ using Shapes;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using CyreNor.Aircraft;
 using UnityEngine;
 using UnityEngine.Rendering;
 using CyreNor.Events;

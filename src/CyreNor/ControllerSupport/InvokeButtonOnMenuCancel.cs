@@ -48,7 +48,7 @@ namespace CyreNor.ControllerSupport {
             // Check for Cancel events (B or Circle).
             if (
                 BrInput.Player.GetButtonDown(
-                    (int)BrInput.Action.Cancel)
+                    (int)InputConsts.Actions.Cancel)
                 && Button != null
                 && Button.gameObject.activeInHierarchy
                 && Button.interactable) {

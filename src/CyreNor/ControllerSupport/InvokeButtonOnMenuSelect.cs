@@ -52,7 +52,7 @@ namespace CyreNor.ControllerSupport {
             // Check for Select events (A or x presses).
             if (
                 BrInput.Player.GetButtonDown(
-                    (int)BrInput.Action.Select)
+                    (int)InputConsts.Actions.Select)
                 && Button != null
                 && Button.gameObject.activeInHierarchy
                 && Button.interactable

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine.Events;
 using System.Linq;
 using Rewired;
-using UI;
 
 namespace CyreNor.Options
 {

@@ -2,7 +2,6 @@ using DarkTonic.MasterAudio;
 using Rewired.UI.ControlMapper;
 using System;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 

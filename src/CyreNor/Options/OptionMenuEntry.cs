@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

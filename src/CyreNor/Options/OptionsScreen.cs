@@ -205,7 +205,7 @@ namespace CyreNor.Options
         /// </summary>
         private void Update()
         {
-            if (gameObject.activeInHierarchy && CyreNor.ControllerSupport.BrInput.Player.GetButtonDown((int)Rewired.RewiredAction.Start))
+            if (gameObject.activeInHierarchy && BrInput.Player.GetButtonDown((int)InputConsts.Actions.Start))
             {
                 //if we're on the leave button, leave options screen; from a category button, go to the leave button
                 var lastSelected = UIFocusManager.SelectedObject;
@@ -215,7 +215,7 @@ namespace CyreNor.Options
                 }
                 else
                 {
-                    var selected = lastSelected.GetComponent<ControllerSupport.ButtonWithCallback>();
+                    var selected = lastSelected.GetComponent<ButtonWithCallback>();
                     if (selected != null)
                     {
                         // A ButtonWithCallback outside any OptionsCategory leaves focus where it

@@ -166,7 +166,7 @@ public void SetSection(AirSection sectionToSet)
     // size while the other shrinks to 80%.
     switch (sectionToSet._AirForce)
     {
-        case AirForceType.RAF:
+        case AirForceType.RoyalAirForce:
             _rafFactionIcon.SetAsLastSibling();
             _lwFactionIcon.transform.localScale = 0.8f * Vector3.one;
             _rafFactionIcon.transform.localScale = Vector3.one;
@@ -212,7 +212,7 @@ public void SetSection(AirSection sectionToSet)
             // Add to our list of buttons for the force. 
             switch (sectionToRender._AirForce)
             {
-                case AirForceType.RAF:
+                case AirForceType.RoyalAirForce:
                     RAFSectionButtons.Add(sectionButton);
                     break;
                 case AirForceType.Luftwaffe:

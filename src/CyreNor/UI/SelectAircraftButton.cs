@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CyreNor.Events;
-using CyreNor.GB;
 
 namespace CyreNor.UI
 {

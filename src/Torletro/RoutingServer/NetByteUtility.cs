@@ -55,6 +55,11 @@ namespace Torletro.RoutingServer
 			return newArray;
 		}
 
+		public static byte[] BuildHeader( NetMessageConnectionPhase connectionPhase, int messageLength, int recipient )
+		{
+			return BuildHeader( (byte)connectionPhase, messageLength, recipient );
+		}
+
 		public static byte[] BuildHeader( byte command, int size, int target )
 		{
 			List<byte> array = new List<byte>();
@@ -72,5 +77,14 @@ namespace Torletro.RoutingServer
 
 			return array.ToArray(); ;
 		}
+	}
+
+	/// <summary>
+	/// Command byte of a frame header. 16 (identify) and 17 (ping) are the connection's own commands;
+	/// every game message travels as Live, which the routing server relays to its recipient.
+	/// </summary>
+	public enum NetMessageConnectionPhase : byte
+	{
+		Live = 18
 	}
 }

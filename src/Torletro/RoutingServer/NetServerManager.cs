@@ -285,7 +285,7 @@ namespace Torletro.RoutingServer
 			}
 		}
 		private Dictionary<HandshakeCallback, Coroutine> _activeHandshakeRequests = new Dictionary<HandshakeCallback, Coroutine>();
-		public object DoHandshakeMessage(MessageContext context, RequestResponseTriplet messageType, MessageGroup messageGroup, object message, System.Action<GroupHandshakeCallback> OnHandshakeComplete) {
+		public object DoHandshakeMessage(MessageContext context, RequestResponseTriplet messageType, MessageGroup messageGroup, object message, System.Action<GroupHandshakeCallback> OnHandshakeComplete = null) {
 			if(_activeRoom != null) {
 				if(messageGroup == MessageGroup.Host) {
 					return DoHandshakeMessage(context, messageType, _activeRoom._hostID, message, (callback) => {
