@@ -70,7 +70,7 @@ namespace CyreNor
         public int PilotsPerSection;
 
         // Maximum number of specific mission type generation per day
-        public Dictionary<int, int> DailyTasksMaxGeneration;
+        public SerializableDictionary<int, int> DailyTasksMaxGeneration;
 
         /// <summary>
         /// These two thresholds are not set by CampaignDefinitionFromFile, so they stay 0 unless
@@ -216,7 +216,7 @@ namespace CyreNor
             campaignDefinition.AvailableCurrencyEconomies = new List<CampaignCurrencyEconomy>();
             campaignDefinition.InitialPilotRoster = new List<PilotData>();
             campaignDefinition.InitialAircraftRoster = new List<SquadronAircraftData>();
-            campaignDefinition.DailyTasksMaxGeneration = new Dictionary<int, int>();
+            campaignDefinition.DailyTasksMaxGeneration = new SerializableDictionary<int, int>();
             ParserFile.CParserFile parserFile =
                 new ParserFile.CParserFile(folderPath + "CampaignDefinition.txt");
 

@@ -305,7 +305,7 @@ namespace CyreNor
                 results.Add( singlePilotBattleResult );
             }
 
-            result.PilotBattleResults.BattleResultsList = results;
+            result.PilotBattleResults = new PilotBattleResults { BattleResultsList = results };
 
             return result;
         }

@@ -47,7 +47,7 @@ namespace CyreNor
 
         // the stamina mechanics, which will result as the max stamina of the soldier changes over time, other mechanics can operate.
         public float _maxStamina = 100;
-        public List<PilotTrait> _wellBeingTraits;
+        public List<PilotTrait> _wellBeingTraits = new List<PilotTrait>();
 
         //deactivates constraints like "low stamina" if untrue, and activates the corresponding effect list
         public List<TraitCampaignEffect> _activeTraitEffects = new List<TraitCampaignEffect>();
@@ -192,6 +192,8 @@ namespace CyreNor
         public void TickDownAvailableTime()
         {
             _timeUntilAvailable--;
+            if (_timeUntilAvailable <= 0)
+                state = PilotCampaignState.Available;
         }
 
         public void AddMissionExperience()

@@ -6,6 +6,7 @@ namespace CyreNor
     /// <summary>
     /// Recomputes which trait effects apply to each pilot at every campaign timestep.
     /// </summary>
+    [System.Serializable]
     public class CampaignTraitManager
     {
         public void EvaluateTraitsOnTimeStep()

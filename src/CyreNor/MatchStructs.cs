@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace CyreNor
 {
+    [Serializable]
     public struct ActivityInterruptionCost
     {
         public string ResourceType;

@@ -334,7 +334,7 @@ namespace CyreNor
         public string AircraftSequenceID;
         public AirForceType airForce;
         public AirframeType airframeType;
-        AircraftSquadronStatus status;
+        [SerializeField] AircraftSquadronStatus status;
         public AircraftSquadronStatus Status { get { return status; } set { status = value; } }
         public string AircraftSerialNumber;
         public AircraftStats AircraftStats;

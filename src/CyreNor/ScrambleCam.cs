@@ -881,6 +881,10 @@ namespace CyreNor
         /// </summary>
         private void SetUpFixedCam()
         {
+            if (_selectedObject == null)
+            {
+                return;
+            }
             _movementParent.transform.position = _selectedObject.transform.position;
             _movementParent.transform.rotation = Quaternion.identity;
             _fixedModeVariables._trackingTarget = false;

@@ -139,6 +139,7 @@ namespace CyreNor
                     var startingLine = $"-- Controls For Remote Player: {playerManager.PlayerID} for Turn {turnNumber} --";
                     log.Add(startingLine);
                     log.Add(jsonOfControls);
+                    if (_myLogger == null) CreateMyLogFile();
                     _myLogger.LogLines(log);
                     break;
 
@@ -157,6 +158,7 @@ namespace CyreNor
                     var botstartingLine = $"-- Controls For Bot Player: {botPlayerManager.PlayerID} for Turn {botturnNumber} --";
                     botlog.Add(botstartingLine);
                     botlog.Add(jsonOfBotControls);
+                    if (_myLogger == null) CreateMyLogFile();
                     _myLogger.LogLines(botlog);
                     break;
 

@@ -98,11 +98,6 @@ namespace Torletro.RoutingServer
             _stream = null;
             _client = null;
 
-            if (_clientReceiveThread != null)
-            {
-                _clientReceiveThread.Abort();
-            }
-            
             _clientReceiveThread = null;
         }
 
@@ -221,6 +216,7 @@ namespace Torletro.RoutingServer
                             if (_status != NetServerConnectionStatus.Killing && _clientReceiveThread.ThreadState != System.Threading.ThreadState.AbortRequested)
                             {
                                 ReadFully(stream, header);
+                                if (_status == NetServerConnectionStatus.Killing) break;
 
                                 UnpackHeader(header, out bool passesMagicCheck, out int size, out int sender, out byte command, out byte[] message);
 
@@ -228,7 +224,7 @@ namespace Torletro.RoutingServer
                                 {
                                     Debug.LogError("Failed magic check");
                                     OnConnectionFailed?.Invoke();
-                                    continue;
+                                    break;
                                 }
 
                                 if (_status != NetServerConnectionStatus.Killing && _clientReceiveThread.ThreadState != System.Threading.ThreadState.AbortRequested)

@@ -24,6 +24,15 @@ namespace Torletro.RoutingServer
 		#region World Routing Server
 
 		private const string SERVER_LIST_URL = "https://servers.example/games_exchange/scramble/servers.php?password=SERVER_LIST_PASSWORD";
+		// "-serverlist <url>" on the command line points the client at another server list (e.g. a local routing server).
+		public static string ServerListUrl = CommandLineValue("-serverlist") ?? SERVER_LIST_URL;
+
+		private static string CommandLineValue(string flag) {
+			string[] args = System.Environment.GetCommandLineArgs();
+			int i = System.Array.FindIndex(args, a => a.Equals(flag, System.StringComparison.OrdinalIgnoreCase));
+			return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+		}
+
 		private List<IPPortPair> _servers = new List<IPPortPair>();
 		private IPPortPair _lobby;
 
@@ -48,7 +57,7 @@ namespace Torletro.RoutingServer
 		}
 
 		private IEnumerator GetServerList() {
-			UnityWebRequest www = UnityWebRequest.Get(SERVER_LIST_URL);
+			UnityWebRequest www = UnityWebRequest.Get(ServerListUrl);
 			yield return www.SendWebRequest();
 
 			if (www.isNetworkError || www.isHttpError) {
@@ -275,7 +284,7 @@ namespace Torletro.RoutingServer
 			}
 
 			public override string ToString() {
-				return "Target: " + _target + " " + (_messageType != null ? _messageType.ToString() : "");
+				return "Target: " + _target + " " + _messageType?.ToString();
 			}
 		}
 
@@ -460,12 +469,12 @@ namespace Torletro.RoutingServer
 		protected void CheckForResponseAndAcknowledge(NetMessageType possibleResponse, int sender, MessageContext messageContext = MessageContext.Game) {
 			foreach (HandshakeCallback callback in _activeHandshakeRequests.Keys) {
 				if(callback._target == sender && callback._messageType._response == possibleResponse) {
+					StopCoroutine(_activeHandshakeRequests[callback]);
+					_activeHandshakeRequests.Remove(callback);
+
 					if(callback._onHandshakeComplete != null) {
 						callback._onHandshakeComplete(callback);
 					}
-
-					StopCoroutine(_activeHandshakeRequests[callback]);
-					_activeHandshakeRequests.Remove(callback);
 					
 					SendNetMessage(messageContext, callback._messageType._acknowledgement, sender, "ACK");
 					return;
@@ -670,7 +679,7 @@ namespace Torletro.RoutingServer
 				case NetMessageType.RoomJoinResponse:
 					JoinRoomResponse response = JsonUtility.FromJson<JoinRoomResponse>(System.Text.Encoding.ASCII.GetString(serializedObject));
 					if(_connectingRoomID == sender) {
-						_activeRoom = response._netRoom;
+						_activeRoom = response._joinSuccessful ? response._netRoom : null;
 						if (_onJoinResponse != null) {
 							_onJoinResponse(response._joinSuccessful, response._details);
 							_onJoinResponse = null;

@@ -1,7 +1,9 @@
 // Stand-in for Unity's UnityEngine.Resources and TextAsset. Assets come from Application.dataPath/Resources/:
 // any file loads as a TextAsset (name = file name without extension); a ScriptableObject type loads from a
 // .json file with JsonUtility's rules, where a field referencing another asset may hold that asset's
-// Resources path as a string. Register(path, obj) is host API (not Unity's) for in-memory prefabs and objects.
+// Resources path as a string, and an asset loaded as an abstract type names its class in "m_Script" (as
+// Unity's asset files name their script). A component type loads from a registered prefab's GameObject.
+// Register(path, obj) is host API (not Unity's) for in-memory prefabs and objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,9 +38,16 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             path = Normalize(path);
-            if (s_Registered.TryGetValue(path, out Object obj) && type.IsInstanceOfType(obj))
+            if (s_Registered.TryGetValue(path, out Object obj))
             {
-                return obj;
+                if (obj is GameObject go && typeof(Component).IsAssignableFrom(type))
+                {
+                    obj = go.GetComponent(type);
+                }
+                if (type.IsInstanceOfType(obj))
+                {
+                    return obj;
+                }
             }
             string key = path + "|" + type.FullName;
             if (s_Loaded.TryGetValue(key, out obj))
@@ -82,16 +91,27 @@ namespace UnityEngine
         static Object FromFile(string file, Type type, string key)
         {
             Object obj;
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 if (!file.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                 {
                     return null;
                 }
+                string json = File.ReadAllText(file);
+                if (type.IsAbstract)
+                {
+                    string script = (string)Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"];
+                    type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                        .FirstOrDefault(t => t.Name == script && type.IsAssignableFrom(t) && !t.IsAbstract);
+                    if (type == null)
+                    {
+                        return null;
+                    }
+                }
                 obj = ScriptableObject.CreateInstance(type);
                 obj.name = Path.GetFileNameWithoutExtension(file);
                 s_Loaded[key] = obj;
-                JsonUtility.Read(File.ReadAllText(file), type, obj, JsonUtility.s_AssetSettings);
+                JsonUtility.Read(json, type, obj, JsonUtility.s_AssetSettings);
             }
             else if (type.IsAssignableFrom(typeof(TextAsset)))
             {

@@ -1,6 +1,6 @@
 // Stand-in for the rules of Unity's serializer, shared by Instantiate, JsonUtility and object creation:
 // which fields are serialized, and filling null serialized strings, lists, arrays and [Serializable]
-// classes the way Unity leaves them after loading.
+// classes (also inside serialized structs) the way Unity leaves them after loading.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -117,6 +117,11 @@ namespace UnityEngine
                 else if (!(value is string) && !ft.IsValueType)
                 {
                     FillNulls(value, open, seen);
+                }
+                else if (ft.IsValueType && !open.Contains(ft) && !IsStubType(ft))
+                {
+                    FillNulls(value, open, seen);
+                    f.SetValue(obj, value);
                 }
             }
             open.Remove(type);

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyreNor;
+using Rewired;
+using TMPro;
+using UnityEngine;
+
+namespace Example
+{
+    // Plays Unity's part: builds the main scene, steps the player loop and feeds keys and Rewired actions at
+    // the frames given on the command line; prints what the game logs and the texts of the screens it shows.
+    public static class Program
+    {
+        const string Usage = "usage: example [--frames N] [--until-gameover] [--bots] [--key KEY@AT]... [--action ID@AT]... "
+            + "[--persistent DIR] [--device-id ID] [--seed N]  (AT: a frame, or over+N: N frames after the game-over screen shows)";
+
+        public static int Main(string[] args)
+        {
+            int frames = 3000, seed = -1;
+            bool bots = false, untilGameOver = false;
+            var inputs = new List<(string at, Action press)>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                string a = args[i], v = i + 1 < args.Length ? args[i + 1] : null;
+                switch (a)
+                {
+                    case "--frames": frames = int.Parse(v); i++; break;
+                    case "--seed": seed = int.Parse(v); i++; break;
+                    case "--bots": bots = true; break;
+                    case "--until-gameover": untilGameOver = true; break;
+                    case "--persistent": Application.persistentDataPath = System.IO.Directory.CreateDirectory(v).FullName; i++; break;
+                    case "--device-id": SystemInfo.deviceUniqueIdentifier = v; i++; break;
+                    case "--key":
+                        KeyCode key = Enum.Parse<KeyCode>(v.Split('@')[0], true);
+                        inputs.Add((v.Split('@')[1], () => Input.PressKey(key)));
+                        i++;
+                        break;
+                    case "--action":
+                        int action = int.Parse(v.Split('@')[0]);
+                        inputs.Add((v.Split('@')[1], () => ReInput.players.GetPlayer(0).PressButton(action)));
+                        i++;
+                        break;
+                    default: if (Multiplayer.Option(args, ref i)) break; Console.Error.WriteLine(Usage + Multiplayer.Usage); return 2;
+                }
+            }
+            if (seed >= 0)
+            {
+                UnityEngine.Random.InitState(seed);
+            }
+            MainScene.Build(bots);
+            var screens = new Screens();
+            int over = -1, afterOver = inputs.Select(p => p.at.StartsWith("over+") ? int.Parse(p.at.Substring(5)) : 0).DefaultIfEmpty().Max();
+            for (int frame = 1; frame <= frames && !EngineLoop.QuitRequested; frame++)
+            {
+                foreach (var input in inputs.Where(p => p.at == frame.ToString() || (over >= 0 && p.at == "over+" + (frame - over))))
+                {
+                    input.press();
+                }
+                EngineLoop.Step();
+                screens.Poll(frame);
+                if (over < 0 && screens.GameOverShown)
+                {
+                    over = frame;
+                }
+                if (untilGameOver && over >= 0 && frame >= over + afterOver)
+                {
+                    break;
+                }
+            }
+            EngineLoop.Shutdown();
+            return 0;
+        }
+    }
+
+    // Prints a screen's texts when it becomes visible, as a player would read them.
+    public sealed class Screens
+    {
+        bool _banner, _gameOver;
+        public bool GameOverShown { get; private set; }
+
+        public void Poll(int frame)
+        {
+            bool banner = MainScene.Banner.IsInTransition;
+            if (banner && !_banner)
+            {
+                Print(frame, "banner", MainScene.Banner.gameObject);
+            }
+            _banner = banner;
+            GameObject render = (GameObject)MainScene.GameOver.Get("_ref_masterRenderParent");
+            bool gameOver = render.activeInHierarchy;
+            if (gameOver && !_gameOver)
+            {
+                Print(frame, "game over", render);
+                GameOverShown = true;
+            }
+            _gameOver = gameOver;
+        }
+
+        static void Print(int frame, string screen, GameObject root)
+        {
+            IEnumerable<string> texts = root.GetComponentsInChildren<TextMeshProUGUI>()
+                .Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.text.Replace("\n", " "));
+            Console.WriteLine($"[frame {frame}] SCREEN {screen}: {string.Join(" | ", texts)}");
+        }
+    }
+}
