@@ -31,6 +31,7 @@ namespace Example
                     case "--until-gameover": untilGameOver = true; break;
                     case "--persistent": Application.persistentDataPath = System.IO.Directory.CreateDirectory(v).FullName; i++; break;
                     case "--device-id": SystemInfo.deviceUniqueIdentifier = v; i++; break;
+                    case "--campaign": return Campaigns.Run(v);
                     case "--key":
                         KeyCode key = Enum.Parse<KeyCode>(v.Split('@')[0], true);
                         inputs.Add((v.Split('@')[1], () => Input.PressKey(key)));
