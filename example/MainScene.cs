@@ -97,7 +97,7 @@ namespace Example
             atmos.enabled = false;
             Go("ReplayManager").AddComponent<ReplayManager>();
             Go("StatTracker").AddComponent<StatTracker>();
-            Go("OptionsModel").AddComponent<OptionsModel>().enabled = false;
+            Go("OptionsModel").AddComponent<OptionsModel>();
             Go("SelectionTargettingController").AddComponent<SelectionTargettingController>().enabled = false;
             Go("SquadronLeaderManager").AddComponent<SquadronLeaderManager>();
             Go("ScenarioLibrary").AddComponent<ScenarioLibrary>().Set("_instantActionSettings", Load<EditorScenarioRandomizationSetting>("InstantAction"));
