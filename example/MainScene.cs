@@ -176,6 +176,7 @@ namespace Example
             GameOver.buttonsParentGob = Go("Buttons", render.transform, true, true);
             GameOver.statsGob = Go("Stats", overlay.transform, true, true);
             Engine.Set("_gameOverScreen", GameOver);
+            Replays.BuildSaveDialog(canvas);
         }
     }
 }

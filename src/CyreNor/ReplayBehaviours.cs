@@ -274,7 +274,7 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Also reached from each switch to ACTIVE airspace mode, so in FullMatch mode every turn
+        /// Also reached from each switch to Preview airspace mode, so in FullMatch mode every turn
         /// submits itself once _ready has been set by Update.
         /// </summary>
         private void CheckForReplayContinuation()
@@ -646,7 +646,7 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Replay playback starts only once the match is at MATCH_START and the camera has left
+        /// Replay playback starts only once the match is in Planning and the camera has left
         /// pre-match control. _ready makes this fire once per Initialise.
         /// </summary>
         public void Update()

@@ -1,5 +1,5 @@
 // Stand-in for Rewired's Player (Guavaman Enterprises): answers action queries from what the host feeds it.
-// Host API (by Rewired action id, at any point of a frame; Down/Up are per UnityEngine.Time.frameCount):
+// Host API (by Rewired action id, in a frame or between frames, when it counts for the next; Down/Up are per Time.frameCount):
 //   player.SetButton(int actionId, bool held)   press (held until released) or release
 //   player.PressButton(int actionId)            down this frame, up the next (held for exactly one frame)
 //   player.SetAxis(int actionId, float value)   axis value; a nonzero value also holds the action as a button
@@ -42,15 +42,17 @@ namespace Rewired
         public void PressButton(int actionId)
         {
             SetAxis(actionId, 1);
-            S(actionId).releaseFrame = Time.frameCount + 1;
+            S(actionId).releaseFrame = Frame + 1;
         }
 
         public void SetAxis(int actionId, float value)
         {
             var s = S(actionId);
             s.releaseFrame = int.MaxValue;
-            Change(s, value, Time.frameCount);
+            Change(s, value, Frame);
         }
+
+        static int Frame => EngineLoop.InFrame ? Time.frameCount : Time.frameCount + 1;
 
         static void Change(State s, float v, int frame)
         {

@@ -36,7 +36,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, double>> s_DestroyQueue = new List<KeyValuePair<Object, double>>();
         static int s_Defer;
         static Transform s_PrefabRoot;
-        internal static bool InEndOfFrame;
+        internal static bool InEndOfFrame, InFrame;
 
         public static Transform PrefabRoot
         {
@@ -68,6 +68,7 @@ namespace UnityEngine
 
         public static void Step()
         {
+            InFrame = true;
             Time.BeginFrame(FrameStep);
             Input.BeginFrame();
             SceneManagement.SceneManager.ProcessPending();
@@ -93,6 +94,7 @@ namespace UnityEngine
             s_Objects.RemoveAll(o => o.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
             s_Coroutines.RemoveAll(c => c.m_Done);
+            InFrame = false;
         }
 
         public static void Run(int frames)
