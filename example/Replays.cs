@@ -23,6 +23,7 @@ namespace Example
         string _save, _saveAt, _load, _loadAt;
         ReplayMode _mode;
         int _scrubTurn = -1, _scrubFrames, _held = -1, _frame, _over = -1;
+        readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
 
         public static bool Option(string[] args, ref int i)
         {
@@ -80,6 +81,14 @@ namespace Example
                 Load(_load, _mode);
             }
             Scrub();
+            // A continuous replay submits each turn a second of game time after planning opens, however long the
+            // AI (which thinks in wall time) takes, as on a screen running in real time: keep frames to real time.
+            int ahead = (int)(EngineLoop.FrameStep * 1000 - _clock.ElapsedMilliseconds);
+            if (ReplayManager.UnbrokenReplayActive && ahead > 0)
+            {
+                System.Threading.Thread.Sleep(ahead);
+            }
+            _clock.Restart();
         }
 
         bool Due(string at) => at == _frame.ToString() || (_over >= 0 && at == "over+" + (_frame - _over));
@@ -130,7 +139,9 @@ namespace Example
                 player.SetButton(InputConsts.Actions.ScrubFrameReverse, false);
                 HistoryScrubber scrubber = HistoryScrubber.Instance;
                 Console.WriteLine("REPLAY review: frame " + scrubber.fameCountText.text + ", " + ((TextMeshProUGUI)scrubber.Get("_turnCountText")).text
-                    + ", " + string.Join("; ", Airspace.AllPlanes().Select(p => p.info.AirspaceID + " at " + p.transform.position)));
+                    + ", " + string.Join("; ", Airspace.AllPlanes().Select(p => p.info.AirspaceID + " at " + p.transform.position))
+                    + ", bullets shown " + ProjectileMaster.Instance.LiveObjects.Count(o => o.gameObject.activeInHierarchy)
+                    + ", debris shown " + DebrisMaster.Instance.LiveObjects.Count(o => o.gameObject.activeInHierarchy));
                 player.PressButton(111);
                 _held = -1;
                 _scrubTurn = -1;
