@@ -15,11 +15,9 @@ namespace Example
     // auto-resolves a mission, sends pilots off and saves slot 0 of the data-driven campaign.
     public static class Campaigns
     {
-        // Scene data the campaign paths read: the replay save menu (a Squadron Leader match saves its replay
-        // and hides that menu) and the default squadrons.
+        // Scene data the campaign paths read: the default squadrons.
         public static void Prepare()
         {
-            UnityEngine.Object.FindObjectOfType<ReplayManager>().Set("_saveMenuContainer", Go("SaveReplayMenu", null, false, true));
             UnityEngine.Object.FindObjectOfType<SquadronManager>().Set("defaultSquadrons", new List<DefaultSquadronSO>(Resources.LoadAll<DefaultSquadronSO>("Squadrons")));
         }
 
