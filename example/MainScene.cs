@@ -34,6 +34,7 @@ namespace Example
                 BuildManagers();
                 BuildCamera();
                 BuildScreens();
+                Scenarios.Build();
             });
         }
 

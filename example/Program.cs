@@ -41,7 +41,7 @@ namespace Example
                         inputs.Add((v.Split('@')[1], () => ReInput.players.GetPlayer(0).PressButton(action)));
                         i++;
                         break;
-                    default: if (Multiplayer.Option(args, ref i)) break; Console.Error.WriteLine(Usage + Multiplayer.Usage); return 2;
+                    default: if (Multiplayer.Option(args, ref i) || Scenarios.Option(args, ref i)) break; Console.Error.WriteLine(Usage + Multiplayer.Usage + Scenarios.Usage); return 2;
                 }
             }
             if (seed >= 0)

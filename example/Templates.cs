@@ -97,6 +97,7 @@ namespace Example
             Aircraft plane = Add<Aircraft>(root, a.Name);
             plane._aircraftDefinitionObject = Load<AircraftDefinitionObject>("Aircraft/" + a.Name);
             plane.IsBomber = a.Bomber;
+            plane.info.airframeType = System.Enum.Parse<AirframeType>(a.Name);
             plane.GhostPrefab = ghost;
             plane.HealthyArtHeirarchy = Go("HealthyArt", plane.transform);
             plane.DebrisArtHeirarchy = Go("DebrisArt", plane.transform, false);

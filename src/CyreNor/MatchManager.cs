@@ -579,6 +579,7 @@ namespace CyreNor
         /// </summary>
         public void EndMatch()
         {
+            UpdateObjectives();
             var results = SummarizeStats();
             EnterFullMatchReplay();
 

@@ -377,8 +377,10 @@ namespace CyreNor
         {
             if (!(_instance._activeGameplayManager is ScenarioEditorManager))
             {
+                // Snapshot taken before the switch: a match manager clears the airspace when it gives up control.
+                ScenarioDefinition airspace = ScenarioDefinition.ScenarioDefFromVisibleStates();
                 _instance.SwitchToGameplayManager(_instance._scenarioEditorManagerPrefab);
-                (_instance._activeGameplayManager as ScenarioEditorManager).BuildEditorFromAirspace();
+                (_instance._activeGameplayManager as ScenarioEditorManager).LoadScenario(airspace);
             }
         }
 
