@@ -19,6 +19,7 @@ namespace Example
         public static ScrambleEngineManager Engine { get; private set; }
         public static BannerMessageManager Banner { get; private set; }
         public static GameOverScreen GameOver { get; private set; }
+        public static PauseMenuButtons PauseMenu { get; private set; }
 
         public static MatchRules DefaultRules => new MatchRules
         {
@@ -63,6 +64,8 @@ namespace Example
         static void BuildManagers()
         {
             Go("UIMaster").AddComponent<UIMaster>();
+            GameObject events = Go("EventSystem");
+            events.AddComponent<UIFocusManager>().Set("_rewiredEventSystem", events.AddComponent<UnityEngine.EventSystems.EventSystem>());
             Go("Airspace").AddComponent<Airspace>();
             Go("TurretMaster").AddComponent<TurretMaster>();
             Go("GunMaster").AddComponent<GunMaster>();
@@ -177,6 +180,24 @@ namespace Example
             GameOver.buttonsParentGob = Go("Buttons", render.transform, true, true);
             GameOver.statsGob = Go("Stats", overlay.transform, true, true);
             Engine.Set("_gameOverScreen", GameOver);
+
+            GameObject pause = Go("PauseMenu", canvas, true, true);
+            RectTransform panel = Add<RectTransform>(pause.transform, "Panel", ui: true);
+            PauseMenu = pause.AddComponent<PauseMenuButtons>().Set("_uiBaseObject", panel)
+                .Set("_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>()).Set("_backgroundCanvasGroup", pause.AddComponent<CanvasGroup>())
+                .Set("_blocker", Go("Blocker", pause.transform, true, true));
+            foreach ((string label, string field, UnityEngine.Events.UnityAction click) in new (string, string, UnityEngine.Events.UnityAction)[] {
+                ("Resume", "_selectOnOpen", PauseMenu.HandleResumeGame), ("Options", "_optionsButton", PauseMenu.HandleOptionsButton),
+                ("Manual", "_manualButton", PauseMenu.HandleManualButton), ("Exit to menu", null, PauseMenu.HandleExitToMenu) })
+            {
+                Button button = Add<Button>(panel, label, ui: true);
+                Add<TextMeshProUGUI>(button.transform, "Label", ui: true).text = label;
+                button.onClick.AddListener(click);
+                if (field != null)
+                {
+                    PauseMenu.Set(field, button);
+                }
+            }
             Replays.BuildSaveDialog(canvas);
         }
     }

@@ -77,7 +77,7 @@ namespace Example
     // Prints a screen's texts when it becomes visible, as a player would read them.
     public sealed class Screens
     {
-        bool _banner, _gameOver;
+        bool _banner, _gameOver, _pause;
         public bool GameOverShown { get; private set; }
 
         public void Poll(int frame)
@@ -96,6 +96,12 @@ namespace Example
                 GameOverShown = true;
             }
             _gameOver = gameOver;
+            bool pause = ((CanvasGroup)MainScene.PauseMenu.Get("_canvasGroup")).interactable;
+            if (pause && !_pause)
+            {
+                Print(frame, "pause menu", MainScene.PauseMenu.gameObject);
+            }
+            _pause = pause;
         }
 
         static void Print(int frame, string screen, GameObject root)
