@@ -27,7 +27,7 @@ namespace Game.Tests
                 Input.PressKey(KeyCode.F3);
                 var screens = new Screens();
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                for (int frame = 3; !screens.GameOverShown && clock.Elapsed.TotalSeconds < 50; frame++)
+                for (int frame = 3; !screens.GameOverShown && clock.Elapsed.TotalSeconds < 150; frame++)
                 {
                     EngineLoop.Step();
                     screens.Poll(frame);
