@@ -35,6 +35,7 @@ namespace Example
                 BuildManagers();
                 BuildCamera();
                 BuildScreens();
+                DebugTools.Build(Engine);
                 Scenarios.Build();
             });
         }

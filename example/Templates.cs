@@ -103,6 +103,7 @@ namespace Example
             plane.DebrisArtHeirarchy = Go("DebrisArt", plane.transform, false);
             plane.fuselageRenderer = Add<MeshFilter>(plane.HealthyArtHeirarchy.transform, "Fuselage");
             plane.fuselageRenderer.mesh = new Mesh();
+            plane.fuselageRenderer.gameObject.AddComponent<MeshRenderer>().material = new Material((Shader)null);
             plane.Set("_historyLineFrontTransform", Go("HistoryFront", plane.transform).transform);
             plane.Set("_historyLineBackTransform", Go("HistoryBack", plane.transform).transform);
             plane.iDPanelGenerator = Add<IDPanelGenerator>(plane.transform, "IDPanel");
@@ -117,6 +118,11 @@ namespace Example
                 bit.PartType = part.PartType;
                 bit._distanceToDamage = a.Size * 0.5f;
                 bit.Set("_allowPenetration", false);
+                if (part.PartType == DamagePartType.Wing_Left || part.PartType == DamagePartType.Wing_Right)
+                {
+                    plane._FailureDebrisDefinitions.Add(new FailureDebrisDefinition { PartType = part.PartType, Schema = Load<DebrisSchema>("Debris/Wing"),
+                        ObjectToDuplicate = Go(part.PartName, plane.DebrisArtHeirarchy.transform), LocalPosOffset = part.LocalPositionOnAirplane });
+                }
             }
             ProjectileSchema bullet = Load<ProjectileSchema>("Projectiles/" + a.Bullet);
             for (int i = 0; i < a.Guns; i++)
