@@ -31,11 +31,16 @@ namespace Example
             Call(typeof(SquadronLeaderManager), null, "ClearData");
         }
 
-        public static bool PlayMatch(int maxFrames = 200000)
+        // A mission still undecided after concedeAfterTurn turns is called off with the match-phase UI's end-match button.
+        public static bool PlayMatch(int maxFrames = 200000, int concedeAfterTurn = 40)
         {
             for (int i = 0; i < maxFrames && ScrambleEngineManager.CurrentMatchState != MatchState.Postmatch; i++)
             {
                 EngineLoop.Step();
+                if (ScrambleEngineManager.CurrentMatchState == MatchState.Planning && SimulationMaster.CurrentTurnIndex >= concedeAfterTurn)
+                {
+                    ScrambleEngineManager.EndMatchImmediately();
+                }
             }
             return ScrambleEngineManager.CurrentMatchState == MatchState.Postmatch;
         }

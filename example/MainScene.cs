@@ -28,6 +28,9 @@ namespace Example
 
         public static void Build(bool botMatches = false)
         {
+            // The AI thinks on its own thread: a reset waits for it before tearing the scene down.
+            EngineLoop.Resetting -= WaitForAI;
+            EngineLoop.Resetting += WaitForAI;
             Templates.Build();
             EngineLoop.BuildScene(() =>
             {
@@ -35,6 +38,7 @@ namespace Example
                 BuildManagers();
                 BuildCamera();
                 BuildScreens();
+                DebugTools.Build(Engine);
                 Scenarios.Build();
             });
         }
@@ -121,6 +125,11 @@ namespace Example
             cam.AddComponent<Light>();
             Engine._mainCamera = camera;
             Engine._masterScrambleCam = cam.AddComponent<ScrambleCam>().Set("_myCamera", camera);
+        }
+
+        static void WaitForAI()
+        {
+            (Object.FindObjectOfType<AIManager>()?.Get("_aiProcessThread") as System.Threading.Thread)?.Join();
         }
 
         static void BuildScreens()

@@ -107,8 +107,12 @@ namespace UnityEngine
 
         public static void Shutdown() => Application.RaiseQuitting();
 
+        // Raised before Reset tears the objects down (a host waits here for its worker threads).
+        public static event Action Resetting;
+
         public static void Reset()
         {
+            Resetting?.Invoke();
             foreach (GameObject go in s_Objects.ToArray())
             {
                 if (!go.m_Destroyed && go.transform.m_Parent == null)
