@@ -24,7 +24,6 @@ namespace Game.Tests
             }
             finally
             {
-                (UnityEngine.Object.FindObjectOfType<AIManager>()?.Get("_aiProcessThread") as System.Threading.Thread)?.Join();
                 EngineLoop.Reset();
                 Application.version = "1.0.0";
                 Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);

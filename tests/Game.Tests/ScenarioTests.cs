@@ -54,7 +54,6 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            StepUntil(() => AIIdle);
             EngineLoop.Reset();
             Directory.Delete(_dir, true);
         }
