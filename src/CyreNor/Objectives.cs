@@ -76,14 +76,13 @@ namespace CyreNor
             {
                 case Objective.ObjectiveType.KillBombers:
                     
-                    // Counts enemy bombers still alive, so the count stays above the requirement
-                    // while any enemy bomber lives.
+                    // Counts enemy bombers shot down.
                     float enemyToKill = 0;
                     foreach (var ac in airspaceToCheck)
                     {
                         if (ac.IsBomber && ac.info.airForce != airforce) // if it's an enemy bomber
                         {
-                            if (!ac._simStates.IsDead)
+                            if (ac._simStates.IsDead)
                             {
                                 enemyToKill += 1; // progress
                             }

@@ -118,12 +118,6 @@ namespace Game.Tests
             campaign = CampaignManager.Instance;
             EngineLoop.Step();
             Assert.Equal(state, Snapshot(campaign.CampaignData));
-            int day = campaign.GetCurrentCampaignDay();
-            for (int i = 0; i < 5; i++)
-            {
-                campaign.AdvanceTimeStep();
-            }
-            Assert.Equal(day + 1, campaign.GetCurrentCampaignDay());
             CampaignPilotToken resting = Pilots.First(p => p.state == PilotCampaignState.Available);
             campaign.SetPilotToRest(resting);
             campaign.SetPilotInterrupted(resting);

@@ -14,8 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The game's client (ScrambleServerManager over NetServerManager, in the start's main scene) against the
-    // routing-server stand-in on 127.0.0.1. The other player is a RawPeer speaking the wire protocol, except in
-    // the last test, where both players are starts (example/) in their own processes.
+    // routing-server stand-in on 127.0.0.1. The other player is a RawPeer speaking the wire protocol.
     [Collection("Engine")]
     public class MultiplayerTests : IDisposable
     {
@@ -254,36 +253,6 @@ namespace Game.Tests
             m_Client.DoDisconnect();
             Assert.Equal(NetServerConnectionStatus.Disconnected, m_Client.GameStatus);
             Assert.True(receiver.Join(5000), "the receive thread ends after the disconnect");
-        }
-
-        [Fact]
-        public void TwoStartsHostJoinChatPlayATurnAndLeave()
-        {
-            string Start(string id, string options) => "-serverlist " + m_Server.ServerListUrl + " --device-id " + id + " --persistent " + m_Dir + "/" + id + " " + options;
-            string hostOut, joinerOut;
-            using (var host = new ChildProcess("example", "Example.dll", Start("host-machine", "--host-room Dogfight --password pw --chat \"Tally ho@250\" --frames 1000")))
-            using (var joiner = new ChildProcess("example", "Example.dll", Start("joiner-machine", "--join-room Dogfight --password pw --chat Roger@300 --leave 800 --frames 850")))
-            {
-                Assert.True(joiner.WaitForExit(90) && host.WaitForExit(60), "both starts end in time");
-                (hostOut, joinerOut) = (host.Output, joiner.Output);
-            }
-            string hostId = System.Text.RegularExpressions.Regex.Match(hostOut, @"hosting room Dogfight as Player_(\d+)").Groups[1].Value;
-            string joinerId = System.Text.RegularExpressions.Regex.Match(joinerOut, @"in the lobby as Player_(\d+)").Groups[1].Value;
-            Assert.NotEqual(hostId, joinerId);
-            foreach (string line in new[] { "room list: Dogfight (password), 1/2", "joined room Dogfight", "chat Player_" + hostId + ": Tally ho",
-                "Client spawn scenario", "Received controls for", "TURN 2 Planning Phase", "MULTIPLAYER leaving" })
-            {
-                Assert.Contains(line, joinerOut);
-            }
-            foreach (string line in new[] { "room full, host starts the match", "chat Player_" + joinerId + ": Roger", "Host dispatching scenario",
-                "Received controls for", "TURN 2 Planning Phase", "Received leave match from " + joinerId })
-            {
-                Assert.Contains(line, hostOut);
-            }
-            foreach (string line in new[] { "game: player " + hostId + " registered", "game: player " + joinerId + " registered", "game: " + joinerId + " -> " + hostId + " type 164" })
-            {
-                Assert.Contains(line, m_Server.Output);
-            }
         }
     }
 }

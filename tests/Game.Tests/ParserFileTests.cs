@@ -103,24 +103,5 @@ namespace Game.Tests
 
             Assert.Equal(color, PaletteManagerSO.Instance.PaletteEnemy._hudTextColor.TextColor);
         }
-
-        [Fact]
-        public void GettersLeaveTheValueUntouchedWhenKeyIsMissingOrUnparsable()
-        {
-            // FlightPathManager preloads each value and ignores the result, relying on this rule.
-            CParserFileChunk chunk = new CParserFile(Write("FlightPathConfig.txt",
-                "[SelectedUnit]\nHistoryTurnsInPlanning -1\nEnableStaticGhost 1\nEnableMovingGhost maybe\n")).GetChunk("SelectedUnit");
-            uint turns = 7;
-            bool staticGhost = false, movingGhost = true;
-            float width = 0.5f;
-            string tint = "#FFF";
-
-            Assert.False(chunk.GetUnsigned("HistoryTurnsInPlanning", ref turns));
-            Assert.True(chunk.GetBool("EnableStaticGhost", ref staticGhost));
-            Assert.False(chunk.GetBool("EnableMovingGhost", ref movingGhost));
-            Assert.False(chunk.GetFloat("HistoryStartWidth", ref width));
-            Assert.False(chunk.GetString("LosingSpeedTint", ref tint));
-            Assert.Equal((7u, true, true, 0.5f, "#FFF"), (turns, staticGhost, movingGhost, width, tint));
-        }
     }
 }

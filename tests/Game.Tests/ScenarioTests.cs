@@ -129,7 +129,7 @@ namespace Game.Tests
             EngineLoop.Step();
             var render = (GameObject)MainScene.GameOver.Get("_ref_masterRenderParent");
             string screen = string.Join("|", render.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
-            Assert.Contains("|KillBombers|3/0.5 = GOOD|Luftwaffe objectives:|", screen);
+            Assert.Contains("|KillBombers|0/0.5 = BAD|Luftwaffe objectives:|", screen);
             Assert.EndsWith("|DefendBombers|3/0.5 = GOOD", screen);
         }
     }
