@@ -97,14 +97,32 @@ namespace Example
             return flights;
         }
 
-        // The battle report's and sortie history's own readers of MatchResults/.
-        public static MatchLog BattleReport(int day, int slot)
+        // The pilot management menu's battle report window, shown as its button shows it: its texts as a player reads them.
+        public static string BattleReport()
         {
-            PlayerPrefs.SetInt("EA_dayCounter", day);
-            PlayerPrefs.SetInt("EA_timeSlot", slot);
-            return (MatchLog)Call(typeof(BattleReportWindow), Go("BattleReport", null, false).AddComponent<BattleReportWindow>(), "LoadLastBattleReport");
+            Transform window = Go("BattleReport", null, true, true).transform;
+            TextMeshProUGUI time = Add<TextMeshProUGUI>(window, "Time", ui: true);
+            Transform entries = Go("Entries", window, true, true).transform;
+            Go("Header", entries, true, true);
+            Transform row = Go("ReportEntry", EngineLoop.PrefabRoot, true, true).transform;
+            Transform stamina = Go("Stamina", row, true, true).transform;
+            for (int i = 0; i < 10; i++)
+            {
+                Add<Image>(stamina, "Pip" + i, ui: true);
+            }
+            AfterActionReportEntry entry = row.gameObject.AddComponent<AfterActionReportEntry>()
+                .Set("_pilotStatusIcon", Add<Image>(row, "PilotStatus", ui: true)).Set("_aircraftStatusIcon", Add<Image>(row, "AircraftStatus", ui: true))
+                .Set("_pilotImage", Add<Image>(row, "Portrait", ui: true)).Set("_pilotNationalityFlagIcon", Add<Image>(row, "Flag", ui: true))
+                .Set("_pilotName", Add<TextMeshProUGUI>(row, "Name", ui: true)).Set("_pilotStaminaText", Add<TextMeshProUGUI>(row, "StaminaText", ui: true))
+                .Set("_bulletsText", Add<TextMeshProUGUI>(row, "Bullets", ui: true)).Set("_pilotStaminaContainer", stamina)
+                .Set("_pilotKillsContainer", Go("Kills", row, true, true).transform).Set("_pilotKillsPrefab", Add<Image>(row, "Kill", false, true))
+                .Set("_pilotDamagedContainer", Go("Damaged", row, true, true).transform).Set("_pilotDamagedPrefab", Add<Image>(row, "Damage", false, true));
+            window.gameObject.AddComponent<BattleReportWindow>().Set("_masterContainer", window.gameObject).Set("_afterActionReportEntriesContainer", entries)
+                .Set("_afterActionReportEntryPrefab", entry).Set("_afterActionReportTimeText", time).Show();
+            return string.Join(" | ", window.GetComponentsInChildren<TextMeshProUGUI>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.text));
         }
 
+        // The sortie history's own reader of MatchResults/.
         public static List<MatchLog> SortieHistory(out List<string> pilotLines)
         {
             var lines = Enumerable.Range(0, 6).Select(i => Add<TextMeshProUGUI>(null, "Detail" + i, ui: true)).ToList();
@@ -156,6 +174,7 @@ namespace Example
             Print($"Day {leader.SQLData.DayCounter} slot {leader.SQLData.TimeSlot}: scramble {string.Join(", ", section.Select(p => p._associatedPilot.Name))}");
             leader.FightScenario(section);
             PlayMatch();
+            Print("battle report: " + BattleReport());
             leader.SetShownAfterActionReport();
             leader.AdvanceTimeStep();
             SortieHistory(out List<string> lines);

@@ -88,8 +88,8 @@ namespace CyreNor
 
         MatchLog LoadLastBattleReport()
         {
-            int battleCounter = PlayerPrefs.GetInt("EA_dayCounter", 0);
-            int timeIndex = PlayerPrefs.GetInt("EA_timeSlot", 0);
+            int battleCounter = SquadronLeaderManager.Instance.SQLData.DayCounter;
+            int timeIndex = SquadronLeaderManager.Instance.SQLData.TimeSlot;
 
             // The file stamp joins the day counter and time slot as digits, so day 3 and slot 1
             // give Result_31.txt.

@@ -56,10 +56,12 @@ namespace Game.Tests
 
             leader.FightScenario(section);
             Assert.True(Campaigns.PlayMatch(), "the mission is played to its end");
+            string shown = Campaigns.BattleReport();
             leader.SetShownAfterActionReport();
             leader.AdvanceTimeStep();
 
-            MatchLog report = Campaigns.BattleReport(1, 1);
+            MatchLog report = Campaigns.SortieHistory(out List<string> lines).Single();
+            Assert.All(section, p => Assert.Contains(" | " + p._associatedPilot.Name + " | ", shown));
             Assert.Equal(11, report.TimeStep);
             Assert.Equal(section.Select(p => p._associatedPilot.ID), report.DogfightResult.PilotBattleResults.BattleResultsList.Select(r => r.pilotID));
             Assert.Equal("Day_1 time_1", report.replay.Metadata.ReplayName);
@@ -79,7 +81,6 @@ namespace Game.Tests
             var data = JsonUtility.FromJson<SquadronLeaderData>(File.ReadAllText(Path.Combine(_dir, "SquadronLeader.json")));
             Assert.Equal((1, 2, false, report.DogfightResult.PlayerSideCasualties), (data.DayCounter, data.TimeSlot, data.HasFinishedSQLMatch, data.TotalPlayerLosses));
 
-            Assert.Single(Campaigns.SortieHistory(out List<string> lines));
             Assert.Equal(section.Select(p => "Day_1 time_1: " + p._associatedPilot.Name + ": "), lines.Select(l => l.Substring(0, l.IndexOf(": ", 14) + 2)));
         }
 
