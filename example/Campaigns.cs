@@ -45,7 +45,8 @@ namespace Example
             return ScrambleEngineManager.CurrentMatchState == MatchState.Postmatch;
         }
 
-        // The draft window of the campaign menu: offers from the campaign's draft lists, a bought token replaced.
+        // The draft window of the campaign menu: offers from the campaign's draft lists, a bought token replaced; its close
+        // button opens the section assignment screen.
         public static CampaignTokenAcquisitionManager BuildDraftWindow()
         {
             CampaignTokenAcquisitionManager draft = null;
@@ -57,7 +58,7 @@ namespace Example
                     .Set("_pilotHireIconContainer", Go("Pilots", window.transform, true, true).transform)
                     .Set("_aircraftPurchaseIconContainer", Go("Aircraft", window.transform, true, true).transform)
                     .Set("_closeWindowButton", Add<Button>(window.transform, "Close", ui: true))
-                    .Set("_sectionAssignment", Add<CampaignSectionAssignment>(window.transform, "SectionAssignment", false, true));
+                    .Set("_sectionAssignment", SectionAssignment());
             });
             EngineLoop.Step();
             return draft;
@@ -72,29 +73,73 @@ namespace Example
             return icon.gameObject;
         }
 
-        // What the section assignment screen confirms: the pilots in order, PilotsPerSection to a section.
-        public static List<SquadronFlight> Compose(List<CampaignPilotToken> pilots)
+        // The section assignment screen: pilot icons (name, aircraft, rank, state), a flight per SquadronFlights with a
+        // drop zone for each of its sections, the flight and section names, and the campaign menu its confirm refreshes.
+        static CampaignSectionAssignment SectionAssignment()
         {
-            CampaignDefinition def = CampaignManager.Instance.CampaignData._campaignDefinition;
-            var flights = new List<SquadronFlight>();
-            for (int f = 0, p = 0; f < def.SquadronFlights; f++)
+            Transform pilot = Go("PilotIcon", EngineLoop.PrefabRoot, true, true).transform;
+            foreach (string text in new[] { "Name", "Aircraft", "Rank", "State" })
             {
-                var flight = new SquadronFlight { FlightID = "ABCD"[f] + " Flight", BelongingSquadronID = SquadronManager.Instance.CurrentSquadron.SquadronID };
-                for (int s = 0; s < def.SectionsPerFlight; s++)
-                {
-                    var section = new SquadronSection(flight.FlightID) { SectionID = flight.FlightID + " section " + (s + 1) };
-                    for (int i = 0; i < def.PilotsPerSection && p < pilots.Count; i++)
-                    {
-                        section.AddPilot(pilots[p++]);
-                    }
-                    section.SectionLeaderID = section.Pilots.FirstOrDefault()?._associatedPilot.ID;
-                    flight.FlightLeaderID ??= section.SectionLeaderID;
-                    flight.AddSection(section);
-                }
-                flights.Add(flight);
+                Add<TextMeshProUGUI>(pilot, text, ui: true);
             }
-            CampaignManager.Instance.SetDailyComposition(flights);
-            return flights;
+            Add<Button>(pilot, "Button", ui: true);
+            Transform flight = Go("Flight", EngineLoop.PrefabRoot, true, true).transform;
+            Add<TextMeshProUGUI>(flight, "Name", ui: true);
+            Go("Sections", flight, true, true);
+            Transform section = Go("Section", EngineLoop.PrefabRoot, true, true).transform;
+            Add<TextMeshProUGUI>(section, "Name", ui: true);
+            Go("Frame", section, true, true);
+            Add<UIDroppableZone>(section, "Pilots", ui: true).Capacity = 2;
+            Transform screen = Go("SectionAssignment", null, false, true).transform;
+            return screen.gameObject.AddComponent<CampaignSectionAssignment>().Set("_pilotPrefab", pilot.gameObject.AddComponent<DraggableUIElement>())
+                .Set("_pilotsContainer", Add<UIDroppableZone>(screen, "Pilots", ui: true)).Set("_flightPrefab", flight.gameObject)
+                .Set("_flightsContainer", Go("Flights", screen, true, true).transform).Set("_sectionPrefab", section.gameObject)
+                .Set("_closeSectionAssignmentButton", Add<Button>(screen, "Close", ui: true)).Set("_menuManager", CampaignMenu())
+                .Set("_flightNames", new List<string> { "A", "B" }).Set("_sectionNames", new List<string> { "Red", "Yellow", "Blue", "Green" });
+        }
+
+        // The campaign menu's texts and the buttons UpdateCampaignState shows or hides; the menu itself (its clock and
+        // briefings on each time step) is not opened here.
+        static CampaignMenuManager CampaignMenu()
+        {
+            CampaignMenuManager menu = Add<CampaignMenuManager>(null, "CampaignMenu", false, true);
+            foreach (string text in new[] { "_currentDateText", "_pilotsAvailableText", "_aircraftAvailableText", "_aircraftRepairingText",
+                "_restPointsDisplayText", "_repairPointsDisplayText", "_availableScenarioSummaryText" })
+            {
+                menu.Set(text, Add<TextMeshProUGUI>(menu.transform, text, ui: true));
+            }
+            foreach (string button in new[] { "_fightScenarioButton", "_advanceTimeButton", "_manageSquadronButton" })
+            {
+                menu.Set(button, Add<Button>(menu.transform, button, ui: true));
+            }
+            return menu.Set("_scenarioAvailableAlert", Go("ScenarioAlert", menu.transform, true, true))
+                .Set("_scramblePilotsManager", Add<CampaignScrambleSquadrons>(menu.transform, "Scramble", false, true));
+        }
+
+        // Presses the buttons of the first `count` offer icons in a draft list (`_pilotHireIconContainer` or
+        // `_aircraftPurchaseIconContainer`).
+        public static void PressOffers(CampaignTokenAcquisitionManager draft, string container, int count)
+        {
+            var icons = (Transform)draft.Get(container);
+            Enumerable.Range(0, count).Select(i => icons.GetChild(i).GetComponentInChildren<Button>()).ToList().ForEach(b => b.onClick.Invoke());
+            EngineLoop.Step();
+        }
+
+        // Closes the draft window, which opens the section assignment screen; drops the pilots, in order, into the
+        // sections' free places (a section's first pilot leads it) and confirms. Returns the day's flights as set.
+        public static List<SquadronFlight> AssignSections(CampaignTokenAcquisitionManager draft, List<CampaignPilotToken> pilots)
+        {
+            var screen = (CampaignSectionAssignment)draft.Get("_sectionAssignment");
+            ((Button)draft.Get("_closeWindowButton")).onClick.Invoke();
+            EngineLoop.Step();
+            var icons = ((UIDroppableZone)screen.Get("_pilotsContainer")).Elements.ToList();
+            var zones = ((Transform)screen.Get("_flightsContainer")).GetComponentsInChildren<UIDroppableZone>().ToList();
+            foreach (CampaignPilotToken pilot in pilots)
+            {
+                icons.First(i => i.elementInformation == pilot).AttachToDroppableZone(zones.First(z => z.CanReceiveElement()), pilot);
+            }
+            ((Button)screen.Get("_closeSectionAssignmentButton")).onClick.Invoke();
+            return CampaignManager.Instance.DailySchedule.SquadronFlights;
         }
 
         // The battle report's and sortie history's own readers of MatchResults/.
@@ -146,6 +191,12 @@ namespace Example
 
         static void Print(string line) => Console.WriteLine("[campaign] " + line);
 
+        static IEnumerable<string> Offers(CampaignTokenAcquisitionManager draft, string container)
+            => ((Transform)draft.Get(container)).GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "Name").Select(t => t.text);
+
+        static void PrintScreen(string screen, GameObject root)
+            => Print($"SCREEN {screen}: " + string.Join(" | ", root.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text)).Select(t => t.text.Replace("\n", " "))));
+
         static void SquadronLeaderDay()
         {
             NewSquadronLeaderCampaign();
@@ -167,14 +218,25 @@ namespace Example
         {
             CampaignManager campaign = CampaignManager.Instance;
             CampaignTokenAcquisitionManager draft = BuildDraftWindow();
-            List<CampaignPilotToken> hired = draft.AvailablePilotsForHire.Take(4).ToList().Where(draft.TryHirePilotToken).ToList();
-            List<SquadronAircraftData> bought = draft.AvailableAircraftForPurchase.Take(4).ToList().Where(draft.TryPurchaseAircraftToken).ToList();
+            List<CampaignPilotToken> hired = draft.AvailablePilotsForHire.Take(4).ToList();
+            List<SquadronAircraftData> bought = draft.AvailableAircraftForPurchase.Take(4).ToList();
+            PressOffers(draft, "_pilotHireIconContainer", 4);
+            PressOffers(draft, "_aircraftPurchaseIconContainer", 4);
+            SquadronData squadron = SquadronManager.Instance.CurrentSquadron;
+            hired = hired.Where(squadron.GetPilotsAsList().Contains).ToList();
+            bought = bought.Where(squadron.GetAircraftsAsList().Contains).ToList();
             Print($"hired {string.Join(", ", hired.Select(p => p._associatedPilot.Name))}; bought {string.Join(", ", bought.Select(a => a.airframeType))}");
+            Print($"offers: {string.Join(", ", Offers(draft, "_pilotHireIconContainer"))}; {string.Join(", ", Offers(draft, "_aircraftPurchaseIconContainer"))}");
             for (int i = 0; i < hired.Count; i++)
             {
                 bought[i].SetPilot(hired[i]);
             }
-            Compose(hired);
+            foreach (SquadronFlight flight in AssignSections(draft, hired))
+            {
+                Print($"Flight {flight.FlightID}, led by {hired.FirstOrDefault(p => p._associatedPilot.ID == flight.FlightLeaderID)?._associatedPilot.Name ?? "nobody"}: "
+                    + string.Join("; ", flight.Sections.Select(s => $"{s.SectionID} ({string.Join(", ", s.Pilots.Select(p => p._associatedPilot.Name))})")));
+            }
+            PrintScreen("campaign menu", ((CampaignMenuManager)((CampaignSectionAssignment)draft.Get("_sectionAssignment")).Get("_menuManager")).gameObject);
             var intel = Go("IntelFeed").AddComponent<CampaignIntelFeedTextReader>();
             foreach (CampaignScheduleTask task in campaign.DailySchedule.ScheduledTasks)
             {

@@ -91,14 +91,18 @@ namespace Game.Tests
             CampaignTokenAcquisitionManager draft = Campaigns.BuildDraftWindow();
             List<CampaignPilotToken> hired = draft.AvailablePilotsForHire.Take(4).ToList();
             List<SquadronAircraftData> bought = draft.AvailableAircraftForPurchase.Take(4).ToList();
-            Assert.All(hired, p => Assert.True(draft.TryHirePilotToken(p)));
-            Assert.All(bought, a => Assert.True(draft.TryPurchaseAircraftToken(a)));
+            Campaigns.PressOffers(draft, "_pilotHireIconContainer", 4);
+            Campaigns.PressOffers(draft, "_aircraftPurchaseIconContainer", 4);
             Assert.Equal((16, 4), (Pilots.Count, SquadronManager.Instance.CurrentSquadron.GetAircraftsAsList().Count));
+            Assert.All(hired, p => Assert.Contains(p, Pilots));
+            Assert.Equal((8, 8), (draft.AvailablePilotsForHire.Count, draft.AvailableAircraftForPurchase.Count));
             for (int i = 0; i < 4; i++)
             {
                 bought[i].SetPilot(hired[i]);
             }
-            List<CampaignPilotToken> scrambled = Campaigns.Compose(hired)[0].Sections[0].Pilots.ToList();
+            List<SquadronFlight> flights = Campaigns.AssignSections(draft, hired);
+            Assert.Equal((hired[0]._associatedPilot.ID, hired[2]._associatedPilot.ID), (flights[0].FlightLeaderID, flights[0].Sections[1].SectionLeaderID));
+            List<CampaignPilotToken> scrambled = flights[0].Sections[0].Pilots.ToList();
 
             AdvanceToMission(campaign);
             campaign.FightScenario();
