@@ -11,7 +11,8 @@ using static Example.Host;
 namespace Example
 {
     // The campaign jobs from the start: the few objects their menu scenes would hold, and the chains their
-    // buttons run. `--campaign squadron-leader` flies a Squadron Leader mission; `--campaign manager` drafts,
+    // buttons run. `--campaign squadron-leader` starts a new Squadron Leader campaign (the Restart button) and flies a
+    // mission, `squadron-leader-continue` goes on with the saved one (the Continue button); `--campaign manager` drafts,
     // auto-resolves a mission, sends pilots off and saves slot 0 of the data-driven campaign.
     public static class Campaigns
     {
@@ -21,14 +22,49 @@ namespace Example
             UnityEngine.Object.FindObjectOfType<SquadronManager>().Set("defaultSquadrons", new List<DefaultSquadronSO>(Resources.LoadAll<DefaultSquadronSO>("Squadrons")));
         }
 
-        // CampaignFileMenu.HandleGenerateCampaignButton without its pilot display.
-        public static void NewSquadronLeaderCampaign()
+        // The campaign file menu, whose scene is not written, so it stays closed: its Continue and Restart buttons'
+        // handlers, and the pilot display it shows with the campaign's day and losses (which Restart rebuilds).
+        public static CampaignFileMenu FileMenu()
         {
-            DataManager.DeleteAllSquadronFiles();
-            SquadronManager.Instance.ClearSquadrons();
-            SquadronManager.Instance.ClearCurrentPilotRoster();
-            SquadronManager.Instance.CreatePilotsForCurrentSquadron();
-            Call(typeof(SquadronLeaderManager), null, "ClearData");
+            CampaignFileMenu menu = null;
+            EngineLoop.BuildScene(() =>
+            {
+                Transform display = Go("CampaignPilotDisplay", null, true, true).transform;
+                display.gameObject.AddComponent<Canvas>();
+                CampaignCreationPilotDisplay pilots = display.gameObject.AddComponent<CampaignCreationPilotDisplay>();
+                foreach (string text in new[] { "_daysText", "_rafAircraftLost", "_lwAircraftLost" })
+                {
+                    pilots.Set(text, Add<TextMeshProUGUI>(display, text, ui: true));
+                }
+                pilots._pilotLeftEntryPrefab = pilots._pilotRightEntryPrefab = PilotEntry();
+                foreach (string side in new[] { "_left", "_right" })
+                {
+                    var anchors = new[] { "Top", "Bottom" }.Select(a => Go(side + a, display, true, true).GetComponent<RectTransform>()).ToList();
+                    anchors[0].localPosition = new Vector3(0, 100, 0);
+                    pilots.Set(side + "PilotsContainer", Go(side + "Pilots", display, true, true).transform).Set(side + "SideAnchors", anchors);
+                }
+                Transform root = Go("CampaignFileMenu", null, false, true).transform;
+                menu = root.gameObject.AddComponent<CampaignFileMenu>().Set("_creationPilotDisplay", pilots)
+                    .Set("_campaignCreatedContainer", Go("CampaignCreated", root, false, true)).Set("_startCampaignButton", Go("StartCampaign", root, false, true))
+                    .Set("_campaignInfoContainer", Go("CampaignInfo", root, false, true)).Set("_continueOrRestartContainer", Go("ContinueOrRestart", root, true, true));
+            });
+            EngineLoop.Step();
+            return menu;
+        }
+
+        // A pilot's card: name, portrait, flag, kills, days in hospital, stamina pips and trait icons.
+        static PilotManagementMenuEntry PilotEntry()
+        {
+            Transform entry = Go("PilotEntry", EngineLoop.PrefabRoot, true, true).transform;
+            Transform token = Go("Token", entry, true, true).transform;
+            GameObject kills = Go("Kills", token, true, true);
+            return entry.gameObject.AddComponent<PilotManagementMenuEntry>().Set("_pilotTokenGameObject", token.gameObject)
+                .Set("_pilotName", Add<TextMeshProUGUI>(token, "Name", ui: true)).Set("_pilotImage", Add<Image>(token, "Portrait", ui: true))
+                .Set("_flagImage", Add<Image>(token, "Flag", ui: true)).Set("_killIconsContainer", kills)
+                .Set("_pilotKillCount", Add<TextMeshProUGUI>(kills.transform, "Count", ui: true)).Set("_pilotHurtIcon", Go("Hurt", token, true, true))
+                .Set("_pilotHurtDayCounter", Add<TextMeshProUGUI>(token, "HurtDays", ui: true)).Set("_pilotDeadIcon", Go("Dead", token, true, true))
+                .Set("_pilotStaminaContainer", Go("Stamina", token, true, true).transform).Set("_traitIconsContainer", Go("Traits", token, true, true))
+                .Set("_slantedListEntryComponent", entry.gameObject.AddComponent<SlantedListEntry>().Set("_offsetThisContent", token.GetComponent<RectTransform>()));
         }
 
         // A mission still undecided after concedeAfterTurn turns is called off with the match-phase UI's end-match button.
@@ -172,9 +208,9 @@ namespace Example
             MainScene.Build();
             Prepare();
             EngineLoop.Run(3);
-            if (job == "squadron-leader")
+            if (job == "squadron-leader" || job == "squadron-leader-continue")
             {
-                SquadronLeaderDay();
+                SquadronLeaderDay(job == "squadron-leader-continue");
             }
             else if (job == "manager")
             {
@@ -182,7 +218,7 @@ namespace Example
             }
             else
             {
-                Console.Error.WriteLine("--campaign squadron-leader|manager");
+                Console.Error.WriteLine("--campaign squadron-leader|squadron-leader-continue|manager");
                 return 2;
             }
             EngineLoop.Shutdown();
@@ -197,14 +233,31 @@ namespace Example
         static void PrintScreen(string screen, GameObject root)
             => Print($"SCREEN {screen}: " + string.Join(" | ", root.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text)).Select(t => t.text.Replace("\n", " "))));
 
-        static void SquadronLeaderDay()
+        // The campaign file menu's Restart (a new campaign) or Continue; a day not yet started is started and a time step
+        // passes, then the first two available pilots fly a mission and the after-action report is shown.
+        static void SquadronLeaderDay(bool resume)
         {
-            NewSquadronLeaderCampaign();
+            CampaignFileMenu menu = FileMenu();
+            if (resume)
+            {
+                menu.HandleContinueButton();
+            }
+            else
+            {
+                menu.HandleGenerateCampaignButton();
+            }
+            EngineLoop.Step();
+            PrintScreen("campaign file", ((CampaignCreationPilotDisplay)menu.Get("_creationPilotDisplay")).gameObject);
             SquadronLeaderManager leader = SquadronLeaderManager.Instance;
-            List<CampaignPilotToken> section = SquadronManager.Instance.CurrentSquadron.GetPilotsAsList().Take(2).ToList();
-            leader.SetDayStarted();
-            leader.AdvanceTimeStep();
-            Print($"Day {leader.SQLData.DayCounter} slot {leader.SQLData.TimeSlot}: scramble {string.Join(", ", section.Select(p => p._associatedPilot.Name))}");
+            List<CampaignPilotToken> pilots = SquadronManager.Instance.CurrentSquadron.GetPilotsAsList();
+            pilots.Where(p => p.state != PilotCampaignState.Available).ToList().ForEach(p => Print($"{p._associatedPilot.Name}: {p.state}, back in {p._timeUntilAvailable}, stamina {p._stamina}"));
+            if (!leader.SQLData.HasDayStarted)
+            {
+                leader.SetDayStarted();
+                leader.AdvanceTimeStep();
+            }
+            List<CampaignPilotToken> section = pilots.Where(p => p.state == PilotCampaignState.Available).Take(2).ToList();
+            Print($"Day {leader.SQLData.DayCounter} slot {leader.SQLData.TimeSlot}: scramble {string.Join(", ", section.Select(p => $"{p._associatedPilot.Name} (stamina {p._stamina})"))}");
             leader.FightScenario(section);
             PlayMatch();
             leader.SetShownAfterActionReport();

@@ -48,7 +48,7 @@ namespace Game.Tests
         [Fact]
         public void SquadronLeaderMissionIsFlownAndItsResultReplayAndSquadronFilesReadBack()
         {
-            Campaigns.NewSquadronLeaderCampaign();
+            Campaigns.FileMenu().HandleGenerateCampaignButton();
             SquadronLeaderManager leader = SquadronLeaderManager.Instance;
             List<CampaignPilotToken> section = Pilots.Take(2).ToList();
             leader.SetDayStarted();
@@ -81,6 +81,16 @@ namespace Game.Tests
 
             Assert.Single(Campaigns.SortieHistory(out List<string> lines));
             Assert.Equal(section.Select(p => "Day_1 time_1: " + p._associatedPilot.Name + ": "), lines.Select(l => l.Substring(0, l.IndexOf(": ", 14) + 2)));
+
+            // The next start's Continue goes on with the saved campaign and flies its next slot.
+            var pilots = Pilots.Select(p => (p._associatedPilot.ID, p.state, p._stamina)).ToList();
+            Start();
+            Campaigns.FileMenu().HandleContinueButton();
+            leader = SquadronLeaderManager.Instance;
+            Assert.Equal(pilots, Pilots.Select(p => (p._associatedPilot.ID, p.state, p._stamina)));
+            leader.FightScenario(Pilots.Where(p => p.state == PilotCampaignState.Available).Take(2).ToList());
+            Assert.True(Campaigns.PlayMatch(), "the next mission is played to its end");
+            Assert.Equal(new[] { "Day_1 time_1", "Day_1 time_2" }, Campaigns.SortieHistory(out lines).Select(l => l.replay.Metadata.ReplayName));
         }
 
         [Fact]
@@ -187,7 +197,7 @@ namespace Game.Tests
         [Fact]
         public void DayRolloverRecoversSquadronLeaderPilotsAndGivesTheCampaignANewSchedule()
         {
-            Campaigns.NewSquadronLeaderCampaign();
+            Campaigns.FileMenu().HandleGenerateCampaignButton();
             SquadronLeaderManager leader = SquadronLeaderManager.Instance;
             List<CampaignPilotToken> p = Pilots;
             p[0]._stamina = 50;
