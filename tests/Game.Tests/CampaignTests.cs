@@ -48,7 +48,7 @@ namespace Game.Tests
         [Fact]
         public void SquadronLeaderMissionIsFlownAndItsResultReplayAndSquadronFilesReadBack()
         {
-            Campaigns.NewSquadronLeaderCampaign();
+            Campaigns.FileMenu().HandleGenerateCampaignButton();
             SquadronLeaderManager leader = SquadronLeaderManager.Instance;
             List<CampaignPilotToken> section = Pilots.Take(2).ToList();
             leader.SetDayStarted();
@@ -82,6 +82,16 @@ namespace Game.Tests
             Assert.Equal((1, 2, false, report.DogfightResult.PlayerSideCasualties), (data.DayCounter, data.TimeSlot, data.HasFinishedSQLMatch, data.TotalPlayerLosses));
 
             Assert.Equal(section.Select(p => "Day_1 time_1: " + p._associatedPilot.Name + ": "), lines.Select(l => l.Substring(0, l.IndexOf(": ", 14) + 2)));
+
+            // The next start's Continue goes on with the saved campaign and flies its next slot.
+            var pilots = Pilots.Select(p => (p._associatedPilot.ID, p.state, p._stamina)).ToList();
+            Start();
+            Campaigns.FileMenu().HandleContinueButton();
+            leader = SquadronLeaderManager.Instance;
+            Assert.Equal(pilots, Pilots.Select(p => (p._associatedPilot.ID, p.state, p._stamina)));
+            leader.FightScenario(Pilots.Where(p => p.state == PilotCampaignState.Available).Take(2).ToList());
+            Assert.True(Campaigns.PlayMatch(), "the next mission is played to its end");
+            Assert.Equal(new[] { "Day_1 time_1", "Day_1 time_2" }, Campaigns.SortieHistory(out lines).Select(l => l.replay.Metadata.ReplayName));
         }
 
         [Fact]
@@ -92,14 +102,18 @@ namespace Game.Tests
             CampaignTokenAcquisitionManager draft = Campaigns.BuildDraftWindow();
             List<CampaignPilotToken> hired = draft.AvailablePilotsForHire.Take(4).ToList();
             List<SquadronAircraftData> bought = draft.AvailableAircraftForPurchase.Take(4).ToList();
-            Assert.All(hired, p => Assert.True(draft.TryHirePilotToken(p)));
-            Assert.All(bought, a => Assert.True(draft.TryPurchaseAircraftToken(a)));
+            Campaigns.PressOffers(draft, "_pilotHireIconContainer", 4);
+            Campaigns.PressOffers(draft, "_aircraftPurchaseIconContainer", 4);
             Assert.Equal((16, 4), (Pilots.Count, SquadronManager.Instance.CurrentSquadron.GetAircraftsAsList().Count));
+            Assert.All(hired, p => Assert.Contains(p, Pilots));
+            Assert.Equal((8, 8), (draft.AvailablePilotsForHire.Count, draft.AvailableAircraftForPurchase.Count));
             for (int i = 0; i < 4; i++)
             {
                 bought[i].SetPilot(hired[i]);
             }
-            List<CampaignPilotToken> scrambled = Campaigns.Compose(hired)[0].Sections[0].Pilots.ToList();
+            List<SquadronFlight> flights = Campaigns.AssignSections(draft, hired);
+            Assert.Equal((hired[0]._associatedPilot.ID, hired[2]._associatedPilot.ID), (flights[0].FlightLeaderID, flights[0].Sections[1].SectionLeaderID));
+            List<CampaignPilotToken> scrambled = flights[0].Sections[0].Pilots.ToList();
 
             AdvanceToMission(campaign);
             campaign.FightScenario();
@@ -178,7 +192,7 @@ namespace Game.Tests
         [Fact]
         public void DayRolloverRecoversSquadronLeaderPilotsAndGivesTheCampaignANewSchedule()
         {
-            Campaigns.NewSquadronLeaderCampaign();
+            Campaigns.FileMenu().HandleGenerateCampaignButton();
             SquadronLeaderManager leader = SquadronLeaderManager.Instance;
             List<CampaignPilotToken> p = Pilots;
             p[0]._stamina = 50;
