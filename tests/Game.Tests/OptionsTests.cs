@@ -119,7 +119,7 @@ namespace Game.Tests
         static void StepUntilPlanningOfTurn(int turn)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!(ScrambleEngineManager.CurrentMatchState == MatchState.Planning && SimulationMaster.CurrentTurnIndex == turn) && clock.Elapsed.TotalSeconds < 30)
+            while (!(ScrambleEngineManager.CurrentMatchState == MatchState.Planning && SimulationMaster.CurrentTurnIndex == turn && Airspace.GetMode() == AirspaceMode.Preview) && clock.Elapsed.TotalSeconds < 30)
             {
                 EngineLoop.Step();
             }
