@@ -49,6 +49,13 @@ namespace Example
             {
                 UnityEngine.Random.InitState(seed);
             }
+            // As the Unity player does: an exception a script's own thread throws is logged, that thread ends and the
+            // player goes on (.NET would end the process).
+            System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e =>
+            {
+                Debug.LogException(e);
+                return true;
+            });
             MainScene.Build(bots);
             var screens = new Screens();
             int over = -1, afterOver = inputs.Select(p => p.at.StartsWith("over+") ? int.Parse(p.at.Substring(5)) : 0).DefaultIfEmpty().Max();
