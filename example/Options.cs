@@ -15,23 +15,45 @@ namespace Example
     {
         public const string Usage = " [--option NAME=VALUE]... [--options] [--app-version V]";
         static Options s_Player;
-        readonly List<string> _set = new List<string>();
+        readonly List<Action> _set = new List<Action>();
 
-        static readonly Dictionary<string, Action<string>> Setters = new Dictionary<string, Action<string>>
+        // Each option's value is read when the options are read (a bad value answers as an unknown name does); the
+        // setter it returns runs on the first frame.
+        static readonly Dictionary<string, Func<string, Action>> Setters = new Dictionary<string, Func<string, Action>>
         {
-            ["metric"] = v => OptionsModel.UseMetric = bool.Parse(v),
-            ["zero-controls"] = v => OptionsModel.ZeroControlsOnturnStart = bool.Parse(v),
-            ["vsync"] = v => OptionsModel.SetVSyncEnabled(bool.Parse(v)),
-            ["invert-camera-y"] = v => OptionsModel.InvertCameraY = bool.Parse(v),
-            ["invert-camera-x"] = v => OptionsModel.InvertCameraX = bool.Parse(v),
-            ["invert-control-y"] = v => OptionsModel.InvertControlY = bool.Parse(v),
-            ["invert-control-x"] = v => OptionsModel.InvertControlX = bool.Parse(v),
-            ["sensitivity"] = v => OptionsModel.JoystickSensitivity = float.Parse(v, CultureInfo.InvariantCulture),
-            ["volume"] = v => OptionsModel.SetOverallAudioVolume(float.Parse(v, CultureInfo.InvariantCulture)),
-            ["resolution"] = v => OptionsModel.SetResolution(new Resolution { width = int.Parse(v.Split('x')[0]), height = int.Parse(v.Split('x')[1]) }),
-            ["fullscreen"] = v => OptionsModel.SetFullScreenMode(Enum.Parse<FullScreenMode>(v, true)),
-            ["bot-matches"] = v => new OptionsMenuManager().HandleRunAsMatchesAsBotMatches(bool.Parse(v)),
+            ["metric"] = v => Bool(v, b => OptionsModel.UseMetric = b),
+            ["zero-controls"] = v => Bool(v, b => OptionsModel.ZeroControlsOnturnStart = b),
+            ["vsync"] = v => Bool(v, OptionsModel.SetVSyncEnabled),
+            ["invert-camera-y"] = v => Bool(v, b => OptionsModel.InvertCameraY = b),
+            ["invert-camera-x"] = v => Bool(v, b => OptionsModel.InvertCameraX = b),
+            ["invert-control-y"] = v => Bool(v, b => OptionsModel.InvertControlY = b),
+            ["invert-control-x"] = v => Bool(v, b => OptionsModel.InvertControlX = b),
+            ["sensitivity"] = v => Float(v, f => OptionsModel.JoystickSensitivity = f),
+            ["volume"] = v => Float(v, OptionsModel.SetOverallAudioVolume),
+            ["resolution"] = v =>
+            {
+                var r = new Resolution { width = int.Parse(v.Split('x')[0]), height = int.Parse(v.Split('x')[1]) };
+                return () => OptionsModel.SetResolution(r);
+            },
+            ["fullscreen"] = v =>
+            {
+                FullScreenMode mode = Enum.Parse<FullScreenMode>(v, true);
+                return () => OptionsModel.SetFullScreenMode(mode);
+            },
+            ["bot-matches"] = v => Bool(v, b => new OptionsMenuManager().HandleRunAsMatchesAsBotMatches(b)),
         };
+
+        static Action Bool(string v, Action<bool> set)
+        {
+            bool b = bool.Parse(v);
+            return () => set(b);
+        }
+
+        static Action Float(string v, Action<float> set)
+        {
+            float f = float.Parse(v, CultureInfo.InvariantCulture);
+            return () => set(f);
+        }
 
         public static bool Option(string[] args, ref int i)
         {
@@ -40,14 +62,27 @@ namespace Example
                 Application.version = args[++i];
                 return true;
             }
-            if (args[i] != "--options" && (args[i] != "--option" || i + 1 >= args.Length || !Setters.ContainsKey(args[i + 1].Split('=')[0])))
+            Action set = null;
+            if (args[i] == "--option" && i + 1 < args.Length && Setters.TryGetValue(args[i + 1].Split('=')[0], out Func<string, Action> read))
+            {
+                try
+                {
+                    set = read(args[i + 1].Substring(args[i + 1].IndexOf('=') + 1));
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException || e is IndexOutOfRangeException)
+                {
+                    return false;
+                }
+            }
+            if (args[i] != "--options" && set == null)
             {
                 return false;
             }
             s_Player ??= new GameObject("OptionsPlayer").AddComponent<Options>();
-            if (args[i] == "--option")
+            if (set != null)
             {
-                s_Player._set.Add(args[++i]);
+                s_Player._set.Add(set);
+                i++;
             }
             return true;
         }
@@ -55,9 +90,9 @@ namespace Example
         void Update()
         {
             enabled = false;
-            foreach (string nameValue in _set)
+            foreach (Action set in _set)
             {
-                Setters[nameValue.Split('=')[0]](nameValue.Substring(nameValue.IndexOf('=') + 1));
+                set();
             }
             Console.WriteLine("OPTIONS " + string.Join(", ", new (string, object)[]
             {

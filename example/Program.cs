@@ -19,6 +19,7 @@ namespace Example
         {
             int frames = 3000, seed = -1;
             bool bots = false, untilGameOver = false;
+            string campaign = null;
             var inputs = new List<(string at, Action press)>();
             for (int i = 0; i < args.Length; i++)
             {
@@ -31,7 +32,7 @@ namespace Example
                     case "--until-gameover": untilGameOver = true; break;
                     case "--persistent": Application.persistentDataPath = System.IO.Directory.CreateDirectory(v).FullName; i++; break;
                     case "--device-id": SystemInfo.deviceUniqueIdentifier = v; i++; break;
-                    case "--campaign": return Campaigns.Run(v);
+                    case "--campaign": campaign = v; i++; break;
                     case "--key":
                         KeyCode key = Enum.Parse<KeyCode>(v.Split('@')[0], true);
                         inputs.Add((v.Split('@')[1], () => Input.PressKey(key)));
@@ -56,6 +57,10 @@ namespace Example
                 Debug.LogException(e);
                 return true;
             });
+            if (campaign != null)
+            {
+                return Campaigns.Run(campaign);
+            }
             MainScene.Build(bots);
             var screens = new Screens();
             int over = -1, afterOver = inputs.Select(p => p.at.StartsWith("over+") ? int.Parse(p.at.Substring(5)) : 0).DefaultIfEmpty().Max();

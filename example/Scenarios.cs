@@ -11,11 +11,11 @@ namespace Example
     // The scenario screens' part of the main scene: the nav grid, the editor manager template with its UI, save
     // menu, change-airframe widget, section and aircraft-slot templates; and the objectives list of the game-over
     // screen. Those screens are not laid out, so its options do what a player does on them through the methods
-    // their buttons call (the single-player screen's scenario list and Start, the editor's buttons), and it
-    // prints the editor UI's texts when they change.
+    // their buttons call (the main menu's Instant Action, the single-player screen's scenario list and Start, the
+    // editor's buttons), and it prints the editor UI's texts when they change.
     public sealed class Scenarios : MonoBehaviour
     {
-        public const string Usage = " [--scenario NAME@FRAME] [--editor-add-section RAF|LW|RAF-bombers|LW-bombers@FRAME]... [--editor-airframe SECTION[.SLOT]:TYPE@FRAME]..."
+        public const string Usage = " [--instant-action@FRAME] [--scenario NAME@FRAME] [--editor-add-section RAF|LW|RAF-bombers|LW-bombers@FRAME]... [--editor-airframe SECTION[.SLOT]:TYPE@FRAME]..."
             + " [--editor-save [NAME]@FRAME]... [--editor-load FILE@FRAME]...  (SECTION, SLOT: from 1)";
         static readonly Vector3[] Slots = { new Vector3(0, 0, 0), new Vector3(-20, 0, -15), new Vector3(20, 0, -15), new Vector3(40, 0, -30), new Vector3(-40, 0, -30), new Vector3(60, 0, -45) };
         static readonly List<(int frame, string option, string value)> s_Pending = new List<(int, string, string)>();
@@ -25,6 +25,11 @@ namespace Example
 
         public static bool Option(string[] args, ref int i)
         {
+            if (args[i].StartsWith("--instant-action@"))
+            {
+                s_Pending.Add((int.Parse(args[i].Substring(args[i].IndexOf('@') + 1)), "--instant-action", null));
+                return true;
+            }
             if (!new[] { "--scenario", "--editor-add-section", "--editor-airframe", "--editor-save", "--editor-load" }.Contains(args[i]) || i + 1 >= args.Length)
             {
                 return false;
@@ -109,12 +114,25 @@ namespace Example
             ScenarioEditorManager manager = ScrambleEngineManager.ActiveGameplayManager as ScenarioEditorManager;
             foreach ((int _, string option, string value) in _actions.Where(a => a.frame == _frame))
             {
+                if (option == "--instant-action")
+                {
+                    // The main menu's Instant Action button: MainScrambleMenu.HandleInstantActionButton.
+                    ScrambleEngineManager.LoadInstantActionMatch();
+                    AnalyticsManager.Event_InstantAction();
+                    continue;
+                }
                 if (option == "--scenario")
                 {
                     List<ScenarioDefinition> builtIn = ScenarioDefinition.GetAllBuiltInScenarios();
                     Console.WriteLine($"[frame {_frame}] SCREEN scenarios: {string.Join(" | ", builtIn.Select(b => b.ScenarioName))}");
+                    ScenarioDefinition chosen = builtIn.FirstOrDefault(b => b.ScenarioName == value);
+                    if (chosen == null)
+                    {
+                        Console.WriteLine($"[frame {_frame}] SCENARIO not in the list: {value}");
+                        continue;
+                    }
                     ReplayManager.Instance.SetOriginType(ReplayOriginType.SinglePlayerMission);
-                    ScrambleEngineManager.LoadMatch(builtIn.First(b => b.ScenarioName == value));
+                    ScrambleEngineManager.LoadMatch(chosen);
                     continue;
                 }
                 if (manager == null)
@@ -147,7 +165,14 @@ namespace Example
                         ui.HandleHideFullScreenMenu(save.gameObject);
                         break;
                     case "--editor-load":
-                        manager.LoadScenario(ScenarioDefinition.ReadScenarioDefinitionFromFile(false, value) ?? ScenarioDefinition.ReadScenarioDefinitionFromFile(true, value));
+                        // The load menu's LoadScenario skips a null selection.
+                        ScenarioDefinition selected = ScenarioDefinition.ReadScenarioDefinitionFromFile(false, value) ?? ScenarioDefinition.ReadScenarioDefinitionFromFile(true, value);
+                        if (selected == null)
+                        {
+                            Console.WriteLine($"[frame {_frame}] EDITOR not found: {value}");
+                            break;
+                        }
+                        manager.LoadScenario(selected);
                         break;
                 }
             }
