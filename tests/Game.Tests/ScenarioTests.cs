@@ -116,6 +116,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InstantActionGivesThePlayerTheRafSectionOfItsParametersAtARandomHeight()
+        {
+            Start(false, "--instant-action@3");
+            PlanningWithAIIdle();
+            Assert.Equal("Instant Action", ScrambleEngineManager.CurrentScenario.ScenarioName);
+            var planes = Airspace.AllPlanes();
+            Assert.Equal(2, planes.Count(p => p.info.airframeType == AirframeType.Spitfire && p.MyPlayer == ScrambleEngineManager.PlayerModel.MainPlayer()));
+            Assert.Equal(2, planes.Count(p => p.info.airframeType == AirframeType.Me109));
+            Assert.All(planes, p => Assert.True(p.transform.position.y > 25, "above the 25 m floor"));
+        }
+
+        [Fact]
         public void BomberRaidSetsUpBomberObjectivesAndScoresThemAtTheEnd()
         {
             Start(true, "--scenario", "BomberRaid@3");
