@@ -58,12 +58,17 @@ namespace Example
                   .Set("_playerModel", Add<PlayerModel>(root.transform, "PlayerModel"))
                   .Set("_aiManager", ai)
                   .Set("_flightPathManager", paths)
-                  .Set("_controlsInputPanel", Add<ControlSurfacesPanel>(root.transform, "ControlSurfacesPanel", false, true))
+                  .Set("_controlsInputPanel", ControlsPanel(root.transform))
                   .Set("_matchManagerPrefab", Resources.Load<GameObject>("Templates/MatchManager"))
                   .Set("_defaultMatchRules", DefaultRules)
                   .Set("_opt_AllowFkeysInBuilds", true);
             Engine._runMatchesAsBotMatches = botMatches;
         }
+
+        // The flight controls panel with blank art. Its own LateUpdate stands in for the base class's cached redraw, so
+        // it redraws when the selection changes, as set in the scene.
+        static ControlSurfacesPanel ControlsPanel(Transform parent)
+            => Blank(Add<ControlSurfacesPanel>(parent, "ControlSurfacesPanel", ui: true).Set("_updateWhenSelectionChanges", true).Set("_cacheUpdates", false));
 
         static void BuildManagers()
         {
@@ -106,7 +111,9 @@ namespace Example
             Go("ReplayManager").AddComponent<ReplayManager>();
             Go("StatTracker").AddComponent<StatTracker>();
             Go("OptionsModel").AddComponent<OptionsModel>();
-            Go("SelectionTargettingController").AddComponent<SelectionTargettingController>().enabled = false;
+            // The plane-selection controller reads the player's selection keys. A bot-match scene keeps it disabled: with no
+            // player section its handler for the planning phase throws (MainPlayer().MySections[0]) and the match stops.
+            Go("SelectionTargettingController").AddComponent<SelectionTargettingController>().enabled = !Engine._runMatchesAsBotMatches;
             Go("SquadronLeaderManager").AddComponent<SquadronLeaderManager>();
             Go("ScenarioLibrary").AddComponent<ScenarioLibrary>().Set("_instantActionSettings", Load<EditorScenarioRandomizationSetting>("InstantAction"));
             Go("PilotTraitLibrary").AddComponent<PilotTraitLibrary>().Set("_savedTraitObjects", Traits()).Set("_availableTraitObjects", Traits());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyreNor;
+using CyreNor.Events;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -12,8 +13,9 @@ namespace Example
     // the frames given on the command line; prints what the game logs and the texts of the screens it shows.
     public static class Program
     {
-        const string Usage = "usage: example [--frames N] [--until-gameover] [--bots] [--key KEY@AT]... [--action ID@AT]... "
-            + "[--persistent DIR] [--device-id ID] [--seed N]  (AT: a frame, or over+N: N frames after the game-over screen shows)";
+        const string Usage = "usage: example [--frames N] [--until-gameover] [--bots] [--key KEY@AT]... [--action ID@AT]... [--axis ID=VALUE@AT-AT]... "
+            + "[--persistent DIR] [--device-id ID] [--seed N] [--campaign squadron-leader|manager]  (AT: a frame, over+N: N frames after the "
+            + "game-over screen shows, or turnT+N: N frames after turn T's planning phase opens)";
 
         public static int Main(string[] args)
         {
@@ -36,6 +38,14 @@ namespace Example
                     case "--key":
                         KeyCode key = Enum.Parse<KeyCode>(v.Split('@')[0], true);
                         inputs.Add((v.Split('@')[1], () => Input.PressKey(key)));
+                        i++;
+                        break;
+                    case "--axis": // held at the value from the first AT until the second
+                        int axis = int.Parse(v.Split('=')[0]);
+                        float value = float.Parse(v.Split('=')[1].Split('@')[0], System.Globalization.CultureInfo.InvariantCulture);
+                        string[] span = v.Split('@')[1].Split('-');
+                        inputs.Add((span[0], () => ReInput.players.GetPlayer(0).SetAxis(axis, value)));
+                        inputs.Add((span[1], () => ReInput.players.GetPlayer(0).SetAxis(axis, 0)));
                         i++;
                         break;
                     case "--action":
@@ -66,7 +76,8 @@ namespace Example
             int over = -1, afterOver = inputs.Select(p => p.at.StartsWith("over+") ? int.Parse(p.at.Substring(5)) : 0).DefaultIfEmpty().Max();
             for (int frame = 1; frame <= frames && !EngineLoop.QuitRequested; frame++)
             {
-                foreach (var input in inputs.Where(p => p.at == frame.ToString() || (over >= 0 && p.at == "over+" + (frame - over))))
+                foreach (var input in inputs.Where(p => p.at == frame.ToString() || (over >= 0 && p.at == "over+" + (frame - over))
+                    || screens.PlanningOpened.Any(t => p.at == $"turn{t.Key}+{frame - t.Value}")))
                 {
                     input.press();
                 }
@@ -86,11 +97,21 @@ namespace Example
         }
     }
 
-    // Prints a screen's texts when it becomes visible, as a player would read them.
+    // Prints a screen's texts when it becomes visible, as a player would read them, and the planes as the airspace
+    // shows them: where each turn starts with the controls given for it (PLANE lines, when the planning phase ends) and
+    // when a match ends (END lines).
     public sealed class Screens
     {
         bool _banner, _gameOver, _pause;
         public bool GameOverShown { get; private set; }
+        public Dictionary<int, int> PlanningOpened { get; } = new Dictionary<int, int>();
+
+        public Screens()
+        {
+            EventAggregator.Listen(this, EventDef.PlanningPhaseStarted, () => PlanningOpened[SimulationMaster.CurrentTurnIndex_OneBased] = Time.frameCount);
+            EventAggregator.Listen(this, EventDef.PlanningPhaseEnded, () => PrintPlanes("PLANE", "turn " + SimulationMaster.CurrentTurnIndex_OneBased));
+            EventAggregator.Listen(this, EventDef.MatchEnded, () => PrintPlanes("END", "sim frame " + SimulationMaster.CurrentSimFrame_Absolute));
+        }
 
         public void Poll(int frame)
         {
@@ -114,6 +135,18 @@ namespace Example
                 Print(frame, "pause menu", MainScene.PauseMenu.gameObject);
             }
             _pause = pause;
+        }
+
+        static void PrintPlanes(string tag, string when)
+        {
+            foreach (Aircraft plane in Airspace.AllPlanes())
+            {
+                AircraftGameplayStates s = plane._simStates;
+                ControlInputs c = plane.ControlInputCommands;
+                Console.WriteLine(FormattableString.Invariant($"[frame {Time.frameCount}] {tag} {when}: plane {plane.info.AirspaceID} {plane.MyPlayer?.PlayerName} {plane.info.airForce} ")
+                    + FormattableString.Invariant($"at {s.PhysicsStates.Position}, heading {s.PhysicsStates.Orientation.eulerAngles.y:0}, pitch/roll/yaw {c.Pitch:0.##}/{c.Roll:0.##}/{c.Yaw:0.##}, ")
+                    + $"guns {(c.FireGuns ? "firing" : "safe")}, ammo {plane.AmmoRemaining()}, hp {s.DamageStates.ComponentStates.Sum(d => d.HPRemaining)}, {s.GetPilotInPlay}, destroyed {s.DamageStates.FullyDestroyed}");
+            }
         }
 
         static void Print(int frame, string screen, GameObject root)

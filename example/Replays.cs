@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using CyreNor;
-using CyreNor.Events;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -14,8 +13,7 @@ namespace Example
     // Replay options of the start. The save dialog is part of the main scene (built here, opened by the game-over
     // screen's save button); the replay menu lives in a scene that is not written, so this does what a player does
     // on it through the methods it calls: pick a saved replay by name, choose the mode, start it. It prints the
-    // dialog's and the entry's texts and the planes' states when a match ends, and scrubs the review during a match
-    // as a player holding the scrub keys does. AT: a frame, or over+N: N frames after the game-over screen shows.
+    // dialog's and the entry's texts, and scrubs the review during a match as a player holding the scrub keys does. AT: a frame, or over+N: N frames after the game-over screen shows.
     public sealed class Replays : MonoBehaviour
     {
         public const string Usage = " [--save-replay NAME@AT] [--load-replay NAME@AT] [--replay-mode TurnByTurn|FullMatch] [--scrub TURN@FRAMES]";
@@ -58,11 +56,6 @@ namespace Example
                 .Set("_masterContainer", Go("ReplayMenus", canvas, true, true));
             Button save = (Button)MainScene.GameOver.Get("_ref_saveReplayButtonComponent");
             save.onClick.AddListener(save.gameObject.AddComponent<ScrambleButtonHelper>().ShowSaveReplay);
-        }
-
-        void Start()
-        {
-            EventAggregator.Listen(this, EventDef.MatchEnded, PrintEndStates);
         }
 
         void Update()
@@ -155,16 +148,6 @@ namespace Example
             {
                 player.PressButton(108);
                 _held = 0;
-            }
-        }
-
-        static void PrintEndStates()
-        {
-            foreach (Aircraft plane in Airspace.AllPlanes())
-            {
-                AircraftGameplayStates s = plane._simStates;
-                Console.WriteLine($"REPLAY end, sim frame {SimulationMaster.CurrentSimFrame_Absolute}: plane {plane.info.AirspaceID} {plane.info.airForce} at {s.PhysicsStates.Position}, "
-                    + $"hp {s.DamageStates.ComponentStates.Sum(c => c.HPRemaining)}, {s.GetPilotInPlay}, destroyed {s.DamageStates.FullyDestroyed}");
             }
         }
     }

@@ -1,6 +1,7 @@
 using System.IO;
 using CyreNor;
 using Example;
+using Rewired;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,47 @@ namespace Game.Tests
             }
             finally
             {
+                EngineLoop.Reset();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void TheLocalPlayerClimbsTheirPlaneWithTheStickThroughTheControlsPanel()
+        {
+            EngineLoop.Reset();
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            Application.persistentDataPath = dir;
+            Player player = ReInput.players.GetPlayer(0);
+            try
+            {
+                MainScene.Build();
+                EngineLoop.Run(2);
+                Input.PressKey(KeyCode.F3);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!ScrambleEngineManager.ControlsPanel.CheckControlAllowed() && clock.Elapsed.TotalSeconds < 30)
+                {
+                    EngineLoop.Step();
+                }
+                player.PressButton(124);
+                EngineLoop.Step();
+                Assert.True(ScrambleEngineManager.ScrambleCam_Game.AircraftControlMode, "124 leaves the pre-match view");
+                Aircraft plane = UIMaster._selectedAircraft;
+                Assert.Same(ScrambleEngineManager.PlayerModel.MainPlayer(), plane.MyPlayer);
+                float start = plane._simStates.PhysicsStates.Position.y;
+                player.SetAxis(InputConsts.Actions.BRCONTROLINPUT_P, 1);
+                EngineLoop.Run(2);
+                player.SetAxis(InputConsts.Actions.BRCONTROLINPUT_P, 0);
+                Assert.Equal(-0.5f, plane.ControlInputCommands.Pitch, 3);
+                while (SimulationMaster.CurrentTurnIndex_OneBased < 2 && clock.Elapsed.TotalSeconds < 90)
+                {
+                    EngineLoop.Step();
+                }
+                Assert.True(plane._simStates.PhysicsStates.Position.y > start + 10, "the plane climbs in turn 1");
+            }
+            finally
+            {
+                player.ReleaseAll();
                 EngineLoop.Reset();
                 Directory.Delete(dir, true);
             }
