@@ -200,7 +200,7 @@ namespace Example
                 .Set("_pilotDamagedContainer", Go("Damaged", row, true, true).transform).Set("_pilotDamagedPrefab", Add<Image>(row, "Damage", false, true));
             window.gameObject.AddComponent<BattleReportWindow>().Set("_masterContainer", window.gameObject).Set("_afterActionReportEntriesContainer", entries)
                 .Set("_afterActionReportEntryPrefab", entry).Set("_afterActionReportTimeText", time).Show();
-            return string.Join(" | ", window.GetComponentsInChildren<TextMeshProUGUI>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.text));
+            return Texts(window.gameObject);
         }
 
         // The sortie history's own reader of MatchResults/.
@@ -248,8 +248,11 @@ namespace Example
         static IEnumerable<string> Offers(CampaignTokenAcquisitionManager draft, string container)
             => ((Transform)draft.Get(container)).GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "Name").Select(t => t.text);
 
-        static void PrintScreen(string screen, GameObject root)
-            => Print($"SCREEN {screen}: " + string.Join(" | ", root.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text)).Select(t => t.text.Replace("\n", " "))));
+        static void PrintScreen(string screen, GameObject root) => Print($"SCREEN {screen}: " + Texts(root));
+
+        // A screen's texts as a player reads them (a closed menu's root may be inactive: its shown children count).
+        static string Texts(GameObject root)
+            => string.Join(" | ", root.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text)).Select(t => t.text.Replace("\n", " ")));
 
         // The campaign file menu's Restart (a new campaign) or Continue; a day not yet started is started and a time step
         // passes, then the first two available pilots fly a mission and the after-action report is shown.

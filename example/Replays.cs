@@ -13,7 +13,8 @@ namespace Example
     // Replay options of the start. The save dialog is part of the main scene (built here, opened by the game-over
     // screen's save button); the replay menu lives in a scene that is not written, so this does what a player does
     // on it through the methods it calls: pick a saved replay by name, choose the mode, start it. It prints the
-    // dialog's and the entry's texts, and scrubs the review during a match as a player holding the scrub keys does. AT: a frame, or over+N: N frames after the game-over screen shows.
+    // dialog's and the entry's texts, and scrubs the review during a match as a player holding the scrub keys does.
+    // AT: a frame, or over+N: N frames after the game-over screen shows.
     public sealed class Replays : MonoBehaviour
     {
         public const string Usage = " [--save-replay NAME@AT] [--load-replay NAME@AT] [--replay-mode TurnByTurn|FullMatch] [--scrub TURN@FRAMES]";
