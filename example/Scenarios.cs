@@ -116,9 +116,8 @@ namespace Example
             {
                 if (option == "--instant-action")
                 {
-                    // The main menu's Instant Action button: MainScrambleMenu.HandleInstantActionButton.
-                    ScrambleEngineManager.LoadInstantActionMatch();
-                    AnalyticsManager.Event_InstantAction();
+                    // The main menu's Instant Action button, on a menu left inactive: its scene is not written.
+                    Go("MainMenu", null, false).AddComponent<MainScrambleMenu>().HandleInstantActionButton();
                     continue;
                 }
                 if (option == "--scenario")

@@ -74,12 +74,13 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// There are four slots per day; for example, time step 6 gives Day 2 at 1400.
+        /// The time step is the day's digits followed by the slot's digit, as LogResultToFile writes it;
+        /// for example, time step 12 (day 1, slot 2) gives Day 2 at 1400.
         /// </summary>
         string GetTimeTextFromTimeStep(int timeStep)
         {
-            int day = timeStep / 4;
-            int partOfTheDay = timeStep % 4;
+            int day = timeStep / 10;
+            int partOfTheDay = timeStep % 10;
 
             string actualTime = (800 + (partOfTheDay * 300)).ToString();
 

@@ -61,6 +61,7 @@ namespace Game.Tests
             leader.AdvanceTimeStep();
 
             MatchLog report = Campaigns.SortieHistory(out List<string> lines).Single();
+            Assert.StartsWith("Day 2 at 1100 | ", shown);
             Assert.All(section, p => Assert.Contains(" | " + p._associatedPilot.Name + " | ", shown));
             Assert.Equal(11, report.TimeStep);
             Assert.Equal(section.Select(p => p._associatedPilot.ID), report.DogfightResult.PilotBattleResults.BattleResultsList.Select(r => r.pilotID));
@@ -91,6 +92,7 @@ namespace Game.Tests
             Assert.Equal(pilots, Pilots.Select(p => (p._associatedPilot.ID, p.state, p._stamina)));
             leader.FightScenario(Pilots.Where(p => p.state == PilotCampaignState.Available).Take(2).ToList());
             Assert.True(Campaigns.PlayMatch(), "the next mission is played to its end");
+            Assert.StartsWith("Day 2 at 1400 | ", Campaigns.BattleReport());
             Assert.Equal(new[] { "Day_1 time_1", "Day_1 time_2" }, Campaigns.SortieHistory(out lines).Select(l => l.replay.Metadata.ReplayName));
         }
 
