@@ -85,9 +85,10 @@ public static class BrInput
 
     public static void SetActiveControlMap(int mapId)
     {
-        _mostRecentMapId = mapId;
-        // All maps are switched off, and this call also sets the stored id back to -1.
+        // All maps are switched off, then the maps in the given category are switched on.
         DisableAllControls();
+        _mostRecentMapId = mapId;
+        Player.controllers.maps.SetMapsEnabled(true, mapId);
     }
 
     public static void ReapplyCurrentMap()

@@ -156,6 +156,8 @@ namespace Rewired
 
             public void SetAllMapsEnabled(bool state) => _maps.ForEach(m => m.enabled = state);
 
+            public void SetMapsEnabled(bool state, int categoryId) => _maps.Where(m => m.categoryId == categoryId).ToList().ForEach(m => m.enabled = state);
+
             public void LoadDefaultMaps(ControllerType controllerType)
             {
                 _maps.RemoveAll(m => m.controllerType == controllerType);
