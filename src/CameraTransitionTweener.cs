@@ -150,7 +150,7 @@ public class CameraTransitionTweener : MonoBehaviour
         }
         else
         {
-            currentTargetTransitionIndex = cameraWaypoints.Count - 1;
+            currentTargetTransitionIndex = cameraWaypoints.Count - 2;
         }
         // While there are still more transitions to complete
         while (numberOfTransitions < cameraWaypoints.Count-1)
@@ -175,10 +175,10 @@ public class CameraTransitionTweener : MonoBehaviour
             // its arrival wait before the next tween starts.
             yield return StartCoroutine(FOVCoroutine(
                 Mathf.Max(target.translationDuration, target.rotationDuration) + target.waitTimeOnArrival,
-                cameraWaypoints[currentTargetTransitionIndex - 1].cameraFOV, 
+                cameraWaypoints[isStartToEnd ? currentTargetTransitionIndex - 1 : currentTargetTransitionIndex + 1].cameraFOV, 
                 target.cameraFOV));
 
-            currentTargetTransitionIndex++;
+            currentTargetTransitionIndex += isStartToEnd ? 1 : -1;
         }
 
         OnTransitionCompleted?.Invoke();
