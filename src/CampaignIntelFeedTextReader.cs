@@ -21,9 +21,10 @@ public class CampaignIntelFeedTextReader : MonoBehaviour
 	
 	private void Awake()
 	{
-		// Relies on the order GetFiles returns: the first file holds the event texts and the
-		// second the intel reliability table.
+		// Relies on the alphabetical order of the file names: the first file holds the event texts
+		// and the second the intel reliability table.
 		List<string> txtFilePaths = GetCampaignTextEventsFolders();
+		txtFilePaths.Sort(System.StringComparer.OrdinalIgnoreCase);
 		ReadTextsFromFile(txtFilePaths[0]);
 		ReadIntelSourceTexts(txtFilePaths[1]);
 	}
