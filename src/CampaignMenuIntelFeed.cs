@@ -25,6 +25,7 @@ public class CampaignMenuIntelFeed : MonoBehaviour
 		}
 
 		_createdTexts.Clear();
+		_dayRaidsText.text = "";
 	}
 
 	private void PopulateFeed() {
@@ -37,7 +38,7 @@ public class CampaignMenuIntelFeed : MonoBehaviour
 			// tasks.
 			string divisionName = CyreNor.CampaignManager.Instance.CampaignData._campaignDefinition.DateLoopDivisionsName[i];
 			textObj.text = divisionName + ": " + _intelFeedTextReader.GetTextFromCommandOrder(tasks[i]);
-			// Appended to, never cleared, so each enable adds the raids again; a null result adds
+			// Appended to after being cleared on enable; a null result adds
 			// a blank line.
 			_dayRaidsText.text += _intelFeedTextReader.GetTextFromScheduleTask(tasks[i]) + "\n";
 		}
