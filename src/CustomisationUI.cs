@@ -57,8 +57,8 @@ public class CustomisationUI : MonoBehaviour
 
     private Vector3 _origPosition;
     /// <summary>
-    /// This is never assigned in the code shown here, so ResetPositions moves the aircraft
-    /// container to the default Vector3.zero.
+    /// This is captured in Initialize, so ResetPositions moves the aircraft container back to
+    /// where it started.
     /// </summary>
     private Vector3 _origAircraftContainerPosition;
 
@@ -73,6 +73,7 @@ public class CustomisationUI : MonoBehaviour
     {
         initialized = true;
         _origPosition = transform.position;
+        _origAircraftContainerPosition = AircraftModelContainerGob.transform.position;
 
         for (var i = 0; i < allowedColors.Count; i++)
         {
