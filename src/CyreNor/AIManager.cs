@@ -729,9 +729,9 @@ namespace CyreNor
           }
           if (cheatCraft.Count > 0)
           {
-            // The whole bot's fleet is passed, not only cheatCraft. With isCheating set,
-            // strategies are not re-decided and each craft's existing move queue is used.
-            ProcessAircraftBatch(botPlayer.MyPlanes(), botPlayer, true);
+            // Only cheatCraft is passed. With isCheating set, strategies are not re-decided and
+            // each craft's existing move queue is used.
+            ProcessAircraftBatch(cheatCraft, botPlayer, true);
           }
         }
       }
@@ -792,9 +792,8 @@ namespace CyreNor
           }
         }
       }
-      // Walks every aircraft in generation 0, including ones from earlier batches or from advanced
-      // enemy prediction. That can place enemy aircraft in _bestMoveIndex and re-mark earlier
-      // ones.
+      // Walks every aircraft in generation 0, including ones from earlier batches, so earlier
+      // ones are re-marked.
       if (_masterMoveIndex.ContainsKey(0))
       {
         foreach (KeyValuePair<Aircraft, List<AircraftMoveData>> kvp in _masterMoveIndex[0])
@@ -855,10 +854,9 @@ namespace CyreNor
         {
           UnprocessedAircraftMoveData.MoveInputsSet goal = GetDataForAircraft(craft, _advancedEnemyAIDataIndex)._unprocessedData.GetNextPrimaryMove();
           AircraftMoveData node = PredictAircraftMoves(craft, goal._initialMove);
-          // Enemy predictions are written to the shared master index, not the advanced enemy
-          // index. GetAdvancedEnemyMove therefore falls back to the plain enemy index unless
-          // something fills the advanced one.
-          this.AddToMasterMoveIndex(0, craft, node);
+          // Enemy predictions are written to the advanced enemy index, kept apart from the
+          // bot-side master index.
+          this.AddToAdvancedEnemyMoveIndex(0, craft, node);
         }
         else
         {
@@ -882,7 +880,30 @@ namespace CyreNor
               }
             }
           }
+          MoveToAdvancedEnemyMoveIndex(craft);
         }
+      }
+    }
+
+    /// <summary>
+    /// Takes an aircraft's predicted nodes out of the master index and stores its best branch in
+    /// the advanced enemy index, one node per generation.
+    /// </summary>
+    private void MoveToAdvancedEnemyMoveIndex(Aircraft aircraft)
+    {
+      AircraftMoveData move = null;
+      if (_masterMoveIndex.ContainsKey(0) && _masterMoveIndex[0].ContainsKey(aircraft) && _masterMoveIndex[0][aircraft].Count > 0)
+      {
+        move = _masterMoveIndex[0][aircraft][0];
+      }
+      foreach (Dictionary<Aircraft, List<AircraftMoveData>> gen in _masterMoveIndex.Values)
+      {
+        gen.Remove(aircraft);
+      }
+      for (int generation = 0; move != null; generation++)
+      {
+        AddToAdvancedEnemyMoveIndex(generation, aircraft, move);
+        move = (move.children != null && move.children.Count > 0) ? move.children.OrderBy(o => o.GetDeepHeuristicScore(0, _globalAISettings._maxPredictionDepth)).Last() : null;
       }
     }
     #endregion Advanced AI processing
