@@ -62,7 +62,7 @@ namespace CyreNor.AISystem
 
             for (int predictionStep = 0; predictionStep < move.predictedStates.Length; predictionStep += _stepsToIncrementToTestEscapeSolution)
             {
-                if ((move.predictedStates[predictionStep].PhysicsStates.Position - closestEnemyPosition).sqrMagnitude < escapeDistanceSquared)
+                if ((move.predictedStates[predictionStep].PhysicsStates.Position - closestEnemyPosition).sqrMagnitude >= escapeDistanceSquared)
                 {
                     move.heuristicScore += _escapeBonusScore;
                     // Earlier steps get more: at step 2 of 10 the scaling adds 0.8 of the early
