@@ -2210,7 +2210,7 @@ namespace CyreNor
 
             Vector3 myRelativeVel = myVel - enemyVel;
             Vector3 distanceVec = enemyPos - myPos;
-            float magic = Vector3.Dot(distanceVec , myRelativeVel) + BulletSpeed;
+            float magic = Vector3.Dot(distanceVec.normalized , myRelativeVel) + BulletSpeed;
             float t = distanceVec.magnitude / magic;
             Vector3 computedIntercept = enemyPos + (enemyVel * t);
             return computedIntercept;
@@ -3304,7 +3304,7 @@ namespace CyreNor
         public Vector3 LocalOffsetToWorldspace_SimStates(Vector3 localPositionOffset)
         {
             Vector3 transformToOrigin = _simStates.PhysicsStates.Position;
-            Vector3 searchPosition = Quaternion.Inverse(_simStates.PhysicsStates.Orientation) * localPositionOffset;
+            Vector3 searchPosition = _simStates.PhysicsStates.Orientation * localPositionOffset;
             return transformToOrigin + searchPosition;
         }
 
