@@ -478,7 +478,7 @@ namespace CyreNor
                             {
                                 // Stops the part's previous flash before starting one for the new
                                 // status, so two loops never drive the same colour.
-                                DOTween.Kill(CenterEngineFlashTween);
+                                CenterEngineFlashTween?.Kill();
                                 CenterEngineFlashTween = FlashPolyColor(CenterEngineImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastCenterEngineStatus = compStatus;
                             }
@@ -486,7 +486,7 @@ namespace CyreNor
                         case DamagePartType.Engine_Left:
                             if (LeftEngineImage != null && _lastLeftEngineStatus != compStatus)
                             {
-                                DOTween.Kill(LeftEngineFlashTween);
+                                LeftEngineFlashTween?.Kill();
                                 LeftEngineFlashTween = FlashPolyColor(LeftEngineImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastLeftEngineStatus = compStatus;
                             }
@@ -494,7 +494,7 @@ namespace CyreNor
                         case DamagePartType.Engine_Right:
                             if (RightEngineImage != null && _lastRightEngineStatus != compStatus)
                             {
-                                DOTween.Kill(RightEngineFlashTween);
+                                RightEngineFlashTween?.Kill();
                                 RightEngineFlashTween = FlashPolyColor(RightEngineImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastRightEngineStatus = compStatus;
                             }
@@ -502,7 +502,7 @@ namespace CyreNor
                         case DamagePartType.Aileron_Left:
                             if (_lastLeftAileronStatus != compStatus)
                             {
-                                DOTween.Kill(LeftAileronFlashTween);
+                                LeftAileronFlashTween?.Kill();
                                 LeftAileronFlashTween = FlashPolyColor(LeftAileronImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastLeftAileronStatus = compStatus;
                             }
@@ -510,7 +510,7 @@ namespace CyreNor
                         case DamagePartType.Aileron_Right:
                             if (_lastRightAileronStatus != compStatus)
                             {
-                                DOTween.Kill(RightAileronFlashTween);
+                                RightAileronFlashTween?.Kill();
                                 RightAileronFlashTween = FlashPolyColor(RightAileronImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastRightAileronStatus = compStatus;
                             }
@@ -518,7 +518,7 @@ namespace CyreNor
                         case DamagePartType.Elevator_Left:
                             if (_lastElevator_Left_Status != compStatus)
                             {
-                                DOTween.Kill(Elevator_Left_FlashTween);
+                                Elevator_Left_FlashTween?.Kill();
                                 Elevator_Left_FlashTween = FlashPolyColor(LeftElevatorImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastElevator_Left_Status = compStatus;
                             }
@@ -526,7 +526,7 @@ namespace CyreNor
                         case DamagePartType.Elevator_Right:
                             if (_lastElevator_Right_Status != compStatus)
                             {
-                                DOTween.Kill(Elevator_Right_FlashTween);
+                                Elevator_Right_FlashTween?.Kill();
                                 Elevator_Right_FlashTween = FlashPolyColor(RightElevatorImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastElevator_Right_Status = compStatus;
                             }
@@ -534,7 +534,7 @@ namespace CyreNor
                         case DamagePartType.Rudder_Center:
                             if (_lastRudder_Center_Status != compStatus)
                             {
-                                DOTween.Kill(Rudder_Center_FlashTween);
+                                Rudder_Center_FlashTween?.Kill();
                                 Rudder_Center_FlashTween = FlashPolyColor(CenterRudderImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastRudder_Center_Status = compStatus;
                             }
@@ -542,7 +542,7 @@ namespace CyreNor
                         case DamagePartType.Rudder_Left:
                             if (_lastRudder_Left_Status != compStatus)
                             {
-                                DOTween.Kill(Rudder_Left_FlashTween);
+                                Rudder_Left_FlashTween?.Kill();
                                 Rudder_Left_FlashTween = FlashPolyColor(LeftRudderImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastRudder_Left_Status = compStatus;
                             }
@@ -550,7 +550,7 @@ namespace CyreNor
                         case DamagePartType.Rudder_Right:
                             if (_lastRudder_Right_Status != compStatus)
                             {
-                                DOTween.Kill(Rudder_Right_FlashTween);
+                                Rudder_Right_FlashTween?.Kill();
                                 Rudder_Right_FlashTween = FlashPolyColor(RightRudderImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastRudder_Right_Status = compStatus;
                             }
@@ -558,7 +558,7 @@ namespace CyreNor
                         case DamagePartType.Wing_Left:
                             if (_lastWing_Left_Status != compStatus)
                             {
-                                DOTween.Kill(Wing_Left_FlashTween);
+                                Wing_Left_FlashTween?.Kill();
                                 Wing_Left_FlashTween = FlashPolyColor(LeftWingImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastWing_Left_Status = compStatus;
                             }
@@ -566,7 +566,7 @@ namespace CyreNor
                         case DamagePartType.Wing_Right:
                             if (_lastWing_Right_Status != compStatus)
                             {
-                                DOTween.Kill(Wing_Right_FlashTween);
+                                Wing_Right_FlashTween?.Kill();
                                 Wing_Right_FlashTween = FlashPolyColor(RightWingImage, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastWing_Right_Status = compStatus;
                             }
@@ -574,7 +574,7 @@ namespace CyreNor
                         case DamagePartType.CoolantRadiator_1:
                             if (_lastWaterRad_Left_Status != compStatus)
                             {
-                                DOTween.Kill(WaterRad_Left_FlashTween);
+                                WaterRad_Left_FlashTween?.Kill();
                                 WaterRad_Left_FlashTween = FlashPolyColor(WaterRad_Left_Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastWaterRad_Left_Status = compStatus;
                             }
@@ -582,7 +582,7 @@ namespace CyreNor
                         case DamagePartType.CoolantRadiator_2:
                             if (_lastWaterRad_Right_Status != compStatus)
                             {
-                                DOTween.Kill(WaterRad_Right_FlashTween);
+                                WaterRad_Right_FlashTween?.Kill();
                                 WaterRad_Right_FlashTween = FlashPolyColor(WaterRad_Right_Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastWaterRad_Right_Status = compStatus;
                             }
@@ -590,7 +590,7 @@ namespace CyreNor
                         case DamagePartType.OilRadiator_1:
                             if (_lastOilRad_Left_Status != compStatus)
                             {
-                                DOTween.Kill(OilRad_Left_FlashTween);
+                                OilRad_Left_FlashTween?.Kill();
                                 OilRad_Left_FlashTween = FlashPolyColor(OilRad_Left_Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastOilRad_Left_Status = compStatus;
                             }
@@ -598,7 +598,7 @@ namespace CyreNor
                         case DamagePartType.OilRadiator_2:
                             if (_lastOilRad_Right_Status != compStatus)
                             {
-                                DOTween.Kill(OilRad_Right_FlashTween);
+                                OilRad_Right_FlashTween?.Kill();
                                 OilRad_Right_FlashTween = FlashPolyColor(OilRad_Right_Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastOilRad_Right_Status = compStatus;
                             }
@@ -606,7 +606,7 @@ namespace CyreNor
                         case DamagePartType.FuelTank_1:
                             if (_lastFuelTank_1_Status != compStatus)
                             {
-                                DOTween.Kill(FuelTank_1_FlashTween);
+                                FuelTank_1_FlashTween?.Kill();
                                 FuelTank_1_FlashTween = FlashPolyColor(FuelTank1Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastFuelTank_1_Status = compStatus;
                             }
@@ -614,7 +614,7 @@ namespace CyreNor
                         case DamagePartType.FuelTank_2:
                             if (_lastFuelTank_2_Status != compStatus)
                             {
-                                DOTween.Kill(FuelTank_2_FlashTween);
+                                FuelTank_2_FlashTween?.Kill();
                                 FuelTank_2_FlashTween = FlashPolyColor(FuelTank2Image, GetColorViaDamageStatus(compStatus), compStatus);
                                 _lastFuelTank_2_Status = compStatus;
                             }
@@ -705,24 +705,43 @@ namespace CyreNor
         /// </summary>
         private void ResetAll()
         {
-            DOTween.Kill(CenterEngineFlashTween);
-            DOTween.Kill(LeftEngineFlashTween);
-            DOTween.Kill(RightEngineFlashTween);
-            DOTween.Kill(LeftAileronFlashTween);
-            DOTween.Kill(RightAileronFlashTween);
-            DOTween.Kill(Elevator_Left_FlashTween);
-            DOTween.Kill(Elevator_Right_FlashTween);
-            DOTween.Kill(Rudder_Center_FlashTween);
-            DOTween.Kill(Rudder_Left_FlashTween);
-            DOTween.Kill(Rudder_Right_FlashTween);
-            DOTween.Kill(Wing_Left_FlashTween);
-            DOTween.Kill(Wing_Right_FlashTween);
-            DOTween.Kill(WaterRad_Left_FlashTween);
-            DOTween.Kill(WaterRad_Right_FlashTween);
-            DOTween.Kill(OilRad_Left_FlashTween);
-            DOTween.Kill(OilRad_Right_FlashTween);
-            DOTween.Kill(FuelTank_1_FlashTween);
-            DOTween.Kill(FuelTank_2_FlashTween);
+            CenterEngineFlashTween?.Kill();
+            LeftEngineFlashTween?.Kill();
+            RightEngineFlashTween?.Kill();
+            LeftAileronFlashTween?.Kill();
+            RightAileronFlashTween?.Kill();
+            Elevator_Left_FlashTween?.Kill();
+            Elevator_Right_FlashTween?.Kill();
+            Rudder_Center_FlashTween?.Kill();
+            Rudder_Left_FlashTween?.Kill();
+            Rudder_Right_FlashTween?.Kill();
+            Wing_Left_FlashTween?.Kill();
+            Wing_Right_FlashTween?.Kill();
+            WaterRad_Left_FlashTween?.Kill();
+            WaterRad_Right_FlashTween?.Kill();
+            OilRad_Left_FlashTween?.Kill();
+            OilRad_Right_FlashTween?.Kill();
+            FuelTank_1_FlashTween?.Kill();
+            FuelTank_2_FlashTween?.Kill();
+
+            _lastCenterEngineStatus = default;
+            _lastLeftEngineStatus = default;
+            _lastRightEngineStatus = default;
+            _lastLeftAileronStatus = default;
+            _lastRightAileronStatus = default;
+            _lastElevator_Left_Status = default;
+            _lastElevator_Right_Status = default;
+            _lastRudder_Center_Status = default;
+            _lastRudder_Left_Status = default;
+            _lastRudder_Right_Status = default;
+            _lastWaterRad_Left_Status = default;
+            _lastWaterRad_Right_Status = default;
+            _lastOilRad_Left_Status = default;
+            _lastOilRad_Right_Status = default;
+            _lastWing_Left_Status = default;
+            _lastWing_Right_Status = default;
+            _lastFuelTank_1_Status = default;
+            _lastFuelTank_2_Status = default;
 
             CenterEngineImage.Color = ComponentBaseColor;
             LeftEngineImage.Color = ComponentBaseColor;
