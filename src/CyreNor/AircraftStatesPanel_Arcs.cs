@@ -169,7 +169,7 @@ namespace CyreNor
             DOTween.Kill(rt);
             // The parent is deactivated only once the slide-out finishes, so the tween stays
             // visible while it runs.
-            rt.DOAnchorPos(new Vector2(-100,-100),TWEEN_TIME).OnComplete(()=>_RenderParent.SetActive(false));
+            rt.DOAnchorPos(new Vector2(-100,-100),TWEEN_TIME).SetId(this).OnComplete(()=>_RenderParent.SetActive(false));
           }
         }
         else
@@ -194,6 +194,13 @@ namespace CyreNor
             rt.anchoredPosition = new Vector2(-100,-100);
             _RenderParent.SetActive(true);
             rt.DOAnchorPos(targetAnch, TWEEN_TIME);
+          }
+          else if(DOTween.IsTweening(this))
+          {
+            // A slide-out is still running, so it is stopped and the panel slides back in.
+            var rt = _RenderParent.transform.AsRT();
+            DOTween.Kill(rt);
+            rt.DOAnchorPos(_inPos, TWEEN_TIME);
           }
         }
         else

@@ -56,6 +56,9 @@ namespace DG.Tweening
             return n;
         }
 
+        public static bool IsTweening(object targetOrId) =>
+            targetOrId != null && _tweens.Exists(t => t.active && (ReferenceEquals(targetOrId, t.target) || targetOrId.Equals(t.id)));
+
         public static Tweener To<T>(object target, DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
         {
             T start = default;

@@ -26,6 +26,12 @@ namespace DG.Tweening
             return t;
         }
 
+        public static T SetId<T>(this T t, object objectId) where T : Tween
+        {
+            t.id = objectId;
+            return t;
+        }
+
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
             t.isIndependentUpdate = isIndependentUpdate;
