@@ -126,7 +126,13 @@ namespace CyreNor
 
                 //Update position
                 Vector3 sectionCentre = SectionCentre(_section);
-                Vector2 viewportPosition = worldToViewportCamera.WorldToViewportPoint(sectionCentre);
+                Vector3 viewportPosition = worldToViewportCamera.WorldToViewportPoint(sectionCentre);
+                // A section behind the camera is not shown.
+                if (viewportPosition.z < 0f)
+                {
+                    transform.localScale = Vector3.zero;
+                    return;
+                }
                 // Viewport 0 to 1 is mapped onto a canvas centred at zero. For example, x of 0.75
                 // on a 1920-wide canvas gives 480.
                 Vector2 worldObject_ScreenPosition = new Vector2(
