@@ -325,9 +325,9 @@ namespace CyreNor
                 var plane = myplanes.Single((a) => a.info.AirspaceID == controlPair._planeID);
                 Debug.LogError(plane.info.AirspaceID + " ? " + controlPair._controlInputs.TryEscape);
                 plane.TrySetControlInputCommands(controlPair._controlInputs);
-                // Add throws if the plane already has an entry this turn, for example when the
+                // An existing entry for this plane this turn is replaced, for example when the
                 // same turn's controls arrive twice.
-                _setMovesForThisTurn.Add(plane, controlPair._controlInputs);
+                _setMovesForThisTurn[plane] = controlPair._controlInputs;
 
                 if (controlPair._trackedPlaneID > -1)
                 {
