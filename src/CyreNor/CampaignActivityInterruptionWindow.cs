@@ -22,15 +22,15 @@ namespace CyreNor
         {
             _confirmInterruptionButton.onClick.AddListener(() =>
             {
-                // Invoke without a null check throws if the caller did not set a handler before
+                // Invoke does nothing if the caller did not set a handler before
                 // the button is pressed.
-                OnActivityInterruptionConfirmed.Invoke();
+                OnActivityInterruptionConfirmed?.Invoke();
                 OnActivityInterruptionConfirmed = null;
             });
 
             _cancelInterruptionButton.onClick.AddListener(() =>
             {
-                OnActivityInterruptionCanceled.Invoke();
+                OnActivityInterruptionCanceled?.Invoke();
                 OnActivityInterruptionCanceled = null;
             });
         }
