@@ -21,6 +21,11 @@ namespace CyreNor
 			_initialDroppableZone = _draggableComponent.InitialParentZone.transform;
 		}
 
+		void OnDestroy()
+		{
+			CampaignActivitySendMenu.OnPilotSent -= UpdatePilot;
+		}
+
 		void CheckToggleActivityButtonVisibility(DraggableUIElement draggableComponent, System.Object pilotData)
 		{
 			// The send button shows only while the token's initial parent zone is still the one
