@@ -21,9 +21,8 @@ namespace CyreNor
                 return null;
             }
 
-            // The slot indexes the directory listing, whose order comes from the file system and
-            // need not match the save-file number. A slot outside the list throws.
-            string path = _campaignDirectoryPath + files[saveFileSlot];
+            // The slot names the save file the same way SaveCampaignToFile builds it.
+            string path = _campaignDirectoryPath + _campaignSaveFileName + saveFileSlot + _campaignSaveFileType;
             
             if(File.Exists(path))
             {
