@@ -383,6 +383,7 @@ namespace CyreNor
                     Destroy(_createdCurrencyDisplayTexts[i].gameObject);
                 }
 
+                _createdCurrencyDisplayTexts.Clear();
                 CreateEconomyTexts();
             }
             UpdateEconomyTexts();
