@@ -126,9 +126,8 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Wraps an existing pilot; only a stored level below 1 is raised to 1, and _level is set
-        /// only in that case, so otherwise SetPilotParameters runs with _level still 0 and no
-        /// level-ups are applied.
+        /// Wraps an existing pilot; a stored level below 1 is raised to 1, _level mirrors the
+        /// stored level, and SetPilotParameters runs with no level-ups applied.
         /// </summary>
         public CampaignPilotToken(PilotData associatedPilot)
         {
@@ -136,11 +135,11 @@ namespace CyreNor
 
             if(associatedPilot.Progression._pilotLevel < 1)
             {
-                _level = 1;
                 associatedPilot.Progression._pilotLevel = 1;
             }
+            _level = associatedPilot.Progression._pilotLevel;
 
-            SetPilotParameters(_level);
+            SetPilotParameters(0);
         }
         public void SetHasBeenToMission()
         {
