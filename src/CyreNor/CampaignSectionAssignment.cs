@@ -166,12 +166,12 @@ namespace CyreNor
                     sectionPilots.Add(pilots[i]);
                 }
 
-                pilots.RemoveRange(0, 4);
+                pilots.RemoveRange(0, pilotCap);
 
             for (int flightIndex = 0; flightIndex < _createdFlightObjects.Count; flightIndex++)
             {
                 // Auto populate sections with pilots
-                for (int secIndex = 0; secIndex < _createdSections.Count; secIndex++)
+                for (int secIndex = 0; secIndex < _createdSections[flightIndex].Count; secIndex++)
                 {
                     // Takes the next leader candidate for each zone. A pilot without an aircraft
                     // is dropped when none are free, and that zone gets no leader.
@@ -203,6 +203,8 @@ namespace CyreNor
                     // Fill the section up to its capacity
                     for (int i = _createdSections[flightIndex][secIndex].Elements.Count; i < _createdSections[flightIndex][secIndex].Capacity; i++)
                     {
+                        if (pilots.Count == 0)
+                            break;
                         DraggableUIElement currentPilot2 = pilots[0];
                         if (string.IsNullOrEmpty((currentPilot2.elementInformation as CampaignPilotToken)._associatedPilot.assignedAircraftID))
                         {
