@@ -140,8 +140,8 @@ namespace CyreNor
                 }
                 else
                 {
-                    // Clicking an aircraft already in the squadron refunds nothing; it only
-                    // removes it by serial number and resets the button.
+                    // Clicking an aircraft already in the squadron gives back its cost, removes it
+                    // by serial number and resets the button.
                     if (!PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.GetAircraftsAsList().Contains(aircraftToken))
                     {
                         if (TryPurchaseAircraftToken(aircraftToken))
@@ -153,6 +153,7 @@ namespace CyreNor
                     else
                     {
                         PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.RemoveAircraft(aircraftToken.AircraftSerialNumber);
+                        _aircraftPurchaseResource += aircraftToken.Cost;
                         buttonComponent.GetComponentInChildren<TextMeshProUGUI>().text = "Purchase";
                         buttonComponent.image.color = Color.white;
                     }
@@ -199,9 +200,9 @@ namespace CyreNor
                     }
                     else
                     {
-                        // Removing a hired pilot gives back no resource, so hiring and releasing
-                        // repeatedly drains the budget.
+                        // Removing a hired pilot gives back the pilot's cost.
                         PersistentSingleton<SquadronManager>.Instance.CurrentSquadron.RemovePilot(pilotToken);
+                        _pilotHiringResource += pilotToken._cost;
                         buttonComponent.GetComponentInChildren<TextMeshProUGUI>().text = "Hire";
                         buttonComponent.image.color = Color.white;
                     }
