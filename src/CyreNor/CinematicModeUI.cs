@@ -92,6 +92,7 @@ namespace CyreNor
         private void HandlePointerExit()
         {
             Rewired.Player player = BrInput.Player;
+            _mouseIsOver = false;
             // Fade out on exit only while the UI is hiding. In the shown state the panel stays
             // opaque.
             if (_graphicsParent.activeInHierarchy 
