@@ -263,6 +263,7 @@ namespace CyreNor
                     }
                     else
                     {
+                        DG.Tweening.DOTween.Kill(_graphicsRootTransform);
                         _graphicsRootTransform.gameObject.SetActive(true);
                         _graphicsRootTransform.anchoredPosition = _inPos;
                     }
@@ -1530,7 +1531,7 @@ namespace CyreNor
 
             // Hover or press colours the graphic yellow, but a stall warning overrides that
             // colour.
-            if (_mouseInputCollector.MouseOver || _mouseInputCollector.MouseDown)
+            if (_mouseInputCollector != null && (_mouseInputCollector.MouseOver || _mouseInputCollector.MouseDown))
             {
                 colorToConsider = Color.yellow;
             }
