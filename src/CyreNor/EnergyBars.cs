@@ -474,11 +474,14 @@ namespace CyreNor
                     else
                     {
                         this._ref_totalE_UpArrow2.SetActive(false);
+                        this._ref_totalE_UpArrow3.SetActive(false);
                     }
                 }
                 else
                 {
                     this._ref_totalE_UpArrow1.SetActive(false);
+                    this._ref_totalE_UpArrow2.SetActive(false);
+                    this._ref_totalE_UpArrow3.SetActive(false);
                 }
 
             }
@@ -507,11 +510,14 @@ namespace CyreNor
                     else
                     {
                         this._ref_totalE_DownArrow2.SetActive(false);
+                        this._ref_totalE_DownArrow3.SetActive(false);
                     }
                 }
                 else
                 {
                     this._ref_totalE_DownArrow1.SetActive(false);
+                    this._ref_totalE_DownArrow2.SetActive(false);
+                    this._ref_totalE_DownArrow3.SetActive(false);
                 }
             }
         }
