@@ -120,11 +120,11 @@ namespace CyreNor
                 
                 //Speed Ghost Rotations
 
-                angle = Mathf.Lerp(_param_GhostAltitude_EmptyAngle, _param_GhostAltitude_FullAngle, normalizedGhostKineticEnergy);
+                angle = Mathf.Lerp(_param_GhostSpeed_EmptyAngle, _param_GhostSpeed_FullAngle, normalizedGhostKineticEnergy);
                 ghostAltitudeAngle = Vector3.forward * angle;
                 this._ref_SpeedBar_GhostRotator_Visible.localRotation = Quaternion.Euler(ghostAltitudeAngle);
                 
-                angle = Mathf.Lerp(_param_GhostAltitude_EmptyAngle, _param_GhostAltitude_FullAngle, normalizedEndKineticEnergy);
+                angle = Mathf.Lerp(_param_GhostSpeed_EmptyAngle, _param_GhostSpeed_FullAngle, normalizedEndKineticEnergy);
                 ghostAltitudeAngle = Vector3.forward * angle;
                 this._ref_SpeedBar_GhostRotator_Final.localRotation = Quaternion.Euler(ghostAltitudeAngle);
                 
