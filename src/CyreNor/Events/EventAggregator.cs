@@ -2,6 +2,7 @@ namespace CyreNor.Events
 {
     using System.Collections.Generic;
     using System.Linq;
+    using System.Runtime.CompilerServices;
     using System;
 
     using UnityEngine.SceneManagement;
@@ -26,18 +27,30 @@ namespace CyreNor.Events
             /// </summary>
             readonly bool _isUnityObject;
             /// <summary>
-            /// Only the listener is held weakly, and liveness is judged by it alone.
+            /// The listener is held weakly, the handler only while the listener lives, and liveness is judged by the listener alone.
             /// </summary>
             public readonly WeakReference Listener;
+            readonly ConditionalWeakTable<object, object> _handler = new ConditionalWeakTable<object, object>();
             /// <summary>
             /// Stored as object so one list can hold Action and Action&lt;T..&gt; handlers alike.
             /// The CallListener overloads recover the type.
             /// </summary>
-            public readonly object Handler;
+            public object Handler
+            {
+                get
+                {
+                    object handler;
+                    var target = Listener.Target;
+                    return target != null && _handler.TryGetValue(target, out handler) ? handler : null;
+                }
+            }
             public WeakListener(object listener, object handler)
             {
                 Listener = new WeakReference(listener);
-                Handler = handler;
+                if (listener != null)
+                {
+                    _handler.Add(listener, handler);
+                }
                 _isUnityObject = listener is UnityEngine.Object;
             }
             /// <summary>
