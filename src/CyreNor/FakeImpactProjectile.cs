@@ -13,6 +13,8 @@ namespace CyreNor
 
         int collisionFrame;
 
+        int spawnFrame;
+
         public void TrackPosition(Vector3 position)
         {
             positions.Add (position);
@@ -32,7 +34,7 @@ namespace CyreNor
 
             transform.position = positions[frame];
             // The projectile stays visible through the collision frame itself.
-            gameObject.SetActive (frame <= collisionFrame);
+            gameObject.SetActive (frame >= spawnFrame && frame <= collisionFrame);
         }
 
         /// <summary>
@@ -43,6 +45,7 @@ namespace CyreNor
         public void CreatePath(int spawnFrame, int frame, Vector3 startPos, Vector3 endPoint, int totalFrames)
         {
             collisionFrame = frame;
+            this.spawnFrame = spawnFrame;
 
             gameObject.SetActive(true);
             for (int i = 0; i < spawnFrame; i++)
