@@ -731,7 +731,7 @@ namespace CyreNor
             {
                 if (firstStallIdx > 0)
                 {
-                    firstShowFrameIdx         = firstLowSpeedIdx;
+                    firstShowFrameIdx         = (firstLowSpeedIdx < firstStallIdx) ? firstLowSpeedIdx : -1;
                     lastShowFrameIdx          = firstStallIdx - 1;
 			
                     if (lastLowSpeedIdx > lastStallIdx)
@@ -748,7 +748,7 @@ namespace CyreNor
                 }
                 else if (lastStallIdx < lastDrawableSimFrameIdx)
                 {
-                    firstShowFrameIdx       = lastStallIdx + 1;
+                    firstShowFrameIdx       = (lastLowSpeedIdx > lastStallIdx) ? lastStallIdx + 1 : -1;
                     lastShowFrameIdx        = lastLowSpeedIdx;
                 }
                 else
