@@ -1037,7 +1037,7 @@ namespace CyreNor
               {
                 Gradient deathGradient = new Gradient();
                 deathGradient.SetKeys( colorKeys, alphaKeys);
-                settings._historyPathPrefab.GetComponent<FlightPath>().SetDeathRibbonAlphaGradient(deathGradient);
+                settings._knownMoveProjectionPathPrefab.GetComponent<FlightPath>().SetAlphaGradient(deathGradient);
               }
             }
           }
@@ -1136,7 +1136,7 @@ namespace CyreNor
               {
                 Gradient deathGradient = new Gradient();
                 deathGradient.SetKeys( colorKeys, alphaKeys);
-                settings._historyPathPrefab.GetComponent<FlightPath>().SetDeathRibbonAlphaGradient(deathGradient);
+                settings._unknownMoveProjectionPathPrefab.GetComponent<FlightPath>().SetAlphaGradient(deathGradient);
               }
             }
           }
