@@ -97,8 +97,8 @@ namespace CyreNor
 
 		/// <summary>
 		/// Throttle part is throttle times the weight: 0.8 throttle at weight 0.85 gives 0.68, plus
-		/// (1 - 0.85) squared, 0.0225, for 0.7025. The airspeed ratio terms are computed but do not
-		/// reach the result.
+		/// (1 - 0.85) times the airspeed component, which is the ratio above 1 divided by
+		/// (AirspeedRatioForMaxSound - 1).
 		/// </summary>
 		public static float EngineLoadVsThrottleAirspeedRatio(float throttle, float AirspeedRatio)
 		{
@@ -109,7 +109,7 @@ namespace CyreNor
 			// is zero and the division below gives infinity or NaN.
 			float maxRange = (_instance.AirspeedRatioForMaxSound - 1);
 			float airspeedComponent = lowNudgedRatio / maxRange;
-			float airspeedFactorComponent = invWeight * invWeight;
+			float airspeedFactorComponent = invWeight * airspeedComponent;
 
 			return (throttleComponent + airspeedFactorComponent);
 		}
