@@ -146,6 +146,7 @@ public class GameOverScreen : UIBaseObject
     public void DisableScreen()
     {
         _state_Enabled = false;
+        _state_ShowOverlay = false;
         UpdateRenderers();
     }
 
@@ -442,7 +443,7 @@ public class GameOverScreen : UIBaseObject
 
     private void Update()
     {
-        if(ScrambleEngineManager.GetInputBlockers().TextBoxOpen)
+        if(!_state_Enabled || ScrambleEngineManager.GetInputBlockers().TextBoxOpen)
         {
             return;
         }
