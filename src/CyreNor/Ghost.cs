@@ -366,7 +366,7 @@ namespace CyreNor
             
             // Buffers are only reallocated when the turn length changes, so rebuilds usually
             // overwrite in place.
-            if (_gameplayStatesPredicted == null || _pathLength != GameplayStatesPredicted.Length)
+            if (_gameplayStatesPredicted == null || _pathLength != _gameplayStatesPredicted.Length)
             {
                 _gameplayStatesPredicted = new AircraftGameplayStates[_pathLength];
                 _positionArray = new Vector3[_pathLength];
@@ -378,12 +378,12 @@ namespace CyreNor
                 bufferLength = _pathLength * 2;
             }
             var intermediaryStates = AircraftReference.PredictGameplayStates(bufferLength, predictedInputs);
-            System.Array.Copy(intermediaryStates, 0, GameplayStatesPredicted, 0, _pathLength);
+            System.Array.Copy(intermediaryStates, 0, _gameplayStatesPredicted, 0, _pathLength);
 
             if (predictTwoTurns)
             {
-                // This allocation happens once and isn't resized if the turn length changes later.
-                if (_secondTurnStates == null)
+                // This allocation is redone whenever the turn length changes.
+                if (_secondTurnStates == null || _secondTurnStates.Length != _pathLength)
                 {
                     _secondTurnPositions = new Vector3[_pathLength];
                     _secondTurnStates = new AircraftGameplayStates[_pathLength];
@@ -398,13 +398,13 @@ namespace CyreNor
             int stressEndIndex = -1;
 
             // Extremes are seeded from frame zero so the loop only has to widen them.
-            _minPitchGsPredicted = GameplayStatesPredicted[0].StressLoads.PitchGs;
-            _maxPitchGsPredicted = GameplayStatesPredicted[0].StressLoads.PitchGs;
-            _maxStallAchieved = GameplayStatesPredicted[0].PhysicsStates.StateDerivatives.StallEffectCoefficient;
+            _minPitchGsPredicted = _gameplayStatesPredicted[0].StressLoads.PitchGs;
+            _maxPitchGsPredicted = _gameplayStatesPredicted[0].StressLoads.PitchGs;
+            _maxStallAchieved = _gameplayStatesPredicted[0].PhysicsStates.StateDerivatives.StallEffectCoefficient;
             
             for (int index = 0; index < _pathLength; index++)
             {
-                var statesToParse = GameplayStatesPredicted[index];
+                var statesToParse = _gameplayStatesPredicted[index];
                 var stateSForces = statesToParse.StressLoads;
                 var isStressedIndex = stateSForces.LoadsExceedLimits(limits);
                 _stressArray[index] = isStressedIndex;
