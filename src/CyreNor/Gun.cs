@@ -71,12 +71,12 @@ namespace CyreNor
                 // the aircraft. CalculateStatesViaParents rebuilds the world pose from these
                 // offsets.
                 turretPos = _parentTurret.transform.InverseTransformPoint(transform.position);
-                turretRot = _parentTurret.transform.rotation * Quaternion.Inverse(transform.rotation);
+                turretRot = Quaternion.Inverse(_parentTurret.transform.rotation) * transform.rotation;
             }
             else if (_parentAircraft)
             {
                 turretPos = _parentAircraft.transform.InverseTransformPoint(transform.position);
-                turretRot = _parentAircraft.transform.rotation * Quaternion.Inverse(transform.rotation);
+                turretRot = Quaternion.Inverse(_parentAircraft.transform.rotation) * transform.rotation;
             }
             
             _definition.LocalPositionOffset = turretPos;
