@@ -220,12 +220,13 @@ namespace CyreNor
             }
             else
             {
-                // When not looping, or while paused, any scrub still marked active is closed here,
-                // which emits ScrubFinish.
-                if (_scrubbing)
+                // When not looping, or while paused, a scrub that was not advanced during this
+                // frame's Update is closed here, which emits ScrubFinish.
+                if (_scrubbing && freshToScrub)
                 {
                     EndScrub();
                 }
+                freshToScrub = true;
             }
         }
         
