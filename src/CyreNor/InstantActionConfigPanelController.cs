@@ -186,30 +186,39 @@ namespace CyreNor
             _lwAltitudeText.text = numLW.ToString();
         }
 
+        private string FieldText(TextMeshProUGUI field)
+        {
+            if (string.IsNullOrEmpty(field.text))
+            {
+                return field.transform.Find("Text Area").transform.Find("Placeholder").GetComponent<TMP_Text>().text;
+            }
+            return field.text;
+        }
+
         // Buttons
         public void IncreaseRAFAircraftCount()
         {
             // int.Parse throws if the field holds non-numeric text. The result is clamped to 1
             // through the maximum.
-            int rafCount = int.Parse(_rafAircraftText.text);
+            int rafCount = int.Parse(FieldText(_rafAircraftText));
             rafCount = Mathf.Clamp(rafCount + 1, 1, _maxRAFAircraft);
             _rafAircraftText.text = rafCount.ToString();
         }
         public void DecreaseRAFAircraftCount()
         {
-            int rafCount = int.Parse(_rafAircraftText.text);
+            int rafCount = int.Parse(FieldText(_rafAircraftText));
             rafCount = Mathf.Clamp(rafCount - 1, 1, _maxRAFAircraft);
             _rafAircraftText.text = rafCount.ToString();
         }
         public void IncreaseLWAircraftCount()
         {
-            int lwCount = int.Parse(_lwAircraftText.text);
+            int lwCount = int.Parse(FieldText(_lwAircraftText));
             lwCount = Mathf.Clamp(lwCount + 1, 1, _maxLWAircraft);
             _lwAircraftText.text = lwCount.ToString();
         }
         public void DecreaseLWAircraftCount()
         {
-            int lwCount = int.Parse(_lwAircraftText.text);
+            int lwCount = int.Parse(FieldText(_lwAircraftText));
             lwCount = Mathf.Clamp(lwCount - 1, 1, _maxLWAircraft);
             _lwAircraftText.text = lwCount.ToString();
         }
@@ -219,25 +228,25 @@ namespace CyreNor
         {
             // Steps by 100, clamped between 100 and _maxAltitude. For example, 4000 + 100 stays at
             // 4000, and 100 − 100 stays at 100.
-            int altitude = int.Parse(_rafAltitudeText.text);
+            int altitude = Mathf.RoundToInt(float.Parse(FieldText(_rafAltitudeText)));
             altitude = Mathf.Clamp(altitude + 100, 100, _maxAltitude);
             _rafAltitudeText.text = altitude.ToString();
         }
         public void DecreaseRAFAltitude()
         {
-            int altitude = int.Parse(_rafAltitudeText.text);
+            int altitude = Mathf.RoundToInt(float.Parse(FieldText(_rafAltitudeText)));
             altitude = Mathf.Clamp(altitude - 100, 100, _maxAltitude);
             _rafAltitudeText.text = altitude.ToString();
         }
         public void IncreaseLWAltitude()
         {
-            int altitude = int.Parse(_lwAltitudeText.text);
+            int altitude = Mathf.RoundToInt(float.Parse(FieldText(_lwAltitudeText)));
             altitude = Mathf.Clamp(altitude + 100, 100, _maxAltitude);
             _lwAltitudeText.text = altitude.ToString();
         }
         public void DecreaseLWAltitude()
         {
-            int altitude = int.Parse(_lwAltitudeText.text);
+            int altitude = Mathf.RoundToInt(float.Parse(FieldText(_lwAltitudeText)));
             altitude = Mathf.Clamp(altitude - 100, 100, _maxAltitude);
             _lwAltitudeText.text = altitude.ToString();
         }
