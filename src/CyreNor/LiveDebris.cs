@@ -75,17 +75,19 @@ namespace CyreNor
             {
                 Transform Offser_t = Offsetter.transform;
 
+                DebrisState simStateChange = _simulationState;
+
+                // Do the reverse on rotation
+                simStateChange.Rotation = simStateChange.Rotation * Quaternion.Inverse(Offser_t.localRotation);
+                SetSimState(simStateChange);
+
                 // Examine the difference between where you are and where your offsetter is
                 Vector3 shouldOffsett = _simulationState.Position - Offser_t.position;
 
                 // Subtract that resulting vector, so that your offsetter is now at your simulation position
-                DebrisState simStateChange = _simulationState;
                 // Example: spawn at (0,0,0), child at (0,1,0) after alignment, so the root moves
                 // by (0,-1,0).
                 simStateChange.Position += shouldOffsett;
-
-                // Do the reverse on rotation
-                simStateChange.Rotation = simStateChange.Rotation * Quaternion.Inverse(Offser_t.localRotation);
 
                 _simulationState = simStateChange;
                 // Re-applied so the transform matches the corrected state the same frame.
