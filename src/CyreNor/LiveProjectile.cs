@@ -142,9 +142,9 @@ namespace CyreNor
         }
         public void InitializeMe(ProjectileDefinition definition, Vector3 position, Vector3 gunVelocity, Quaternion rotation, List<ProjectileBuff> buffs)
         {
+            _definition = definition;
             SetupVisuals();
 
-            _definition = definition;
             _buffs.Clear();
             // The passed list is kept as-is rather than copied, so later AddBuff and RemoveBuff
             // calls change the caller's list too.
@@ -249,6 +249,8 @@ namespace CyreNor
             }
 
             //Pick random inavtive
+            if (inactiveBullets.Count == 0)
+                return myDef;
             GameObject visObj = inactiveBullets[Random.Range(0, inactiveBullets.Count)];
 
             //Reference inactive visual
