@@ -244,7 +244,7 @@ namespace CyreNor.Manual
 
             // The previous entry loses its chosen look and its right link, so only the current
             // entry points to the play button.
-            if (_lastSelectedEntry != null)
+            if (_lastSelectedEntry != null && _lastSelectedEntry != indexEntry)
             {
                 _lastSelectedEntry.ToggleIsChosen(false);
                 nav = _lastSelectedEntry.SinglePlayerScreenListEntry.navigation;
