@@ -308,8 +308,8 @@ namespace CyreNor
         public void ShowWithAnimation()
         {
             _isEnabled = true;
-            PopulateScore(true);
             UpdateRenderers();
+            PopulateScore(true);
         }
 
         public void ShowForGameOver()
@@ -394,7 +394,7 @@ namespace CyreNor
             {
                 starCount = 1;
             }
-            else if (starLerp < 0.5f && starLerp > 0.25f)
+            else if (starLerp <= 0.5f && starLerp > 0.25f)
             {
                 starCount = 2;
             }
