@@ -365,19 +365,14 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Matches the tables by fixed RAF and Luftwaffe types, while the tables are filled by
-        /// friendly and enemy side. That agrees only while the two sides are exactly those types.
+        /// Searches the friendly table first, then the enemy table, by AirspaceID.
         /// Returns null when no icon exists.
         /// </summary>
         public MatchProgressEntry GetEntryForAircraft(Aircraft planeToRetrieve)
         {
             MatchProgressEntry retVal = null;
 
-            if (planeToRetrieve.info.airForce == AirForceType.RoyalAirForce)
-            {
-                _RAFSummaryEntries.TryGetValue(planeToRetrieve.info.AirspaceID, out retVal);
-            }
-            else if(planeToRetrieve.info.airForce == AirForceType.Luftwaffe)
+            if (!_RAFSummaryEntries.TryGetValue(planeToRetrieve.info.AirspaceID, out retVal))
             {
                 _LWSummaryEntries.TryGetValue(planeToRetrieve.info.AirspaceID, out retVal);
             }
