@@ -71,8 +71,7 @@ namespace CyreNor
         /// </summary>
         private void CreateAndUpdateEntries()
         {
-            // Planes from neither RAF nor Luftwaffe get no entry, yet UpdateEntry is still called
-            // with a null entry for them.
+            // Planes from neither RAF nor Luftwaffe get no entry and are skipped.
             foreach (Aircraft plane in Airspace.AllPlanes())
             {
                 GameObject entryCopy = null;
@@ -89,7 +88,10 @@ namespace CyreNor
                     _LWSummaryEntries.Add(plane.info.AirspaceID, entryCopy);
                 }
 
-                UpdateEntry(entryCopy, plane);
+                if (entryCopy != null)
+                {
+                    UpdateEntry(entryCopy, plane);
+                }
             }
         }
 
