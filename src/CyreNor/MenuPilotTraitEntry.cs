@@ -63,6 +63,9 @@ namespace CyreNor{
 
         void OnDowngradeTraitButtonClicked(){
             var pilot = MenuSquadronManagement.Instance.GetPilots()[MenuSquadronManagement.Instance.PilotIndex];
+            // Only a trait the pilot actually has can be removed and refunded.
+            if(!pilot._associatedPilot.Traits.Any(t => t.LoadedDefinition.Equals(trait.LoadedDefinition)))
+                return;
             pilot._associatedPilot.RemoveTrait(trait.LoadedDefinition);
             // Downgrading refunds one point for the removed trait.
             pilot._associatedPilot.Progression._traitPoints++;
