@@ -44,14 +44,17 @@ namespace CyreNor
                 if (currentMissionIndex > -1)
                 {
                     UIMaster.SetVisibilityMode(UIVisibilityMode.None);
-                    missions[currentMissionIndex].isAvailable = true;
-                    // Reading the next mission throws when the current mission is the last one in
+                    // There is no next mission when the current mission is the last one in
                     // the pack.
-                    var nextMission = missions[currentMissionIndex + 1];
-                    // Child indices follow the order of the prefab's children and the order
-                    // buttons were created in; child 4 is taken as the availability label.
-                    scenarioButtonContainer.GetChild(currentMissionIndex).GetChild(0).GetComponent<Button>().enabled = true;
-                    scenarioButtonContainer.GetChild(currentMissionIndex).transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Available: " + (nextMission.isAvailable ? "Yes" : "No");
+                    if (currentMissionIndex + 1 < missions.Count)
+                    {
+                        var nextMission = missions[currentMissionIndex + 1];
+                        nextMission.isAvailable = true;
+                        // Child indices follow the order of the prefab's children and the order
+                        // buttons were created in; child 4 is taken as the availability label.
+                        scenarioButtonContainer.GetChild(currentMissionIndex + 1).GetChild(0).GetComponent<Button>().enabled = true;
+                        scenarioButtonContainer.GetChild(currentMissionIndex + 1).transform.GetChild(4).GetComponent<TextMeshProUGUI>().text = "Available: " + (nextMission.isAvailable ? "Yes" : "No");
+                    }
                 }
                 else
                 {
