@@ -129,9 +129,9 @@ namespace CyreNor.ModelViewer
                 // + 5390 * 0.25 = 1357.5.
                 _manager.SetModelHeight(Mathf.Lerp(PLANE_MIN_HEIGHT, PLANE_MAX_HEIGHT , value * value));
             });
-            // This is a linear inverse, not the inverse of the squared curve. (800 - 10) / 5390 ≈
-            // 0.1466, which maps to about 126, not 800.
-            _aircraftHeightSlider.value = (PLANE_DEFAULT_HEIGHT - PLANE_MIN_HEIGHT) / (PLANE_MAX_HEIGHT - PLANE_MIN_HEIGHT);
+            // This is the inverse of the squared curve, so the slider starts at the default height
+            // of 800.
+            _aircraftHeightSlider.value = Mathf.Sqrt((PLANE_DEFAULT_HEIGHT - PLANE_MIN_HEIGHT) / (PLANE_MAX_HEIGHT - PLANE_MIN_HEIGHT));
 
             // The field-of-view slider is optional; when present it takes its range and default
             // from the game camera's fixed-mode options.
