@@ -86,7 +86,6 @@ namespace CyreNor
                     // the model 50 * 0.2 = 10 units along the camera's screen axes.
                     mouseMove = -POSITION_DAMPER * mouseMove;
                     Vector3 newPosLocal = Quaternion.Inverse(_modelAnchor.transform.localRotation) 
-                        * Quaternion.Inverse(_loadedModel.transform.localRotation) 
                         * Camera.main.transform.rotation * new Vector3(-mouseMove.x, -mouseMove.y, 0) + _offsetOnMouseDown;
                     // Each local axis is clamped on its own to ±25, so the reachable region is a
                     // cube rather than a sphere.
