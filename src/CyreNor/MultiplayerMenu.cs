@@ -406,7 +406,7 @@ namespace CyreNor
 
         public void HandleErrorModalOkay()
         {
-            _blockerObject.SetActive(false);
+            _blockerObject.SetActive(_logInModal.activeSelf);
             _errorModal.SetActive(false);
         }
 
