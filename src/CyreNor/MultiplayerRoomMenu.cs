@@ -93,6 +93,7 @@ namespace CyreNor
                 _scenarioSelectionWidget.gameObject.SetActive(true);
                 _mapPanelScenarioSelectConfirmButton.gameObject.SetActive(true);
                 _mapPanelScenarioSelectConfirmButton.interactable = false;
+                _selectionWidgetCanvasGroup.interactable = true;
                 _mapPanelHostSelectScenarioInstructionText.SetActive(true);
                 
                 _mapPanelWaitForHostText.gameObject.SetActive(false);
@@ -253,7 +254,7 @@ namespace CyreNor
         
         /// <summary>
         /// SetScenarioForAllPlayers sends this choice to everyone. The widget stays
-        /// non-interactable from here on; nothing in this class turns it back on.
+        /// non-interactable until the host's picker is shown again.
         /// </summary>
         public void HandleScenarioSelectConfirmButton()
         {
@@ -283,6 +284,7 @@ namespace CyreNor
                 if (NetServerManager.IsHosting)
                 {
                     _scenarioSelectionWidget.gameObject.SetActive(true);
+                    _selectionWidgetCanvasGroup.interactable = true;
                     _mapPanelScenarioSelectConfirmButton.gameObject.SetActive(true);
                     _mapPanelWaitForHostText.gameObject.SetActive(false);
                     _mapPanelHostSelectScenarioInstructionText.gameObject.SetActive(true);
