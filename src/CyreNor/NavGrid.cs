@@ -317,11 +317,16 @@ namespace CyreNor {
 
         public void ShowGOBs() {
             foreach(Aircraft key in AircraftSilhouettes.Keys) {
-                AircraftSilhouettes[key].gameObject.SetActive(true);
+                AircraftSilhouettes[key].gameObject.SetActive(IsSilhouetteAircraftAlive(key));
             }
             foreach(Aircraft key in GhostSilhouettes.Keys) {
-                GhostSilhouettes[key].gameObject.SetActive(true);
+                GhostSilhouettes[key].gameObject.SetActive(IsSilhouetteAircraftAlive(key));
             }
+        }
+
+        private bool IsSilhouetteAircraftAlive(Aircraft ac) {
+            if(ac == null) return false;
+            return Airspace.GetMode() == AirspaceMode.Review ? ac.IsAlive_InReview : ac.IsAlive_SimStates;
         }
 
         public void HideGOBs() {
@@ -551,10 +556,12 @@ namespace CyreNor {
 
                     // Arrows
 
-                    parameters.ghostStartY = g.GameplayStatesPredicted[0].PhysicsStates.Position.y;
-                    parameters.ghostEndY = g.GameplayStatesPredicted[g.GameplayStatesPredicted.Length-1].PhysicsStates.Position.y;
-                    parameters.ghostStartSpeed = g.GameplayStatesPredicted[0].PhysicsStates.Velocity.magnitude;
-                    parameters.ghostEndSpeed = g.GameplayStatesPredicted[g.GameplayStatesPredicted.Length-1].PhysicsStates.Velocity.magnitude;
+                    if(g != null && g.GameplayStatesPredicted != null && g.GameplayStatesPredicted.Length > 0) {
+                        parameters.ghostStartY = g.GameplayStatesPredicted[0].PhysicsStates.Position.y;
+                        parameters.ghostEndY = g.GameplayStatesPredicted[g.GameplayStatesPredicted.Length-1].PhysicsStates.Position.y;
+                        parameters.ghostStartSpeed = g.GameplayStatesPredicted[0].PhysicsStates.Velocity.magnitude;
+                        parameters.ghostEndSpeed = g.GameplayStatesPredicted[g.GameplayStatesPredicted.Length-1].PhysicsStates.Velocity.magnitude;
+                    }
                     parameters.gameInReview = Airspace.GetMode() == AirspaceMode.Review;
 
 
@@ -644,9 +651,9 @@ namespace CyreNor {
                         // aircraft. With the grid at 100, the aircraft at 750 and an interval of
                         // 200, Floor(650 / 200) = 3 ticks are drawn, at 300, 500 and 700. An
                         // aircraft below the grid gives a negative count and draws none.
-                        int below = (int)(Mathf.Floor((aircraftPosition.y - _navgridAltitude) / _altTickInterval));
+                        int below = (int)(Mathf.Floor((aircraftPosition.y - navgridCenter.y) / _altTickInterval));
                         for(int i = 0; i < below; i++) {
-                            float altAdd = _navgridAltitude + (_altTickInterval * (1 + i));
+                            float altAdd = navgridCenter.y + (_altTickInterval * (1 + i));
                             cp.y = altAdd;
                             cn.y = altAdd;
                             Shapes.Draw.Line(cn, cp, sectColour);
@@ -875,6 +882,10 @@ namespace CyreNor {
                 silhouette = GhostSilhouettes[refAircraft];
             }
 
+            if(!silhouette.gameObject.activeSelf) {
+                silhouette.gameObject.SetActive(true);
+            }
+
             // Transform
             {
                 // Position
@@ -1078,10 +1089,10 @@ namespace CyreNor {
             // We have a no use case for using the first of the predicted frames
             // when we show the GHOST PHYS STATE MARKER, so: check and default to the last
             if(useFinalState && ghost != null) { 
-                if(ghost.GameplayStatesPredicted != null) { // There could be no predicted states.
+                if(ghost.GameplayStatesPredicted != null && ghost.GameplayStatesPredicted.Length > 0) { // There could be no predicted states.
                     int which = ghost.GameplayStatesPredicted.Length - 1;
                     // In review the ghost shows its first predicted state instead of its last. An
-                    // empty predicted array would throw here, since only null is checked.
+                    // empty predicted array keeps the visible states.
                     if(Airspace.GetMode() == AirspaceMode.Review) {
                         which = 0;
                     }
