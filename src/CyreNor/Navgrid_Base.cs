@@ -236,9 +236,9 @@ namespace CyreNor
                 Vector4[] planePositions = new Vector4[24]; // The max number of aircraft should be fixed in terms of possiblity, not player count.
                 Vector4[] planeColors = new Vector4[24];
 
-                // Escaped planes lower the count, but the slot index still follows the list index.
-                // This leaves a zero gap at that index, so slots past the count can hold live
-                // planes.
+                // Escaped planes lower the count and are skipped, so live planes fill the first
+                // slots without gaps.
+                int slot = 0;
                 for (int i = 0; i < planes.Count; i++)
                 {
                     if (planes[i]._visibleStates.DamageStates.IsEscaped)
@@ -249,16 +249,17 @@ namespace CyreNor
                     Vector3 pos = planes[i]._visibleStates.PhysicsStates.Position;
                     // The marker is flattened onto the grid plane.
                     pos.y = _state_gridAltitude_m;
-                    planePositions[i] = pos;
+                    planePositions[slot] = pos;
 
                     Color color = planes[i].MyPalette._heightStickColors.HigherThanColor;
 
-                    planeColors[i] = color;
+                    planeColors[slot] = color;
 
                     if (SelectionTargettingController.GetSelectedObject() == planes[i])
                     {
-                        singleAircraftIdx = i;
+                        singleAircraftIdx = slot;
                     }
+                    slot++;
                 }
 
                 Shader.SetGlobalInt("_PlaneCount", planeCount);
