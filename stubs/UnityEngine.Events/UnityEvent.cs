@@ -32,6 +32,8 @@ namespace UnityEngine.Events
             }
         }
 
+        protected void RemoveDelegate(Delegate d) => _listeners.Remove(d);
+
         protected void InvokeAll(Action<Delegate> call)
         {
             foreach (Delegate d in _listeners.ToArray())
@@ -59,6 +61,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
+        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
     }
 

@@ -14,6 +14,8 @@ namespace CyreNor.Options
     {
         [SerializeField] OptionsMenuApplyVideo _applyPrompt;
 
+        UnityAction<int> _onValueChanged;
+
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -42,9 +44,13 @@ namespace CyreNor.Options
                 }
 
                 _dropdown.AddOptions(entries);
-                // AddListener is called on every enable and the listeners are never removed, so
-                // the handler can be registered more than once.
-                _dropdown.onValueChanged.AddListener((entry) =>
+                // The handler from the previous enable is removed before adding a new one, so
+                // only one handler is registered at a time.
+                if (_onValueChanged != null)
+                {
+                    _dropdown.onValueChanged.RemoveListener(_onValueChanged);
+                }
+                _onValueChanged = (entry) =>
                 {
                     // The mode is captured before changing it so the revert callback can restore
                     // it.
@@ -70,7 +76,8 @@ namespace CyreNor.Options
                             UIFocusManager.SetSelectedUIObject(gameObject);
                         }
                     }, 10f);
-                });
+                };
+                _dropdown.onValueChanged.AddListener(_onValueChanged);
 
                 if (resolutionEntryIndex >= 0)
                 {
