@@ -86,10 +86,12 @@ namespace CyreNor.Options
                 // roughly 9 steps a second.
                 if (BrInput.Player.GetNegativeButtonDown(133))
                 {
+                    _repeatTimer = AXIS_REPEAT;
                     HandleAxisNegative();
                 }
                 else if (BrInput.Player.GetButtonDown(133))
                 {
+                    _repeatTimer = AXIS_REPEAT;
                     HandleAxisPositive();
                 }
                 else
