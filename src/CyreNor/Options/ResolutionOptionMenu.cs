@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using TMPro;
 
 namespace CyreNor.Options
@@ -11,6 +12,8 @@ namespace CyreNor.Options
     public class ResolutionOptionMenu : OptionMenuDropdown
     {
         [SerializeField] OptionsMenuApplyVideo _applyPrompt;
+
+        private UnityAction<int> _resolutionListener;
 
         protected override void OnEnable()
         {
@@ -45,7 +48,12 @@ namespace CyreNor.Options
                 }
 
                 _dropdown.AddOptions(resolutions);
-                _dropdown.onValueChanged.AddListener((entry) =>
+                if (_resolutionListener != null)
+                {
+                    _dropdown.onValueChanged.RemoveListener(_resolutionListener);
+                }
+
+                _resolutionListener = (entry) =>
                 {
                     // The list is read again here instead of reusing the built one, so entry
                     // indexes assume Screen.resolutions keeps the same order while the menu is
@@ -83,7 +91,8 @@ namespace CyreNor.Options
                             UIFocusManager.SetSelectedUIObject(gameObject);
                         }
                     }, 10f);
-                });
+                };
+                _dropdown.onValueChanged.AddListener(_resolutionListener);
 
                 if (resolutionEntryIndex >= 0)
                 {
