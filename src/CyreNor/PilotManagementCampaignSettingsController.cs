@@ -66,8 +66,8 @@ namespace CyreNor
             // earlier fields may already show a rewritten separator.
             CampaignParameters cp = new CampaignParameters();
 
-            // Only the two chance fields get this separator swap, so stamina and recovery edits
-            // typed with the other separator fail to parse and abort the whole confirm.
+            // Each decimal field gets this separator swap, so edits typed with the other
+            // separator are read in the current culture's notation.
             if (usesDot == true && _missionChanceInputField.text.Contains(','))
             {
                 _missionChanceInputField.text = _missionChanceInputField.text.Replace(',', '.');
@@ -106,6 +106,14 @@ namespace CyreNor
                 return;
             }
 
+            if (usesDot == true && _staminaDrainInputField.text.Contains(','))
+            {
+                _staminaDrainInputField.text = _staminaDrainInputField.text.Replace(',', '.');
+            }
+            else if (usesDot == false && _staminaDrainInputField.text.Contains('.'))
+            {
+                _staminaDrainInputField.text = _staminaDrainInputField.text.Replace('.', ',');
+            }
             if (float.TryParse(_staminaDrainInputField.text, out f))
             {
                 cp.PerMissionStaminaDeduction = f;
@@ -116,6 +124,14 @@ namespace CyreNor
                 return;
             }
 
+            if (usesDot == true && _availablePilotStaminaRecoveryInputField.text.Contains(','))
+            {
+                _availablePilotStaminaRecoveryInputField.text = _availablePilotStaminaRecoveryInputField.text.Replace(',', '.');
+            }
+            else if (usesDot == false && _availablePilotStaminaRecoveryInputField.text.Contains('.'))
+            {
+                _availablePilotStaminaRecoveryInputField.text = _availablePilotStaminaRecoveryInputField.text.Replace('.', ',');
+            }
             if (float.TryParse(_availablePilotStaminaRecoveryInputField.text, out f))
             {
                 cp.AvailablePilotStaminaRecovery = f;
@@ -126,6 +142,14 @@ namespace CyreNor
                 return;
             }
 
+            if (usesDot == true && _unavailablePilotStaminaRecoveryInputField.text.Contains(','))
+            {
+                _unavailablePilotStaminaRecoveryInputField.text = _unavailablePilotStaminaRecoveryInputField.text.Replace(',', '.');
+            }
+            else if (usesDot == false && _unavailablePilotStaminaRecoveryInputField.text.Contains('.'))
+            {
+                _unavailablePilotStaminaRecoveryInputField.text = _unavailablePilotStaminaRecoveryInputField.text.Replace('.', ',');
+            }
             if (float.TryParse(_unavailablePilotStaminaRecoveryInputField.text, out f))
             {
                 cp.UnavailablePilotStaminaRecovery = f;
