@@ -66,6 +66,8 @@ namespace CyreNor
             if (_pilotToken != null)
             {
                 _highlight.SetActive(false);
+                if (DraggableComponent != null)
+                    DraggableComponent.OnGrabbed -= OnEntryGrabbed;
                 DraggableComponent = _pilotEntry.GetComponent<DraggableUIElement>();
                 // Re-attaches the drag component only when the card is parented to a different
                 // zone from this slot's own.
