@@ -41,9 +41,8 @@ namespace CyreNor
                 return;
             }
 
-            // Because this returns whenever the match is not in Planning, the review branch below
-            // is never reached.
-            _canShowText = (match.MatchState == MatchState.Planning);
+            // Text can only show during Planning or while the airspace is in review.
+            _canShowText = (match.MatchState == MatchState.Planning || Airspace.GetMode() == AirspaceMode.Review);
             if(!_canShowText)
             {
                 _textContainer.SetActive(false);
@@ -51,7 +50,7 @@ namespace CyreNor
             }
 
             // During planning
-            if (match.MatchState == MatchState.Planning)
+            if (match.MatchState == MatchState.Planning && Airspace.GetMode() != AirspaceMode.Review)
             {
                 // Planning hints override any trait text. Out-of-bounds takes priority over
                 // lined-up, and with neither the bubble hides.
