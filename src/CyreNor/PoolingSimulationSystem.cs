@@ -227,6 +227,11 @@ namespace CyreNor{
                 if(manifestCopy.Contains(objId)){
                     LoadHistoryIntoSingleObject(obj);
                     manifestCopy.Remove(objId);
+                } else {
+                    obj.SetVisibleState(default(PoolObjectState));
+                    obj.UpdateVisuals();
+                    _liveObjects.RemoveAt(i);
+                    _dormantObjects.Add(obj);
                 }
             }
 
@@ -253,7 +258,10 @@ namespace CyreNor{
             var objHistLib = _stateLibrary[objId];
             
             int catchupOffset = globalTurnStart - obj_summary.FirstFrame;
-            if(catchupOffset > -1)  Array.Copy(objHistLib, catchupOffset, adjHistScenario, 0, adjustedFrameEnd);
+            int catchupLength = Math.Min(adjustedFrameEnd, objHistLib.Length - catchupOffset);
+            if(catchupOffset > -1) {
+                if(catchupLength > 0) Array.Copy(objHistLib, catchupOffset, adjHistScenario, 0, catchupLength);
+            }
             else {
                 int secondaryOffset = obj_summary.FirstFrame - globalTurnStart;
                 Array.Copy(objHistLib, 0, adjHistScenario, secondaryOffset, obj_summary.Length); // -- if it should start earlier, then high.
