@@ -45,8 +45,13 @@ namespace CyreNor
 		private void CreatePilotIcons()
 		{
 			// This takes the first section whose controlling player is the local player. If there
-			// is no such section, FirstOrDefault returns null and reading _Planes throws.
-			List<Aircraft> aircraftInPlayerSection = Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is LocalPlayerManager)._Planes;
+			// is no such section, FirstOrDefault returns null and no pilot entries are created.
+			var playerSection = Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is LocalPlayerManager);
+			if (playerSection == null)
+			{
+				return;
+			}
+			List<Aircraft> aircraftInPlayerSection = playerSection._Planes;
 			for (int i = 0; i < aircraftInPlayerSection.Count; i++)
 			{
 				var playerEntry = Instantiate(_pilotEntriesPrefab, _pilotEntriesContainer);
