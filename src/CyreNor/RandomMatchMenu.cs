@@ -220,8 +220,8 @@ namespace CyreNor
             });
 
             // Maps the slider onto 0..1800, e.g. value 5 with max 10 gives 900.
-            // AlignSlidersToCurrentSettings writes this stored value straight back into the
-            // slider, so the slider and the stored value use different units.
+            // AlignSlidersToCurrentSettings converts this stored value back into slider units
+            // before writing it into the slider.
             _startHeightSlider.onValueChanged.AddListener(value => {
                 _currentParameters._startHeightOption =
                     (int) ((value / _startHeightSlider.maxValue) * 1800);
@@ -502,7 +502,8 @@ namespace CyreNor
             _enemy110Slider.SetValueWithoutNotify(_currentParameters._110Count);
             _enemyStukaSlider.SetValueWithoutNotify(_currentParameters._stukaCount);
             
-            _startHeightSlider.SetValueWithoutNotify(_currentParameters._startHeightOption);
+            _startHeightSlider.SetValueWithoutNotify(
+                (_currentParameters._startHeightOption / 1800f) * _startHeightSlider.maxValue);
             _advantageSlider.SetValueWithoutNotify(_currentParameters._playerAdvantageOption);
             AlignAdvantageTextToSlider();
 
