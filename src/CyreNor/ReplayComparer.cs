@@ -147,17 +147,21 @@ namespace CyreNor
         {
             bool slotsReconciled = true;
 
-            // When the section counts differ, the loop still indexes the second scenario by the
-            // first one's counts and can go out of range.
+            // When the section or slot counts differ, only the sections and slots both scenarios
+            // share are compared.
             if(scenario1.Sections.Count != scenario2.Sections.Count)
             {
                 slotsReconciled = false;
                 Debug.LogError("section count difference");
             }
 
-            for(int i = 0; i < scenario1.Sections.Count; i++)
+            for(int i = 0; i < Mathf.Min(scenario1.Sections.Count, scenario2.Sections.Count); i++)
             {
-                for(int j = 0; j < scenario1.Sections[i].PlaneSlots.Count; j++)
+                if(scenario1.Sections[i].PlaneSlots.Count != scenario2.Sections[i].PlaneSlots.Count)
+                {
+                    slotsReconciled = false;
+                }
+                for(int j = 0; j < Mathf.Min(scenario1.Sections[i].PlaneSlots.Count, scenario2.Sections[i].PlaneSlots.Count); j++)
                 {
                     if(scenario1.Sections[i].PlaneSlots[j].Position != scenario2.Sections[i].PlaneSlots[j].Position)
                     {
