@@ -96,6 +96,7 @@ namespace CyreNor
 				dropdownOptions.Add(optionData);
 			}
 			_replayModeDropdown.AddOptions(dropdownOptions);
+			_replayModeDropdown.value = (int)ReplayManager.ReplayMode;
 			_replayModeDropdown.RefreshShownValue();
 
 			_replayModeDropdown.onValueChanged.AddListener(HandleReplayModeDropDownValueChanged);
