@@ -544,15 +544,14 @@ namespace CyreNor
 
 		void DrawFriendOrFoeReticles(Color _colorToUse, float _reticleSpin, Vector3 orthoWorldPoint, bool isBomber)
 		{
-			// Guarded by the target shape, not the ring shape, so no ring or debris marker is
-			// drawn until some target shape was assigned; ZTest and blend also come from it.
-			if (_targetStateShapeToUse == null)
+			// Guarded by the ring shape; ZTest and blend also come from it.
+			if (_friendOrFoeShapeToUse == null)
 			{
 				return;
 			}
 
-			Draw.ZTest = _targetStateShapeToUse.ZTest;
-			Draw.BlendMode = _targetStateShapeToUse.BlendMode;
+			Draw.ZTest = _friendOrFoeShapeToUse.ZTest;
+			Draw.BlendMode = _friendOrFoeShapeToUse.BlendMode;
 			Draw.Thickness = _friendOrFoeShapeToUse.Thickness;
 			Draw.Radius = _friendOrFoeShapeToUse.Radius;
 			Draw.UseDashes = true;
