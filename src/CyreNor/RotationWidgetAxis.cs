@@ -64,6 +64,7 @@ namespace CyreNor
         {
             _initialMouseScreenPosition = Input.mousePosition;
             _initialParentCentroid = _camera.WorldToScreenPoint(_parent.transform.position);
+            _initialParentCentroid.z = 0f;
         }
 
         private void OnMouseDrag()
