@@ -146,10 +146,18 @@ namespace CyreNor
 
                 if (System.IO.File.Exists(fullPath))
                 {
-                    var sr = new System.IO.StreamReader(fullPath);
-                    string json = sr.ReadToEnd();
-                    sr.Close();
-                    return JsonUtility.FromJson<ScenarioDefinition>(json);
+                    try
+                    {
+                        var sr = new System.IO.StreamReader(fullPath);
+                        string json = sr.ReadToEnd();
+                        sr.Close();
+                        return JsonUtility.FromJson<ScenarioDefinition>(json);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogWarning("Failed to read scenario file " + fileName + ": " + e);
+                        return null;
+                    }
                 }
                 return null;
             }
@@ -223,9 +231,9 @@ namespace CyreNor
                 sDef.Airforce = s._AirForce;
                 sDef.SquadronID = s._SquadronID;
                 sDef.IsSinglePlayerSection = s._ControllingPlayer is LocalPlayerManager;
-                // Reads only the first plane, so a section with no planes throws here before the
-                // empty-section check below.
-                sDef.IsPlayableInMultiplayer = !s._Planes[0]._botOverride_FlyAsDrone && !s._Planes[0].IsBomber;
+                // Reads only the first plane; a section with no planes is marked not playable here
+                // and is then dropped by the empty-section check below.
+                sDef.IsPlayableInMultiplayer = s._Planes.Count > 0 && !s._Planes[0]._botOverride_FlyAsDrone && !s._Planes[0].IsBomber;
 
                 List<ScenarioAirplaneSlotDefinition> planeSlotDef = new List<ScenarioAirplaneSlotDefinition>();
                 for (int i = 0; i < s._Planes.Count; i++)
@@ -277,7 +285,7 @@ namespace CyreNor
                 sDef.Airforce = s._AirForce;
                 sDef.SquadronID = s._SquadronID;
                 sDef.IsSinglePlayerSection = s._ControllingPlayer is LocalPlayerManager;
-                sDef.IsPlayableInMultiplayer = !s._Planes[0]._botOverride_FlyAsDrone && !s._Planes[0].IsBomber;
+                sDef.IsPlayableInMultiplayer = s._Planes.Count > 0 && !s._Planes[0]._botOverride_FlyAsDrone && !s._Planes[0].IsBomber;
                 List<ScenarioAirplaneSlotDefinition> planeSlotDef = new List<ScenarioAirplaneSlotDefinition>();
                 for (int i = 0; i < s._Planes.Count; i++)
                 {
