@@ -496,6 +496,7 @@ namespace CyreNor
                 scenarioDefinition.ScenarioName = _workingScenarioDefinition.ScenarioName;
             }
 
+            scenarioDefinition.MatchRules = _matchRules;
             scenarioDefinition.AtmosphericsPresetName = PersistentSingleton<AtmosphericsManager>.Instance.ActivePresetName;
             scenarioDefinition.ShipManagerSeed = ShipManager.Instance.CurrentSeed;
             _workingScenarioDefinition = scenarioDefinition;
