@@ -126,8 +126,8 @@ namespace CyreNor
 
         /// <summary>
         /// Rounds each axis to the nearest multiple of the grid step. A remainder above half rounds
-        /// up. For example, 137 with step 25 has remainder 12, giving 125. Remainders of negative
-        /// values are negative, so those values always round toward zero.
+        /// up. For example, 137 with step 25 has remainder 12, giving 125. Remainders are taken as
+        /// non-negative, so negative values also round to the nearest multiple.
         /// </summary>
         public Vector3 GetNearestGridPosition(Vector3 currentPoint)
         {
@@ -137,7 +137,7 @@ namespace CyreNor
             // coordinates. A step under 1 would make useVal zero and the modulo would throw.
             if (useValue >= _opt_scalarValueToUseInts)
             {
-                Vector3 curPosMods = new Vector3(currentPoint.x % useValue, currentPoint.y % useValue, currentPoint.z % useValue);
+                Vector3 curPosMods = new Vector3(Mathf.Repeat(currentPoint.x, useValue), Mathf.Repeat(currentPoint.y, useValue), Mathf.Repeat(currentPoint.z, useValue));
 
                 returnPos = new Vector3(currentPoint.x - curPosMods.x + (curPosMods.x > useValue / 2 ? useValue : 0),
                                         currentPoint.y - curPosMods.y + (curPosMods.y > useValue / 2 ? useValue : 0),
@@ -150,9 +150,9 @@ namespace CyreNor
                 int z = (int)currentPoint.z;
                 int useVal = (int)useValue;
 
-                int curPosModX = x % useVal;
-                int curPosModY = y % useVal;
-                int curPosModZ = z % useVal;
+                int curPosModX = ((x % useVal) + useVal) % useVal;
+                int curPosModY = ((y % useVal) + useVal) % useVal;
+                int curPosModZ = ((z % useVal) + useVal) % useVal;
 
                 int remX = x - curPosModX + (curPosModX > useVal / 2 ? useVal : 0);
                 int remY = y - curPosModY + (curPosModY > useVal / 2 ? useVal : 0);
