@@ -96,7 +96,7 @@ namespace CyreNor
         {
             // Reads its flags from the first plane, so the section must contain at least one
             // plane.
-            InternalInitialize(airSection._Planes[0].IsBomber, airSection._ControllingPlayer is LocalPlayerManager, airSection._Planes[0].IsBomber || airSection._Planes[0]._botOverride_FlyAsDrone, airSection._Planes[0]._botOverride_FlyAsDrone);
+            InternalInitialize(airSection._Planes[0].IsBomber, airSection._ControllingPlayer is LocalPlayerManager, !(airSection._Planes[0].IsBomber || airSection._Planes[0]._botOverride_FlyAsDrone), airSection._Planes[0]._botOverride_FlyAsDrone);
 
             AirForceType = airSection._AirForce;
             SectionID = airSection._SquadronID;
