@@ -251,7 +251,7 @@ namespace CyreNor
                                     newList.Add(new Spawns
                                     {
                                         _position = 0.5f * (finalSpawnsList[i]._position + finalSpawnsList[j]._position),
-                                        _rotation = 0.5f * (finalSpawnsList[i]._rotation + finalSpawnsList[j]._rotation),
+                                        _rotation = Mathf.LerpAngle(finalSpawnsList[i]._rotation, finalSpawnsList[j]._rotation, 0.5f),
                                         _height = 0.5f * (finalSpawnsList[i]._height + finalSpawnsList[j]._height),
                                         _airframeType = finalSpawnsList[i]._airframeType,
                                         _airforceType = finalSpawnsList[i]._airforceType,

@@ -51,6 +51,8 @@ namespace UnityEngine
             return delta > 180f ? delta - 360f : delta;
         }
 
+        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
+
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
