@@ -439,10 +439,10 @@ namespace CyreNor
                         }
                         break;
                     case CameraMode.Hardpoint:
-                        if (flag)
+                        if (flag && _loadedHardpoints.Count > 0)
                         {
-                            // Hardpoint mode starts on the first hardpoint; this assumes the
-                            // selected aircraft has at least one.
+                            // Hardpoint mode starts on the first hardpoint; an aircraft without
+                            // hardpoints falls back to fixed mode.
                             _activeHardpointDefinition = _loadedHardpoints[0];
                         }
                         else
@@ -751,6 +751,10 @@ namespace CyreNor
                         break;
                     case CameraMode.Hardpoint:
                         SetupHardpointCam();
+                        if (_loadedHardpoints.Count == 0)
+                        {
+                            modeToSet = CameraMode.Fixed;
+                        }
                         break;
                     case CameraMode.Dolly:
                         SetupDollyCam();
@@ -2350,13 +2354,13 @@ namespace CyreNor
 
         /// <summary>
         /// The FOV target is stored immediately and the difference to the camera's current FOV is
-        /// eased out; for example current 20 and target 60 start the error at 40 and shrink it to
+        /// eased out; for example current 20 and target 60 start the error at -40 and shrink it to
         /// 0.
         /// </summary>
         private void Tween_FOVRunSequence(float desiredFOV)
         {
             _camFov = desiredFOV;
-            float currentFovError = desiredFOV - _myCamera.fieldOfView;
+            float currentFovError = _myCamera.fieldOfView - desiredFOV;
             _camFovtweenError = currentFovError;
             _fovTweenSeq.Kill();
             _fovTweenSeq = DOTween.Sequence();
@@ -2574,7 +2578,7 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Expects at least one live plane, since the first entry is read before the loop. Squared
+        /// With no live planes there is no pull. Squared
         /// distances avoid a square root for each plane.
         /// </summary>
         TacticalMagnetInfo GetTacticalMagnetInputs_World()
@@ -2586,6 +2590,10 @@ namespace CyreNor
             info.magnetInputs = Vector3.zero;
 
             List<Aircraft> availableAircraft = Airspace.LivePlanes_Review();
+            if (availableAircraft.Count == 0)
+            {
+                return info;
+            }
 
             Aircraft nearestAircraft = availableAircraft[0];
             Vector3 nearestAircraftPos = nearestAircraft._visibleStates.PhysicsStates.Position;
