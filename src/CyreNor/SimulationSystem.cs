@@ -140,8 +140,8 @@ namespace CyreNor
         }
 
         /// <summary>
-        /// Keeps the last full turn as the scrub reference even when the whole match is loaded, so
-        /// ScrubToAbsoluteFrame measures offsets from that turn's start.
+        /// Keeps the loaded range as the scrub reference, so ScrubToAbsoluteFrame measures offsets
+        /// from the start of the frames actually loaded.
         /// </summary>
         protected virtual void LoadHistoryIntoObjects ()
         {
@@ -152,6 +152,7 @@ namespace CyreNor
             if (SimulationMaster.Instance().DeliveringWholeHistory == true)
             {                
                 framesToLoad = SimulationMaster.WholeMatchTurnInfo();
+                _loadedTurnInfo = framesToLoad;
             }
 
             int startFrame = framesToLoad.StartFrame;
