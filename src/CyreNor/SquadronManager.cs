@@ -178,6 +178,8 @@ namespace CyreNor
             // discarded) or more than one leads to a fresh RAF squadron with a new random roster.
             if((Squadrons.Count == 0) || (Squadrons.Count > 1))
             {
+                DataManager.DeleteAllSquadronFiles();
+                ClearSquadrons();
                 SquadronData newSquadron = CreateEmptySquadron("EA", AirForceType.RoyalAirForce);
                 currentSquadron = newSquadron;
                 CreatePilotsForCurrentSquadron();
