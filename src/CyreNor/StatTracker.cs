@@ -375,9 +375,8 @@ public class StatTracker : MonoBehaviour
         {
             if (aircraftAirspaceID == _trackedStatsList[i].AircraftAirspaceID)
             {
-                // Max throws on an empty sequence, so this requires at least one recorded g
-                // sample.
-                return _trackedStatsList[i].maxGSupported.Max(track => track.MaxGsSupported);
+                // Returns zero when no g sample is recorded.
+                return _trackedStatsList[i].maxGSupported.Select(track => track.MaxGsSupported).DefaultIfEmpty(0).Max();
             }
         }
 
@@ -390,8 +389,8 @@ public class StatTracker : MonoBehaviour
         {
             if (aircraftAirspaceID == _trackedStatsList[i].AircraftAirspaceID)
             {
-                // Also throws if no sample falls at or before the given frame.
-                return _trackedStatsList[i].maxGSupported.Where(track => track.Frame <= frame).Max(track => track.MaxGsSupported);
+                // Returns zero if no sample falls at or before the given frame.
+                return _trackedStatsList[i].maxGSupported.Where(track => track.Frame <= frame).Select(track => track.MaxGsSupported).DefaultIfEmpty(0).Max();
             }
         }
 
@@ -464,9 +463,8 @@ public class StatTracker : MonoBehaviour
                 {
                     return 0;
                 }
-                // The empty check does not cover the case where every sample is later than the
-                // frame.
-                return _trackedStatsList[i].maxSpeed.Where(track => track.Frame <= frame).Max(track => track.MaxSpeed);
+                // Returns zero when every sample is later than the frame.
+                return _trackedStatsList[i].maxSpeed.Where(track => track.Frame <= frame).Select(track => track.MaxSpeed).DefaultIfEmpty(0).Max();
             }
         }
 
