@@ -26,14 +26,20 @@ namespace CyreNor
 			EventAggregator.Listen(this, EventDef.PlanningPhaseStarted, ClearIcons);
 		}
 
+		void OnDestroy()
+		{
+			SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedAircraftChanged;
+		}
+
 		private void ClearIcons()
 		{
 			// Destroy is deferred, so the index loop covers every child. The dictionary entries
-			// are not cleared here.
+			// are cleared as well.
 			for(int i = 0; i < _indicatorsContainer.childCount;i++)
 			{
 				Destroy(_indicatorsContainer.GetChild(i).gameObject);
 			}
+			aircraftEffectsDictionary.Clear();
 		}
 
 		private void HandleSelectedAircraftChanged(MonoBehaviour newSelectedObject)
