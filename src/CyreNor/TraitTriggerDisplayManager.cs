@@ -201,7 +201,7 @@ namespace CyreNor
 					if (trait.LoadedDefinition.TraitID == traitDefinition.TraitID)
 					{
 						transmittingTrait = true;
-						evaluation = trait.EvaluateAgainstAircraft_VisibleStates(_selectedAircraft);
+						evaluation = trait.EvaluateAgainstAircraft_VisibleStates(planeToAssess);
 					}
 				}
 				// The row and its icon are shown only when the pilot has this trait.
