@@ -94,10 +94,10 @@ namespace CyreNor
                 _myDamagePartIdx = _parentAircraft.GetPartIdx (_param_damagePartType);
 
                 Vector3 parent2Local = _parentAircraft.transform.InverseTransformPoint (transform.position);
-                // This is the parent rotation times the inverse of the turret rotation, which
+                // This is the inverse of the parent rotation times the turret rotation, which
                 // BaseOrientation_World then multiplies back onto the aircraft's aerodynamic
                 // orientation.
-                Quaternion local2World = _parentAircraft.transform.rotation * Quaternion.Inverse (transform.rotation);
+                Quaternion local2World = Quaternion.Inverse (_parentAircraft.transform.rotation) * transform.rotation;
                 
                 _definition.LocalPositionOffset = parent2Local;
                 _definition.LocalRotationOffset = local2World;
@@ -207,7 +207,7 @@ namespace CyreNor
             Quaternion azLocalRotation = Quaternion.Euler (0, azDegrees, 0);
             AzArtParent.localRotation = azLocalRotation;
 
-            Quaternion elLocalRotation = Quaternion.Euler (elDegrees, 0, 0);
+            Quaternion elLocalRotation = Quaternion.Euler (-elDegrees, 0, 0);
             ElArtParent.localRotation = elLocalRotation;
             
             UpdateDangerZoneGraphics ();
