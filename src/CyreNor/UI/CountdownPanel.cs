@@ -240,9 +240,8 @@ namespace CyreNor.UI
             foreach (var toActivate in listToShow)
             {
                 toActivate.SetActive(true);
-                // Remove takes out only the first match, so an object listed twice in other phase
-                // lists could still end up turned off.
-                listToDeactivate.Remove(toActivate);
+                // Every copy is taken out, so an object listed in several other phase lists stays on.
+                listToDeactivate.RemoveAll(g => g == toActivate);
             }
 
             foreach (var toDeactivate in listToDeactivate)
