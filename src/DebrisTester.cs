@@ -31,7 +31,7 @@ public class DebrisTester : MonoBehaviour
 		    var newDebrisObj = Instantiate(schema.VisualPrefab, spawnPos, spawnRot);
 		    var debrisComponent = newDebrisObj.AddComponent<LiveDebris>();
 
-		    // Built but never applied to the spawned debris.
+		    // Applied to the spawned debris below.
 		    DebrisState initialSimState = new DebrisState()
 		    {
 			    IsActive = true,
@@ -43,6 +43,7 @@ public class DebrisTester : MonoBehaviour
 			    AngularVelocity = Vector3.zero
 		    };
 
+		    debrisComponent.SetSimState(initialSimState);
 		    DebrisInstances.Add(debrisComponent);
 
 		    NextDebrisID++;
