@@ -28,6 +28,7 @@ public class FadeCanvasGroupAlphaOnInput : MonoBehaviour
             // Once set, this flag is never cleared here, so LateUpdate re-applies the current
             // state every frame after the first such event.
             _tryRenderThisFrame = true;
+            FadeOut();
         }
     }
 
