@@ -80,6 +80,7 @@ public class GlyphPromptManager : MonoBehaviour
             _ControlSurfaceModifierGroup.alpha = 0;
             _UIRoseModifierGroup.alpha = 0;
             _TargetSelectionModifierGroup.alpha = 0;
+            _AircraftSelectionModifierGroup.alpha = 0;
             _TimelineModifierGroup.alpha = 0;
             _TooltipPromptGroup.alpha = 0;
 
@@ -226,6 +227,7 @@ public class GlyphPromptManager : MonoBehaviour
             _ControlSurfaceModifierGroup.GetComponent<GlyphGroup>().UpdateElements(true);
             _UIRoseModifierGroup.GetComponent<GlyphGroup>().UpdateElements(true);
             _TargetSelectionModifierGroup.GetComponent<GlyphGroup>().UpdateElements(true);
+            _AircraftSelectionModifierGroup.GetComponent<GlyphGroup>().UpdateElements(true);
             _TimelineModifierGroup.GetComponent<GlyphGroup>().UpdateElements(true);
             _TooltipPromptGroup.GetComponent<GlyphGroup>().UpdateElements(true);
         }
@@ -236,6 +238,7 @@ public class GlyphPromptManager : MonoBehaviour
             _ControlSurfaceModifierGroup.GetComponent<GlyphGroup>().UpdateElements(false);
             _UIRoseModifierGroup.GetComponent<GlyphGroup>().UpdateElements(false);
             _TargetSelectionModifierGroup.GetComponent<GlyphGroup>().UpdateElements(false);
+            _AircraftSelectionModifierGroup.GetComponent<GlyphGroup>().UpdateElements(false);
             _TimelineModifierGroup.GetComponent<GlyphGroup>().UpdateElements(false);
             _TooltipPromptGroup.GetComponent<GlyphGroup>().UpdateElements(false);
         }
