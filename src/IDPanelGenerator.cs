@@ -31,6 +31,7 @@ public class IDPanelGenerator : MonoBehaviour
     private RenderTexture _rt;
     private GameObject _camGob;
     private Camera _cam;
+    private Texture2D _idTex;
 
     public void BuildIDTexture()
     {
@@ -75,6 +76,11 @@ public class IDPanelGenerator : MonoBehaviour
         _Starboard_PilotNameText.text = pilotName;
 
         // initialise RT
+        if(_rt != null)
+        {
+            _rt.Release();
+            Destroy(_rt);
+        }
         _rt = new RenderTexture(2048, 2048, 16, RenderTextureFormat.ARGB32);
         _rt.Create();
 
@@ -122,6 +128,11 @@ public class IDPanelGenerator : MonoBehaviour
 
 
         // initialise RT
+        if(_rt != null)
+        {
+            _rt.Release();
+            Destroy(_rt);
+        }
         _rt = new RenderTexture(2048, 2048, 16, RenderTextureFormat.ARGB32);
         _rt.Create();
 
@@ -149,6 +160,10 @@ public class IDPanelGenerator : MonoBehaviour
             mainTexture.ReadPixels(new Rect(0, 0, _rt.width, _rt.height), 0, 0);
             mainTexture.Apply();
 
+            if(_idTex != null)
+                Destroy(_idTex);
+            _idTex = mainTexture;
+
             if (rend != null && rend.materials != null)
             {
                 rend.materials[0].SetTexture("_IDPanel", mainTexture);
@@ -175,6 +190,10 @@ public class IDPanelGenerator : MonoBehaviour
             Texture2D mainTexture = new Texture2D(_rt.width, _rt.height);
             mainTexture.ReadPixels(new Rect(0, 0, _rt.width, _rt.height), 0, 0);
             mainTexture.Apply();
+
+            if(_idTex != null)
+                Destroy(_idTex);
+            _idTex = mainTexture;
 
             if (rend.materials[0] != null)
             {

@@ -88,6 +88,10 @@ namespace UnityEngine
 
         public bool Create() => true;
 
+        public void Release()
+        {
+        }
+
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {
             return new RenderTexture(width, height, depthBuffer, format);
