@@ -61,12 +61,12 @@ public class IndicatorPanel : UIBaseObject {
                 // 2
                 // Check if the target's z axis is negative, indicating it's behind us
                 // Since we can't just divide by the negative z, or the angle will be flipped, we have to multiply each axis
-                // by -1
+                // by -1 around the screen centre
                 if (targetPos.z < 0)
                 {
-                    // Flipping all axes mirrors the projected point so the direction from centre
-                    // still faces the plane.
-                    targetPos *= -1f;
+                    // Mirroring the projected point through the screen centre keeps the direction
+                    // from centre facing the plane.
+                    targetPos = new Vector3(Screen.width, Screen.height, 0f) - targetPos;
                 }
 
                 // 3 destination vector is half the screen's dimensions
