@@ -8,7 +8,7 @@ public static class JsonHelper
     {
         var result = new Dictionary<T, U>();
         // Entries are separated by '|', so no serialized key or value may contain that character.
-        var values = json.Split('|');
+        var values = json.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         foreach (var value in values)
         {
             var wrapped = JsonUtility.FromJson<KeyValuePairWrapper<T, U>>(value);
@@ -21,9 +21,14 @@ public static class JsonHelper
 
     public static string ToJson<T, U>(Dictionary<T, U> dictionary)
     {
-        // JsonUtility does not serialize Dictionary fields, so this output does not carry the
-        // entries and does not match the '|' format the reader expects.
-        return JsonUtility.ToJson(new DictionaryWrapper<T, U>() { dictionary = dictionary });
+        // Each entry is written as a key/value wrapper, with entries separated by '|' as the
+        // reader expects.
+        var parts = new List<string>();
+        foreach (var pair in dictionary)
+        {
+            parts.Add(JsonUtility.ToJson(new KeyValuePairWrapper<T, U>() { Key = pair.Key, Value = pair.Value }));
+        }
+        return string.Join("|", parts.ToArray());
     }
 
     [Serializable]
@@ -41,13 +46,12 @@ public static class JsonHelper
 
     public static T[] FromJson<T>(string json)
     {
-        // The writer ends every item with '|', so splitting its output leaves one extra empty
-        // entry at the end.
-        string[] separated = json.Split('|');
+        // The writer ends every item with '|', so empty entries are dropped when splitting.
+        string[] separated = json.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         T[] output = new T[separated.Length];
         for (int i = 0; i < separated.Length; i++)
         {
-            output[i] = JsonUtility.FromJson<T>(separated[i]);
+            output[i] = JsonUtility.FromJson<ItemWrapper<T>>(separated[i]).Item;
         }
         return output;
     }
