@@ -43,9 +43,9 @@ public class LitSmoke : MonoBehaviour
 		smokeMaterial.SetFloat("_TranslucencyScale", smokeTranslucencyScale);
 		smokeMaterial.SetFloat("_TranslucencyOffset", smokeTranslucencyOffset);
 		smokeMaterial.SetFloat("_LightBalance", smokeLightBalance);
-		// The material's _AnimateSmoke is set to 1 while paused. It reads the pause state before
-		// that state is flipped, which is why TogglePause calls this before changing isPaused.
-		smokeMaterial.SetFloat("_AnimateSmoke", isPaused ? 1f : 0f);
+		// The material's _AnimateSmoke is set to 1 while playing. It reads the current pause state,
+		// which is why TogglePause calls this again after changing isPaused.
+		smokeMaterial.SetFloat("_AnimateSmoke", isPaused ? 0f : 1f);
 	}
 
 	private void Awake()
@@ -126,6 +126,7 @@ public class LitSmoke : MonoBehaviour
 		}
 
 		isPaused = !isPaused;
+		SetSmokeMaterialValues();
 	}
 
 	private void FlickerLight()
