@@ -114,8 +114,12 @@ public class Menu2DTargetManager : MonoBehaviour
     public void HighlightLink(int originatingSectionNumber)
     {
         var targetType = MenuScrambledSquadronsManager.Instance.Scenario.Sections[originatingSectionNumber].SectionTarget.TargetType;
-        // Throws when no link has that index, unlike UnhighlightLink, which does nothing.
-        TargetLinks.Where(line => int.Parse(line.name) == originatingSectionNumber).FirstOrDefault().Color = GetColorFromTargetType(targetType);
+        // Does nothing when no link has that index, like UnhighlightLink.
+        var link = TargetLinks.Where(line => int.Parse(line.name) == originatingSectionNumber).FirstOrDefault();
+        if (link != null)
+        {
+            link.Color = GetColorFromTargetType(targetType);
+        }
     }
 
     public void UnhighlightLink(int originatingSectionNumber)
