@@ -23,12 +23,10 @@ public class MenuMatchRulesSetter : MonoBehaviour
         // fields.
         SetRulesValues();
 
-        if (!PlayerIsHost())
-        {
-            turnCountInput.interactable = false;
-            planningPhaseTimerLimitInput.interactable = false;
-            reviewPhaseTimerLimitInput.interactable = false;
-        }
+        bool isHost = PlayerIsHost();
+        turnCountInput.interactable = isHost;
+        planningPhaseTimerLimitInput.interactable = isHost;
+        reviewPhaseTimerLimitInput.interactable = isHost;
     }
 
     public void SetRulesValues()
