@@ -28,7 +28,7 @@ public class MenuScrambledSquadronSelectionButton : MonoBehaviour, IHighlightabl
 
     /// <summary>
     /// The player's aircraft are cleared only when this button is the one shown. Slots are rebuilt
-    /// either way.
+    /// only by the shown button.
     /// </summary>
     private void ClearSquadronOnSquadronSwitch()
     {
@@ -38,7 +38,8 @@ public class MenuScrambledSquadronSelectionButton : MonoBehaviour, IHighlightabl
                 AssociatedSquadron.SquadronAircraft.Clear();
                 MenuScrambledSquadronsManager.Instance.DestroyScrambledAircraftButtons();
             }
-        RebuildSlots();
+        if (MenuScrambledSquadronsManager.Instance.ScrambledSquadronSelectionButton == this)
+            RebuildSlots();
     }
 
     void RebuildSlots()
