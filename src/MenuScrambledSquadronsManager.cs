@@ -351,9 +351,12 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
         }
         this.SelectedButton = selected;
         // HandleModelCamo reads SelectedButton, so the selection must be assigned first.
-        HandleModelCamo(ActiveAircraft);
-        ShowPlaneModels();
-        OnPlaneChanged?.Invoke();
+        if (selected != null)
+        {
+            HandleModelCamo(ActiveAircraft);
+            ShowPlaneModels();
+            OnPlaneChanged?.Invoke();
+        }
     }
 
     public MenuAircraftSelectionButton CreateAircraftSelectionButton(int associatedModelIndex, SquadronAircraftData aircraftData)
@@ -582,6 +585,7 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
             ScrambledSquadronSelectionButton.Section = sectionDefinition;
             RefreshAvailableButtonIndexes();
             NotifySectionUpdated(new ScrambleServerManager.SectionMessage(ScrambledSquadronSelectionButton.sectionIndex, ScrambledSquadronSelectionButton.Section));
+            wasAircraftMoved = true;
         }
         return wasAircraftMoved;
     }
@@ -670,7 +674,7 @@ public class MenuScrambledSquadronsManager : MonoBehaviour
     public static Action<ScenarioDefinition> OnScenarioDefinitionChanged;
     public void SetScenarioDefinition(ScenarioDefinition definitionToSet)
     {
-        ActiveAircraft.gameObject.SetActive(false);
+        DeactivateCurrentPlaneModel();
         // The count is kept because destroyed buttons remain children until the end of the frame.
         // RefreshAvailableButtonIndexes subtracts it below.
         var childCount = DestroyAircraftSelectionButtons();
