@@ -23,9 +23,17 @@ public class MenuSquadronSelectionContainer : MonoBehaviour
     {
         if (loadedMenuType == ScrambleMenuType.ScrambleSquadrons)
         {
+            foreach (Transform child in transform)
+            {
+                if (child.GetComponent<MenuAvailableSquadronSelectionButton>() != null)
+                {
+                    Destroy(child.gameObject);
+                }
+            }
+
             for (int i = 0; i < SquadronManager.Instance.Squadrons.Count; i++)
             {
-                // Old tabs are not removed here, so each load appends a further set.
+                // Old tabs are removed above, so each load builds a fresh set.
                 var button = Instantiate(tabSelectionPrefab, transform);
                 button.Initialize(SquadronManager.Instance.Squadrons[i]);
             }
