@@ -242,6 +242,10 @@ public class MinimapController : UIBaseObject
     {
         if (!(newSelectedObject is Aircraft))
         {
+            if (selectedAircraft != null && aircraftMapIcons.Count > selectedAircraft.info.AirspaceID)
+            {
+                aircraftMapIcons[selectedAircraft.info.AirspaceID].transform.GetChild(0).gameObject.SetActive(false);
+            }
             selectedAircraft = null;
             return;
         }
@@ -272,13 +276,17 @@ public class MinimapController : UIBaseObject
     {
         if (!(newTarget is Aircraft))
         {
-            selectedAircraft = null;
+            if (targettedAircraft != null && aircraftMapIcons.Count > targettedAircraft.info.AirspaceID)
+            {
+                aircraftMapIcons[targettedAircraft.info.AirspaceID].transform.GetChild(1).gameObject.SetActive(false);
+            }
+            targettedAircraft = null;
             return;
         }
         else
         {
             // Disable selection rings for old targeted aircraft
-            if (targettedAircraft != null)
+            if (targettedAircraft != null && aircraftMapIcons.Count > targettedAircraft.info.AirspaceID)
             {
                 aircraftMapIcons[targettedAircraft.info.AirspaceID].transform.GetChild(1).gameObject.SetActive(false);
             }
@@ -286,7 +294,10 @@ public class MinimapController : UIBaseObject
             
             // Set reference, enable selection ring
             targettedAircraft = (Aircraft)newTarget;
-            aircraftMapIcons[targettedAircraft.info.AirspaceID].transform.GetChild(1).gameObject.SetActive(true);
+            if (aircraftMapIcons.Count > targettedAircraft.info.AirspaceID)
+            {
+                aircraftMapIcons[targettedAircraft.info.AirspaceID].transform.GetChild(1).gameObject.SetActive(true);
+            }
         }
         
     }
@@ -376,7 +387,7 @@ public class MinimapController : UIBaseObject
                 float smallestDimension = Mathf.Min(mapImage.rectTransform.rect.width, mapImage.rectTransform.rect.height);
                 // The camera's position is added for a moment so the fit also covers it, then
                 // removed at the end so the lists line up with the icons again.
-                positionsAsVector2.Add(new Vector2(GameplayCamera.transform.position.x, GameplayCamera.transform.position.y));
+                positionsAsVector2.Add(new Vector2(GameplayCamera.transform.position.x, GameplayCamera.transform.position.z));
 
                 if (settings.centermode == MapCenterMode.Static)
                 {
@@ -423,8 +434,13 @@ public class MinimapController : UIBaseObject
 
     void CreateIcons()
     {
-        // Off-map indicators are appended and never cleared here, so after a rebuild their indices
-        // no longer line up with the icons.
+        // Off-map indicators from an earlier build are destroyed and the list started again, so
+        // their indices line up with the new build.
+        for (int i = 0; i < offMapIndicators.Count; i++)
+        {
+            Destroy(offMapIndicators[i].gameObject);
+        }
+        offMapIndicators = new List<RectTransform>();
         aircraftMapIcons = new List<RectTransform>();
 
         localPlayerSection = GetPlayerSection();
@@ -637,7 +653,10 @@ public class MinimapController : UIBaseObject
                 float angleOffset = Vector3.SignedAngle(forward, up, Vector3.up);
                 // Flattened index into the sorted icons; this is correct only while the gather
                 // order matches airspace ID order.
-                aircraftMapIcons[iconIndex].localRotation = Quaternion.Euler(0f, 0f, angleOffset);
+                if (iconIndex < aircraftMapIcons.Count)
+                {
+                    aircraftMapIcons[iconIndex].localRotation = Quaternion.Euler(0f, 0f, angleOffset);
+                }
                 iconIndex++;
 
             }
