@@ -30,7 +30,9 @@ public class PersistData : MonoBehaviour
     {
         if (input.text.Length > 0)
         {
-            FlightTimeInSeconds = float.Parse(input.text);
+            float parsed;
+            if (float.TryParse(input.text, out parsed))
+                FlightTimeInSeconds = parsed;
         }
         else if(input.text.Length == 0)
         {
@@ -43,7 +45,9 @@ public class PersistData : MonoBehaviour
     {
         if (input.text.Length > 0)
         {
-            PlayerInputTimeInSeconds = int.Parse(input.text);
+            int parsed;
+            if (int.TryParse(input.text, out parsed))
+                PlayerInputTimeInSeconds = parsed;
         }
         else if (input.text.Length == 0)
         {
