@@ -54,7 +54,7 @@ public class RecyclingDOTweener : MonoBehaviour
         {
             // Each item's tween calls ResetPos when it completes, so all items reset as soon as
             // the first one finishes.
-            items[i].itemGameObject.transform.DOLocalMoveY(items[i].itemMoveDistance, moveDuration).SetLoops(1)
+            items[i].itemGameObject.transform.DOLocalMoveY(items[i].itemGameObject.transform.localPosition.y + items[i].itemMoveDistance, moveDuration).SetLoops(1)
                 .OnComplete(ResetPos);
         }
     }
