@@ -160,8 +160,7 @@ public class ScrambleWindowManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// isClosed is never set back to true here, so OnClick keeps taking the close branch after the
-	/// first open.
+	/// isClosed is set back to true here, so the next OnClick takes the open branch.
 	/// </summary>
 	public void SetClosed()
 	{
@@ -169,6 +168,8 @@ public class ScrambleWindowManager : MonoBehaviour
 		{
 			HideWindowContents();
 		}
+
+		isClosed = true;
 	}
 
 	public void CheckTabCount(ScenarioDefinition newDefinition)
