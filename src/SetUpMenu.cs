@@ -473,8 +473,12 @@ public class SetUpMenu : MonoBehaviour {
             planesInLargetSide = luftPlanes;
         }
 
-        // The objective counts are clamped against the counts as typed, before the side counts are
-        // capped to maxPlanesPerSide below.
+        // The objective counts are clamped against the side counts as capped to maxPlanesPerSide
+        // below.
+        if(planesInLargetSide > maxPlanesPerSide)
+        {
+            planesInLargetSide = maxPlanesPerSide;
+        }
         if(planesInLargetSide < destroyPlanes)
         {
             planesToDestroy.text = planesInLargetSide.ToString();
@@ -553,8 +557,8 @@ public class SetUpMenu : MonoBehaviour {
 					GameObject dataHost = GameObject.Find("DataObjectHost");
 					if(dataHost != null)
 					{
-                        currentDataObject.name = "Data Object (Clone)";
                         currentDataObject = dataHost.GetComponent<DataObject>();
+                        currentDataObject.name = "Data Object (Clone)";
                         DataObject.instance = currentDataObject;
                     }
 					else
@@ -576,8 +580,8 @@ public class SetUpMenu : MonoBehaviour {
 						GameObject dataHost = GameObject.Find("DataObjectHost");
 						if (dataHost != null)
 						{
-                            currentDataObject.name = "Data Object (Clone)";
                             currentDataObject = dataHost.GetComponent<DataObject>();
+                            currentDataObject.name = "Data Object (Clone)";
                             DataObject.instance = currentDataObject;
                         }
 						else
@@ -622,8 +626,8 @@ public class SetUpMenu : MonoBehaviour {
                     GameObject dataHost = GameObject.Find("DataObjectHost");
                     if (dataHost != null)
                     {
-                        currentDataObject.name = "Data Object (Clone)";
                         currentDataObject = dataHost.GetComponent<DataObject>();
+                        currentDataObject.name = "Data Object (Clone)";
                         DataObject.instance = currentDataObject;
                     }
                     else
