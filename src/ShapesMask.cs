@@ -44,7 +44,7 @@ public class ShapesMask : MonoBehaviour
         rectangleShapesMask = GetComponentInParent<ScrambleWindowManager>().Body;
 
         CalculateHeight();
-        fillableComponent.FillSpace = FillSpace.LocalSpace;
+        fillableComponent.FillSpace = FillSpace.World;
         fillableComponent.FillType = FillType.Linear;
         CalculateMask();
         _hasInitialized = true;
@@ -128,15 +128,15 @@ public class ShapesMask : MonoBehaviour
         else if (GetFirstNonZeroValueOfVector(MultiplyCoordinates(imageBounds.center - direction * height, direction)) <
             GetFirstNonZeroValueOfVector(MultiplyCoordinates(maskBounds.center - direction * maskHeight * 0.5f, direction)))
         {
-            fillableComponent.FillLinearStart = MultiplyCoordinates(maskBounds.center - direction * maskHeight * 0.5f, direction) + direction * margin;
-            fillableComponent.FillLinearEnd = MultiplyCoordinates(maskBounds.center - direction * maskHeight * 0.5f, direction);
+            fillableComponent.FillLinearStart = MultiplyCoordinates(maskBounds.center - direction * maskHeight * 0.5f, direction);
+            fillableComponent.FillLinearEnd = MultiplyCoordinates(maskBounds.center - direction * maskHeight * 0.5f, direction) + direction * margin;
 
             // The lower edge is the mirror case: opaque starts margin above the edge, transparent
             // at it.
-            fillableComponent.FillColorStart = fillableComponent.FillColorEnd;
+            fillableComponent.FillColorEnd = fillableComponent.FillColorEnd;
             transparent = fillableComponent.FillColorEnd;
             transparent.a = 0f;
-            fillableComponent.FillColorEnd = transparent;
+            fillableComponent.FillColorStart = transparent;
         }
         else
         {

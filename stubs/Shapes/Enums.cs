@@ -59,8 +59,7 @@ namespace Shapes
     public enum FillSpace
     {
         Local,
-        World,
-        LocalSpace = Local
+        World
     }
 
     public enum ScaleMode
