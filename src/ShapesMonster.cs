@@ -123,6 +123,7 @@ public class ShapesMonster : ImmediateModeShapeDrawer
                         {
                             // Ring takes an explicit position and rotation, so it does not need
                             // Draw.Matrix; its thickness is 20% of DrawScale.
+                            Draw.ResetMatrix();
                             Draw.Ring(DrawPosition, rotation, DrawScale, DrawScale * 0.2f, Color.white);
                         }
                     }
@@ -146,6 +147,7 @@ public class ShapesMonster : ImmediateModeShapeDrawer
 
                         if (DrawRingOverride)
                         {
+                            Draw.ResetMatrix();
                             Draw.Ring(DrawPosition, rotation, DrawScale, DrawScale * 0.2f, Color.white);
                         }
                     }
