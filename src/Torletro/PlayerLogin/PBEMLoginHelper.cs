@@ -149,7 +149,7 @@ namespace Torletro.PlayerLogin
 					request.uploadHandler = new UploadHandlerRaw(body);
 				}
 
-				request.timeout = 20000;
+				request.timeout = 20;
 				request.SetRequestHeader("content-type", "application/json");
 
 				if (addAuthToken)
