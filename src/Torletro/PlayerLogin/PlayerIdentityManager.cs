@@ -51,7 +51,7 @@ namespace Torletro.PlayerLogin
 				int val = 0;
 				foreach (char ch in device_id)
 				{
-					val += (int)ch;
+					val = unchecked(val * 31 + (int)ch) & 0x7FFFFFFF;
 				}
 				localDebugPlayerID = val;
 			}
