@@ -89,7 +89,7 @@ namespace Torletro.RoutingServer
             {
                 _stream.Dispose();
             }
-            else if (_client.GetStream() != null) 
+            else if (_client.Connected && _client.GetStream() != null) 
             {
                 _client.GetStream().Dispose();
             }
@@ -193,7 +193,7 @@ namespace Torletro.RoutingServer
                 int read = stream.Read(buffer, offset, buffer.Length - offset);
                 if (read <= 0)
                 {
-                    break;
+                    throw new EndOfStreamException("Connection closed by server.");
                 }
                 offset += read;
             }
@@ -252,6 +252,13 @@ namespace Torletro.RoutingServer
                                 }
                             }
                         }
+		                catch (IOException e)
+		                {
+	        				Debug.LogError(e);
+	        				if (_status != NetServerConnectionStatus.Killing)
+	        					OnConnectionFailed?.Invoke();
+	        				break;
+		                }
 		                catch (Exception e)
 		                {
 	        				Debug.LogError(e);
