@@ -62,6 +62,8 @@ namespace Torletro.RoutingServer
 
 			if (www.isNetworkError || www.isHttpError) {
 				Debug.Log(www.error);
+				yield return new WaitForSeconds(MESSAGE_RESEND_WAIT_TIME);
+				SendServersRequest();
 			} else {
 				ParseGetServerListResponse(www.downloadHandler.text);
 			}
@@ -355,9 +357,10 @@ namespace Torletro.RoutingServer
 				}
 			};
 
-			Coroutine run = StartCoroutine(HandshakeRequestRunner(context, message, callback));
+			Coroutine run = null;
 			
 			if (!_activeHandshakeRequests.ContainsKey(callback)) {
+				run = StartCoroutine(HandshakeRequestRunner(context, message, callback));
 				_activeHandshakeRequests.Add(callback, run);
 				Debug.Log("NetServerManager :: Run handshake " + messageType._request + " at target " + target);
 				GetPlayerByID(target)?.StartPingTimeRecording();
@@ -425,8 +428,8 @@ namespace Torletro.RoutingServer
 				_target = target
 			};
 
-			Coroutine run = StartCoroutine(HandshakeResponseRunner(context, response, signature, message));
 			if (!_activeHandshakeResponses.ContainsKey(signature)) {
+				Coroutine run = StartCoroutine(HandshakeResponseRunner(context, response, signature, message));
 				_activeHandshakeResponses.Add(signature, run);
 			} else {
 				Debug.Log("NetServerManager :: Already running handshake response for " + response);
@@ -640,7 +643,7 @@ namespace Torletro.RoutingServer
 					NetPlayer netPlayer = request._netPlayer;
 					if(_activeRoom != null && _activeRoom._hostID == PlayerIdentityManager.Instance.GetLocalPlayerID()) {
 						if (_activeRoom._isPasswordProtected) {
-							if(_activeRoom.Password == request._password) {
+							if(_activeRoom.Password == request._password && _activeRoom._connectedPlayers.Count < _activeRoom._maxPlayerCount) {
 								SendNetMessage(MessageContext.Lobby, NetMessageType.RoomJoinResponse, netPlayer._id, new JoinRoomResponse() {
 									_netRoom = _activeRoom,
 									_joinSuccessful = true,
@@ -650,7 +653,7 @@ namespace Torletro.RoutingServer
 								SendNetMessage(MessageContext.Lobby, NetMessageType.RoomJoinResponse, netPlayer._id, new JoinRoomResponse() {
 									_netRoom = null,
 									_joinSuccessful = false,
-									_details = "Password incorrect"
+									_details = _activeRoom.Password == request._password ? "Room full" : "Password incorrect"
 								});
 							}
 						} else {
