@@ -24,7 +24,8 @@ namespace Util
         /// Evaluates both gradients at every distinct key time from either input and blends them.
         /// noColor drops color key times, and noAlpha drops alpha key times. Both key arrays are
         /// always built from the same blended colours. If both flags are true, the list of times is
-        /// empty. Unity gradients hold at most eight keys of each kind.
+        /// empty. Unity gradients hold at most eight keys of each kind, so when there are more
+        /// times, eight spread evenly across the sorted times are used.
         /// </summary>
         private static UnityEngine.Gradient Lerp(UnityEngine.Gradient a, UnityEngine.Gradient b, float t, bool noAlpha, bool noColor)
         {
@@ -68,6 +69,15 @@ namespace Util
                     if (!times.Contains(time))
                         times.Add(time);
                 }
+            }
+
+            times.Sort();
+            if (times.Count > 8)
+            {
+                List<float> picked = new List<float>();
+                for (int i = 0; i < 8; i++)
+                    picked.Add(times[Mathf.RoundToInt(i * (times.Count - 1) / 7f)]);
+                times = picked;
             }
 
             GradientColorKey[] colorKeys = new GradientColorKey[times.Count];
