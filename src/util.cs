@@ -57,7 +57,7 @@ public class util
 		GL.MultMatrix (V);
 		// GetGPUProjectionMatrix adapts P to the platform's clip-space conventions before drawing
 		// into the render texture.
-		GL.LoadProjectionMatrix(GL.GetGPUProjectionMatrix(P, false));
+		GL.LoadProjectionMatrix(GL.GetGPUProjectionMatrix(P, true));
 		if (clear_dest) {
 			GL.Clear (false, true, clear_color);
 		}
