@@ -114,6 +114,8 @@ namespace CyreNor
 			// rect size assumes the parent fills the screen and its anchors sit at the
 			// bottom-left.
 			Vector3 vpPos = ScrambleEngineManager.MainCamera.WorldToViewportPoint(worldPosition);
+			if (vpPos.z < 0f)
+				_imageCmp.color = Color.clear;
 			var maskRect = transform.parent.GetComponent<RectTransform>();
 			var maskWidth = maskRect.rect.width;
 			var maskHeight = maskRect.rect.height;
