@@ -132,7 +132,7 @@ namespace CyreNor
 
             // The old aircraft is hidden before the scrambled squadron is cleared and listeners
             // are told.
-            MenuScrambledSquadronsManager.Instance.ActiveAircraft.gameObject.SetActive(false);
+            MenuScrambledSquadronsManager.Instance.DeactivateCurrentPlaneModel();
 
             PersistentSingleton<SquadronManager>.Instance.ClearScrambledSquadron();
             OnChangedSquadron?.Invoke();
