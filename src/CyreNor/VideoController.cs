@@ -57,8 +57,7 @@ namespace CyreNor
 
         
         /// <summary>
-        /// Event handlers are paired with OnDisable; the slider listener is added here but never
-        /// removed, so each re-enable adds another.
+        /// Event handlers, the slider listener among them, are paired with OnDisable.
         /// </summary>
         public void OnEnable()
         {
@@ -81,6 +80,7 @@ namespace CyreNor
             _videoPlayer.seekCompleted -= SeekCompletedCallback;
             _videoPlayer.loopPointReached -= EndOfVideoCallback;
             
+            slider.onValueChanged.RemoveListener(OnSliderValueChanged);
         }
 
         private void SeekCompletedCallback(VideoPlayer source)
