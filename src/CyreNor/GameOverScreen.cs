@@ -310,7 +310,7 @@ public class GameOverScreen : UIBaseObject
         List<AirforceObjectives> objectives = ScrambleEngineManager.CurrentScenario.FactionsObjectives;
         
         // Find which airforce object to display
-        AirForceType playerAirforce = Airspace.AllSections() != null ?  Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is CyreNor.LocalPlayerManager)._AirForce : AirForceType.Luftwaffe; 
+        AirForceType playerAirforce = Airspace.AllSections() != null ?  Airspace.AllSections().FirstOrDefault(section => section._ControllingPlayer is CyreNor.LocalPlayerManager)?._AirForce ?? AirForceType.Luftwaffe : AirForceType.Luftwaffe; 
         
         foreach (AirforceObjectives item in objectives)
         {
