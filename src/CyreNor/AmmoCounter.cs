@@ -36,6 +36,11 @@ namespace CyreNor
 
     protected override void Start(){if(Application.isPlaying){ base.Start(); }}
 
+    void OnDestroy()
+    {
+      SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChanged;
+    }
+
     public void HandleSelectedObjectChanged(MonoBehaviour newlySelectedObject)
     {
       if(newlySelectedObject is Aircraft)

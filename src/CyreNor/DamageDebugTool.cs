@@ -17,6 +17,11 @@ namespace CyreNor
 			SelectionTargettingController.OnSelectedObjectChanged += HandleSelectedObjectChanged;
 		}
 
+		void OnDestroy()
+		{
+			SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChanged;
+		}
+
 		// Update is called once per frame
 		void Update()
 		{

@@ -67,13 +67,18 @@ namespace CyreNor
         private Aircraft _ref_targetAircraft;
 
         /// <summary>
-        /// Subscribes in Start and never unsubscribes, so the static events keep a reference to
-        /// this component after it is destroyed.
+        /// Subscribes in Start and unsubscribes in OnDestroy.
         /// </summary>
         private void Start()
         {
             SelectionTargettingController.OnSelectedObjectChanged += HandleSelectedObject;
             SelectionTargettingController.OnTargettedObjectChanged += HandleTargetObject;
+        }
+
+        private void OnDestroy()
+        {
+            SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObject;
+            SelectionTargettingController.OnTargettedObjectChanged -= HandleTargetObject;
         }
 
         /// <summary>

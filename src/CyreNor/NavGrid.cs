@@ -257,6 +257,7 @@ namespace CyreNor {
             if(_polyLinePath != null) _polyLinePath.Dispose();
             if(_physArrowUpPolyPath != null) _physArrowUpPolyPath.Dispose();
             if(_physArrowDownPolyPath != null) _physArrowDownPolyPath.Dispose();
+            SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChanged;
         }
 
         void HandleSelectedObjectChanged(MonoBehaviour newlySelectedObject) {

@@ -55,7 +55,7 @@ namespace CyreNor
         {
 
             // Two handlers are subscribed to the same event. Both track the selected aircraft, and
-            // neither is unsubscribed.
+            // both are unsubscribed in OnDestroy.
             SelectionTargettingController.OnSelectedObjectChanged += HandleSelectedObjectChanged;
             _renderCamera = ScrambleEngineManager.ScrambleCam_Game._myCamera;
 
@@ -64,6 +64,11 @@ namespace CyreNor
             _state_arrowPolygonPath = PrefabLibrary.Instance().GetPolyPath(arrowPolygon);
             _state_arrowPolylinePath = PrefabLibrary.Instance().GetPolylinePath(arrowPolygon);
             SelectionTargettingController.OnSelectedObjectChanged += SetSelectedAircraft;
+        }
+        private void OnDestroy()
+        {
+            SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChanged;
+            SelectionTargettingController.OnSelectedObjectChanged -= SetSelectedAircraft;
         }
         private void SetSelectedAircraft(MonoBehaviour selectedObject)
         {

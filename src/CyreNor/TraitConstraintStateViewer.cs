@@ -17,9 +17,12 @@ namespace CyreNor
 		protected override void Start()
 		{
 			base.Start();
-			// The subscription is never removed here, so the static event keeps a reference to
-			// this object.
 			SelectionTargettingController.OnSelectedObjectChanged += HandleSelectedObjectChange;
+		}
+
+		void OnDestroy()
+		{
+			SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChange;
 		}
 
 		// Update is called once per frame

@@ -40,7 +40,7 @@ namespace CyreNor.UI
         }
 
         /// <summary>
-        /// Subscribes to selection changes here; the class shows no matching unsubscribe.
+        /// Subscribes to selection changes here and unsubscribes in OnDestroy.
         /// </summary>
         private void Awake()
         {
@@ -63,6 +63,11 @@ namespace CyreNor.UI
                 CurrentSectionParent.gameObject.SetActive(false);
                 SelectedBrackets.SetActive(false);
             }
+        }
+
+        private void OnDestroy()
+        {
+            SelectionTargettingController.OnSelectedObjectChanged -= HandleSelectedObjectChanged;
         }
 
         void HandleSelectedObjectChanged(MonoBehaviour newlySelectedObject)
