@@ -68,6 +68,8 @@ namespace Game.Tests
             ScenarioDefinition loaded = ScenarioDefinition.ReadScenarioDefinitionFromFile(false, "BomberRaid.txt");
             Assert.Equal(JsonUtility.ToJson(builtIn), JsonUtility.ToJson(loaded));
             Assert.Equal(2, loaded.FactionsObjectives.Count);
+            File.WriteAllText(Path.Combine(_dir, "Scenarios", "User", "notes.txt"), "not a scenario");
+            Assert.Equal(new[] { "BomberRaid" }, ScenarioDefinition.GetAllUserScenarios().Select(s => s.ScenarioName));
         }
 
         [Fact]

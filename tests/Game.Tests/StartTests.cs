@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using CyreNor;
 using Example;
 using Rewired;
@@ -18,6 +19,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             Application.persistentDataPath = dir;
+            Player player = ReInput.players.GetPlayer(0);
             try
             {
                 MainScene.Build(botMatches: true);
@@ -32,6 +34,17 @@ namespace Game.Tests
                 {
                     EngineLoop.Step();
                     screens.Poll(frame);
+                    if (frame == 40)
+                    {
+                        // The game-over screen's open-overlay and exit buttons, pressed mid-match:
+                        // the hidden screen must not take them and leave the match.
+                        foreach (int button in new[] { 111, 113, 113 })
+                        {
+                            player.PressButton(button);
+                            EngineLoop.Run(2);
+                        }
+                        Assert.NotEqual(AirspaceMode.Inactive, Airspace.GetMode());
+                    }
                 }
                 Assert.True(screens.GameOverShown, "the game-over screen shows");
                 Assert.Equal(MatchState.Postmatch, ScrambleEngineManager.CurrentMatchState);
@@ -77,6 +90,15 @@ namespace Game.Tests
                     EngineLoop.Step();
                 }
                 Assert.True(plane._simStates.PhysicsStates.Position.y > start + 10, "the plane climbs in turn 1");
+                // The guns lead an enemy by its velocity times the bullet's flight time, which lies
+                // between the distance over the bullet speed plus and minus the relative speed.
+                Aircraft enemy = Airspace.AllPlanes().First(p => p.MyPlayer != plane.MyPlayer);
+                var states = enemy._simStates.PhysicsStates;
+                float distance = (states.Position - plane._simStates.PhysicsStates.Position).magnitude;
+                float relativeSpeed = (plane._simStates.PhysicsStates.Velocity - states.Velocity).magnitude;
+                Vector3 lead = plane.CalcAimpointToTarget(enemy) - states.Position;
+                Assert.True(Vector3.Dot(lead, states.Velocity) > 0, "the lead is ahead of the enemy");
+                Assert.InRange(lead.magnitude / states.Velocity.magnitude, distance / (plane.BulletSpeed + relativeSpeed), distance / (plane.BulletSpeed - relativeSpeed));
             }
             finally
             {
