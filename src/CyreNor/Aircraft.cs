@@ -2210,8 +2210,8 @@ namespace CyreNor
 
             Vector3 myRelativeVel = myVel - enemyVel;
             Vector3 distanceVec = enemyPos - myPos;
-            float magic = Vector3.Dot(distanceVec.normalized , myRelativeVel) + BulletSpeed;
-            float t = distanceVec.magnitude / magic;
+            float closingSpeed = Vector3.Dot(distanceVec.normalized , myRelativeVel) + BulletSpeed;
+            float t = distanceVec.magnitude / closingSpeed;
             Vector3 computedIntercept = enemyPos + (enemyVel * t);
             return computedIntercept;
         }
