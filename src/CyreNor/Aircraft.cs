@@ -2665,8 +2665,8 @@ namespace CyreNor
                         _gameplayStateHistory = Airspace.RetrieveRecentTurnHistory(this);
                         var size = _gameplayStateHistory.Length;
                         var val = _gameplayStateHistory[size - 1];
-                        ControlInputs ayyyyyyy = val.PhysicsStates.ControlInputCommands;
-                        if (ayyyyyyy.AllowAutopilotControl == true)
+                        ControlInputs lastControls = val.PhysicsStates.ControlInputCommands;
+                        if (lastControls.AllowAutopilotControl == true)
                         {
                             var ghost = GhostObject;
                             var len = ghost.GameplayStatesPredicted.Length;
