@@ -2670,12 +2670,12 @@ namespace CyreNor
                         {
                             var ghost = GhostObject;
                             var len = ghost.GameplayStatesPredicted.Length;
-                            var foo = new Vector3[len];
-                            var fooz = ghost.GameplayStatesPredicted;
+                            var predictedPositions = new Vector3[len];
+                            var predictedStates = ghost.GameplayStatesPredicted;
 
                             for (int i = 0 ; i < len ; i++)
                             {
-                                foo[i] = fooz[i].PhysicsStates.Position;
+                                predictedPositions[i] = predictedStates[i].PhysicsStates.Position;
                             }
                         }
                         ScrubToFrame(_gameplayStateHistory.Length - 1);
