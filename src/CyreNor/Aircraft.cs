@@ -2224,7 +2224,7 @@ namespace CyreNor
         {
             bool triggerFired = _controlInputCommands.FireGuns;
             bool foundEnemyinMyCone = false;
-            bool amIPassedOut = _pilotState.Alive && _pilotState.IsConscious && !_ejectionState.EjectionInitialized;
+            bool pilotCanFire = _pilotState.Alive && _pilotState.IsConscious && !_ejectionState.EjectionInitialized;
 
             var myPosition = _simStates.PhysicsStates.Position;
 
@@ -2245,7 +2245,7 @@ namespace CyreNor
                     break;
                 }
             }
-            bool shouldFire = triggerFired && foundEnemyinMyCone && amIPassedOut;
+            bool shouldFire = triggerFired && foundEnemyinMyCone && pilotCanFire;
             return shouldFire;
         }
 
