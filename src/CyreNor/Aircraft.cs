@@ -1915,7 +1915,7 @@ namespace CyreNor
                 buff.Value = projectileDamageInfo.CriticalDamageMultiplier;
             }
 
-            var bleh = new DamageStatItem()
+            var damageStat = new DamageStatItem()
             {
                 AttackingPlaneID = finalDamageInfo.AttackingPlaneID ,
                 DamagedPlaneID = info.AirspaceID ,
@@ -1924,7 +1924,7 @@ namespace CyreNor
                 KilledPlane = _diedThisFrame ,
                 ProjectileBuff = buff ,
             };
-            EventAggregator.Emit(EventDef.DamageDealt , bleh);
+            EventAggregator.Emit(EventDef.DamageDealt , damageStat);
         }
 
         public List<Vector3> GetDamageBitLocations_World()
@@ -2545,10 +2545,10 @@ namespace CyreNor
             // grab the values and pass them in with our locked values
             if (controlInputsToSet.WingsLevelOverride)
             {
-                var bleh = Autopilot.AutoLevel(this);
-                controlInputsToSet.Pitch = bleh.Pitch;
-                controlInputsToSet.Roll = bleh.Roll;
-                controlInputsToSet.Yaw = bleh.Yaw;
+                var levelInputs = Autopilot.AutoLevel(this);
+                controlInputsToSet.Pitch = levelInputs.Pitch;
+                controlInputsToSet.Roll = levelInputs.Roll;
+                controlInputsToSet.Yaw = levelInputs.Yaw;
             }
             var currentStates = _simStates;
             if (currentStates.PilotStates.IsPassedOut)
