@@ -425,16 +425,16 @@ namespace CyreNor {
         /// the base is centred at the offset ratio times the radius.
         /// </summary>
         Vector3[] GenerateOutgoingTriangle_PosHeading(Vector3 centerPosition, float heading, float radiusScalar) {
-            Quaternion bbb = Quaternion.Euler(0f, heading, 0);
-            Vector3 centerPoint = centerPosition + bbb * Vector3.forward * radiusScalar * _param_carrotOffsetRatio;
+            Quaternion headingRot = Quaternion.Euler(0f, heading, 0);
+            Vector3 centerPoint = centerPosition + headingRot * Vector3.forward * radiusScalar * _param_carrotOffsetRatio;
             float centroidDistance = radiusScalar * _param_carrotLength_RadiusRatio;
             float halfArrowWidth = centroidDistance * _param_carrotWidthRatio / 2f;
-            Vector3 ccc = Vector3.forward * centroidDistance;
-            Vector3 ddd = Vector3.left * halfArrowWidth;
-            Vector3 eee = Vector3.right * halfArrowWidth;
-            Vector3 outPos = bbb * ccc;
-            Vector3 otherOne = bbb * ddd;
-            Vector3 otherTwo = bbb * eee;
+            Vector3 tipOffset = Vector3.forward * centroidDistance;
+            Vector3 leftOffset = Vector3.left * halfArrowWidth;
+            Vector3 rightOffset = Vector3.right * halfArrowWidth;
+            Vector3 outPos = headingRot * tipOffset;
+            Vector3 otherOne = headingRot * leftOffset;
+            Vector3 otherTwo = headingRot * rightOffset;
             Vector3 pointA = outPos + centerPoint;
             Vector3 pointB = otherOne + centerPoint;
             Vector3 pointC = otherTwo + centerPoint;
