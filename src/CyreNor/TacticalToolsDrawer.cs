@@ -451,17 +451,17 @@ namespace CyreNor {
         /// wide end lies further out, so the marker points inward.
         /// </summary>
         Vector3[] GenerateIncomingPlaneMarker_PosHeading(Vector3 centerPosition, float heading, float radiusScalar) {
-            Quaternion bbb = Quaternion.Euler(0f, heading, 0);
-            Vector3 centerPoint = centerPosition + bbb * Vector3.forward * radiusScalar * _param_carrotOffsetRatio;
+            Quaternion headingRot = Quaternion.Euler(0f, heading, 0);
+            Vector3 centerPoint = centerPosition + headingRot * Vector3.forward * radiusScalar * _param_carrotOffsetRatio;
             float centroidDistance = PlaneMarkerScale(radiusScalar);
             float halfArrowWidth = centroidDistance * _param_carrotWidthRatio / 2f;
-            Vector3 ccc = Vector3.forward * centroidDistance;
-            Vector3 aaa = Vector3.zero;
-            Vector3 ddd = ccc + Vector3.left * halfArrowWidth;
-            Vector3 eee = ccc + Vector3.right * halfArrowWidth;
-            Vector3 outPos = bbb * aaa;
-            Vector3 otherOne = bbb * ddd;
-            Vector3 otherTwo = bbb * eee;
+            Vector3 baseCentreOffset = Vector3.forward * centroidDistance;
+            Vector3 tipOffset = Vector3.zero;
+            Vector3 leftOffset = baseCentreOffset + Vector3.left * halfArrowWidth;
+            Vector3 rightOffset = baseCentreOffset + Vector3.right * halfArrowWidth;
+            Vector3 outPos = headingRot * tipOffset;
+            Vector3 otherOne = headingRot * leftOffset;
+            Vector3 otherTwo = headingRot * rightOffset;
             Vector3 pointA = outPos + centerPoint;
             Vector3 pointB = otherOne + centerPoint;
             Vector3 pointC = otherTwo + centerPoint;
