@@ -198,15 +198,15 @@ namespace CyreNor {
                     Color col_carrot = _param_compassRoseColor.ScaleAlpha(visibilityCoef);
 
                     //Camera position target
-                    AirspaceExtents qq = Airspace.GetAirspaceExtents();
+                    AirspaceExtents extents = Airspace.GetAirspaceExtents();
                     Vector3 altScaleCenter = _gameCam.MovementParent.position;
                     Vector3 definiteCenter = altScaleCenter;
                     Vector3 compassCenterPos = altScaleCenter;
                     if (_opt_lockCompassToCentroid && isStrategicMode) {
-                        compassCenterPos = qq.Centroid;
+                        compassCenterPos = extents.Centroid;
                         // In strategic mode the compass is centred on the airspace centroid and
                         // sized from its maximum radius, with the min radius as a floor.
-                        compRad = Mathf.Max(qq.Radius_Max * _param_centroidCompassScale, _param_compassMinRadius_m); //once around = outer radius
+                        compRad = Mathf.Max(extents.Radius_Max * _param_centroidCompassScale, _param_compassMinRadius_m); //once around = outer radius
                     }
                     if (_opt_lockCompassToGrid) {
                         compassCenterPos.y = Navgrid_Base.Instance.GetAltitude;
