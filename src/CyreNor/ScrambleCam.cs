@@ -1763,21 +1763,21 @@ namespace CyreNor
             else
             {
                 _dollyModeOptions._trackTarget = false;
-                float num = _dollyModeOptions._rotationSpeed * deltaTime;
-                float num2 = rotateHorizontal * num;
-                float num3 = rotateVertical * num;
-                float num4 = rotateRoll * num;
-                float num5 = (azElRoll.x + num2).Wrap180();
-                float num6 = azElRoll.y + num3;
-                float num7 = 90f;
+                float rotateStep = _dollyModeOptions._rotationSpeed * deltaTime;
+                float azDelta = rotateHorizontal * rotateStep;
+                float elDelta = rotateVertical * rotateStep;
+                float rollDelta = rotateRoll * rotateStep;
+                float newAz = (azElRoll.x + azDelta).Wrap180();
+                float rawEl = azElRoll.y + elDelta;
+                float maxEl = 90f;
                 // Dolly elevation is limited to ±90, and azimuth and roll wrap to ±180.
-                float num8 = Mathf.Clamp(num6, -num7, num7);
-                float num9 = (azElRoll.z + num4).Wrap180();
+                float newEl = Mathf.Clamp(rawEl, -maxEl, maxEl);
+                float newRoll = (azElRoll.z + rollDelta).Wrap180();
                 Vector3 azElRoll_set;
                 azElRoll_set = default(Vector3);
-                azElRoll_set.x = num5;
-                azElRoll_set.y = num8;
-                azElRoll_set.z = num9;
+                azElRoll_set.x = newAz;
+                azElRoll_set.y = newEl;
+                azElRoll_set.z = newRoll;
                 Vector3 vector3 = azElRoll_set;
                 // Roll is only kept when the dolly turns with the object.
                 if (!shouldMatchObjectOrientation)
@@ -1788,11 +1788,11 @@ namespace CyreNor
             }
             Vector3 anglesToApply = _dollyVariables._controlFrameAzElRoll;
             localRotationOffset = Quaternion.Euler(-anglesToApply.y, anglesToApply.x, -anglesToApply.z);
-            float num10 = zoom * _dollyModeOptions._fovSpeed * deltaTime;
+            float fovDelta = zoom * _dollyModeOptions._fovSpeed * deltaTime;
             // Dolly FOV is clamped to 0.1..120.
-            float num11 = Mathf.Clamp(_dollyVariables._cameraFOV + num10, 0.1f, 120f);
-            _dollyVariables._cameraFOV = num11;
-            _camFov = num11;
+            float newFov = Mathf.Clamp(_dollyVariables._cameraFOV + fovDelta, 0.1f, 120f);
+            _dollyVariables._cameraFOV = newFov;
+            _camFov = newFov;
         }
         private void SetUpPreMatchCam()
         {
