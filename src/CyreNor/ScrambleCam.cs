@@ -1716,7 +1716,6 @@ namespace CyreNor
 
             movementParent.transform.position = selectedObjectTransform.position;
             Vector3 refFrame;
-            refFrame = default(Vector3);
             bool shouldMatchObjectOrientation = _dollyModeOptions._rotateWithObject;
             if (shouldMatchObjectOrientation)
             {
@@ -1735,16 +1734,14 @@ namespace CyreNor
             float z = translateVertical * dollyComponentTranslation;
             float y = translateUpDown * dollyComponentTranslation;
             Vector3 dollyComponents;
-            dollyComponents = default(Vector3);
             dollyComponents.x = x;
             dollyComponents.y = y;
             dollyComponents.z = z;
-            Vector3 vector2 = dollyComponents;
             Vector3 azElRoll = _dollyVariables._controlFrameAzElRoll;
 
             // Travel is expressed in the control frame, so stick input moves along the direction
             // the camera faces.
-            Vector3 travel = Quaternion.Euler(-azElRoll.y, azElRoll.x, -azElRoll.z) * vector2;
+            Vector3 travel = Quaternion.Euler(-azElRoll.y, azElRoll.x, -azElRoll.z) * dollyComponents;
             Vector3 offset_post = offset + travel;
             _dollyVariables._translationOffset = offset_post;
             localPositionOffset = offset_post;
@@ -1754,7 +1751,6 @@ namespace CyreNor
             {
                 Vector3 fromObjectToTarget = _targetObject.transform.position - base.transform.position;
                 Vector3 relativePosition;
-                relativePosition = default(Vector3);
                 relativePosition = Quaternion.Inverse(_movementParent.transform.rotation) * fromObjectToTarget;
 
                 Vector3 azElTo = Vector3.zero.AzElRangeToTgt(relativePosition);
@@ -1774,17 +1770,15 @@ namespace CyreNor
                 float newEl = Mathf.Clamp(rawEl, -maxEl, maxEl);
                 float newRoll = (azElRoll.z + rollDelta).Wrap180();
                 Vector3 azElRoll_set;
-                azElRoll_set = default(Vector3);
                 azElRoll_set.x = newAz;
                 azElRoll_set.y = newEl;
                 azElRoll_set.z = newRoll;
-                Vector3 vector3 = azElRoll_set;
                 // Roll is only kept when the dolly turns with the object.
                 if (!shouldMatchObjectOrientation)
                 {
-                    vector3.z = 0f;
+                    azElRoll_set.z = 0f;
                 }
-                _dollyVariables._controlFrameAzElRoll = vector3;
+                _dollyVariables._controlFrameAzElRoll = azElRoll_set;
             }
             Vector3 anglesToApply = _dollyVariables._controlFrameAzElRoll;
             localRotationOffset = Quaternion.Euler(-anglesToApply.y, anglesToApply.x, -anglesToApply.z);
