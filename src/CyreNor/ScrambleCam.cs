@@ -1047,10 +1047,10 @@ namespace CyreNor
                 Vector3 fromObjectToCam = (_movementParent.transform.position - selectedObjectPosition);
                 movementParent.transform.position = selectedObjectPosition + fromObjectToCam.normalized * _tweenTranslationOffset;
                 float fixedCamDeltaZoom = -camInputs.Zoom * _fixedModeOptions._zoomSpeed * deltaTime;
-                float num = _fixedModeVariables._fixedCamDistance + fixedCamDeltaZoom;
+                float newDistance = _fixedModeVariables._fixedCamDistance + fixedCamDeltaZoom;
                 // Distance is clamped to the configured range; with discrete zoom levels zoom
                 // input was zeroed in LateUpdate, so only SetFixedCamZoomLevel changes it there.
-                _fixedModeVariables._fixedCamDistance = Mathf.Clamp(num, _fixedModeOptions._distanceMin, _fixedModeOptions._distanceMax);
+                _fixedModeVariables._fixedCamDistance = Mathf.Clamp(newDistance, _fixedModeOptions._distanceMin, _fixedModeOptions._distanceMax);
                 // The camera sits behind the parent along its local back axis, so the parent's
                 // rotation is what makes it orbit.
                 localPositionOffset = Vector3.back * _fixedModeVariables._fixedCamDistance;
