@@ -1504,8 +1504,8 @@ namespace CyreNor
 
             if (_isoModeOptions._fovEnable) {
                 float deltaFOV = (-camInputs.Zoom) * _isoModeOptions._fovSpeed * deltaTime;
-                float num = _camFov + deltaFOV;
-                _camFov = Mathf.Clamp(num, _isoModeOptions._fovMin, _isoModeOptions._fovMax);
+                float newFov = _camFov + deltaFOV;
+                _camFov = Mathf.Clamp(newFov, _isoModeOptions._fovMin, _isoModeOptions._fovMax);
             }
         }
 
