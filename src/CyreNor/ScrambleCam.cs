@@ -415,8 +415,8 @@ namespace CyreNor
             if (updatedReferenceObject != _selectedObject)
             {
                 _selectedObject = updatedReferenceObject;
-                bool flag = _selectedObject is Aircraft;
-                if (flag)
+                bool isAircraft = _selectedObject is Aircraft;
+                if (isAircraft)
                 {
                     _targetObject = (_selectedObject as Aircraft).MyTarget;
                     _loadedHardpoints.Clear();
@@ -439,7 +439,7 @@ namespace CyreNor
                         }
                         break;
                     case CameraMode.Hardpoint:
-                        if (flag && _loadedHardpoints.Count > 0)
+                        if (isAircraft && _loadedHardpoints.Count > 0)
                         {
                             // Hardpoint mode starts on the first hardpoint; an aircraft without
                             // hardpoints falls back to fixed mode.
