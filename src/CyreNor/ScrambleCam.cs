@@ -1255,9 +1255,9 @@ namespace CyreNor
             // In aircraft control mode zoom input does not change the free camera FOV.
             if (_controlMode != ControlMode.Aircraft)
             {
-                float fow = (-camInputs_ThisFrame.Zoom) * _freeModeOptions._fovChangeSpeed * deltaTime;
-                float temp = _camFov + fow;
-                _camFov = Mathf.Clamp(temp, _freeModeOptions._fovMin, _freeModeOptions._fovMax);
+                float fovDelta = (-camInputs_ThisFrame.Zoom) * _freeModeOptions._fovChangeSpeed * deltaTime;
+                float newFov = _camFov + fovDelta;
+                _camFov = Mathf.Clamp(newFov, _freeModeOptions._fovMin, _freeModeOptions._fovMax);
             }
         }
 
@@ -1620,11 +1620,11 @@ namespace CyreNor
             float elRotation = euler.z + _glanceEl;
             Vector3 rollPitchYaw = new Vector3(elRotation, azRotation, 0);
             _localRotationOffset = Quaternion.Euler(rollPitchYaw);
-            float fow = (-inputs.Zoom) * _freeModeOptions._fovChangeSpeed * Time.deltaTime;
-            float temp = _camFov + fow;
+            float fovDelta = (-inputs.Zoom) * _freeModeOptions._fovChangeSpeed * Time.deltaTime;
+            float newFov = _camFov + fovDelta;
             float minZoom = def.Zoom - def.NegZoomDelta;
             float maxZoom = def.Zoom + def.PosZoomDelta;
-            _camFov = Mathf.Clamp(temp, minZoom, maxZoom);
+            _camFov = Mathf.Clamp(newFov, minZoom, maxZoom);
         }
 
         private void SetupDollyCam()
