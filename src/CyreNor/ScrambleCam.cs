@@ -2145,8 +2145,8 @@ namespace CyreNor
         {
             // Captures the current frames before they are overwritten below; their difference to
             // the new targets becomes the tween error, so the rendered rotation does not jump.
-            Vector3 refErrors_removeMe = new Vector3(_fixedModeVariables._refFrame_Az, _fixedModeVariables._refFrame_El, _fixedModeVariables._refFrame_Roll);
-            Vector3 controlErrors_removeMe = new Vector3(_fixedModeVariables._controlFrame_Az, _fixedModeVariables._controlFrame_El, _fixedModeVariables._controlFrame_Roll);
+            Vector3 previousRefFrame = new Vector3(_fixedModeVariables._refFrame_Az, _fixedModeVariables._refFrame_El, _fixedModeVariables._refFrame_Roll);
+            Vector3 previousControlFrame = new Vector3(_fixedModeVariables._controlFrame_Az, _fixedModeVariables._controlFrame_El, _fixedModeVariables._controlFrame_Roll);
             
             Vector3 noRollWorldCoords = Vector3.zero;
             Vector3 selectedObjectAzElRoll = SelectedObjectTransform().rotation.GetAzElRoll();
@@ -2173,11 +2173,11 @@ namespace CyreNor
             _fixedModeVariables._controlFrame_Roll = targetControlFrame.z;
 
             // Only azimuth is wrapped; elevation and roll errors are tweened as raw differences.
-            Vector3 refFrameOffset = refErrors_removeMe - targetRefFrame;
+            Vector3 refFrameOffset = previousRefFrame - targetRefFrame;
             // Azimuth error is wrapped to -180..180 so the tween takes the short way round; for
             // example 350 minus 10 gives 340, wrapped to -20.
             refFrameOffset.x = refFrameOffset.x.Wrap180();
-            Vector3 controlFrameOffset = controlErrors_removeMe - targetControlFrame;
+            Vector3 controlFrameOffset = previousControlFrame - targetControlFrame;
             controlFrameOffset.x = controlFrameOffset.x.Wrap180();
 
             Tween_RefRotationErrorsRunSequence(refFrameOffset);
