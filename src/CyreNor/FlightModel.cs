@@ -529,12 +529,12 @@ namespace CyreNor
         {
             get
             {
-                var notAletThisFrame = PilotStates.Alive;
+                var pilotAlive = PilotStates.Alive;
                 var notDestroyed = !DamageStates.FullyDestroyed;
                 var notActiveEscapee = !DamageStates.IsEscaped;
                 var notBailed = !EjectionStates.PilotBailed;
 
-                return notAletThisFrame && notDestroyed && notActiveEscapee && notBailed;
+                return pilotAlive && notDestroyed && notActiveEscapee && notBailed;
             }
         }
 
@@ -545,12 +545,12 @@ namespace CyreNor
         {
             get
             {
-                var notAletThisFrame = PilotStates.Alive;
+                var pilotAlive = PilotStates.Alive;
                 var notDestroyed = !DamageStates.FullyDestroyed;
                 var notActiveEscapee = !DamageStates.IsEscaped;
                 var notBailed = !EjectionStates.PilotBailed;
 
-                return notAletThisFrame && notDestroyed && notActiveEscapee && notBailed;
+                return pilotAlive && notDestroyed && notActiveEscapee && notBailed;
             }
         }
 
