@@ -361,7 +361,7 @@ namespace CyreNor
         protected int fakeBulletVisIndex = -1;
         public ProjectileDamageValues GetAllDamageValues()
         {
-            float boxxDamage = CurrentDamagePoints();
+            float baseDamage = CurrentDamagePoints();
 
             // Buff sums start at 0, so a bullet without buffs reports multipliers of 0 rather than
             // 1.
@@ -385,7 +385,7 @@ namespace CyreNor
 
             return new ProjectileDamageValues
             {
-                BaseDamage = boxxDamage,
+                BaseDamage = baseDamage,
                 BuffMultiplier = multiplier,
                 CriticalMultiplier = critMultipler
             };
