@@ -1376,8 +1376,7 @@ namespace CyreNor
                 result -= 360f;
 
             // Formats the heading as a whole number of degrees with no decimals.
-            var bah = $"{result:0}";
-            return bah;
+            return $"{result:0}";
         }
 
         /// <summary>
