@@ -140,10 +140,10 @@ namespace CyreNor
             // 5.5. If the value is outside the range, Lerp clamps it.
             float normValue = (value - _sensitivityMin) / (_sensitivityMax - _sensitivityMin);
 
-            float sennsSens = Mathf.Lerp(1f, 10f, normValue);
+            float shownSensitivity = Mathf.Lerp(1f, 10f, normValue);
 
             // The "#.0" format has no digit before the point when the value is under 1.
-            _sensitivityCurrentValue.text = sennsSens.ToString("#.0");
+            _sensitivityCurrentValue.text = shownSensitivity.ToString("#.0");
         }
     }
 }
