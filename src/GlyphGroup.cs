@@ -12,14 +12,14 @@ public class GlyphGroup : MonoBehaviour
     /// </summary>
     public void UpdateElements(bool isUsingController)
     {
-        foreach(GameObject prompytBOYO in PAD_Elements)
+        foreach(GameObject prompt in PAD_Elements)
         {
-            prompytBOYO.SetActive(isUsingController);
+            prompt.SetActive(isUsingController);
         }
 
-        foreach (GameObject prompytBOYO in KBM_Elements)
+        foreach (GameObject prompt in KBM_Elements)
         {
-            prompytBOYO.SetActive(!isUsingController);
+            prompt.SetActive(!isUsingController);
         }
     }
 }
