@@ -67,14 +67,14 @@ public class CinematicControls_V2 : UIBaseObject {
 	void Update() {
 		// The first button cycles the UI visibility, the second cycles the camera mode,
 		// and the third steps to the next hardpoint while in hardpoint mode
-		bool b1 = BrInput.Player.GetButtonDown( 118 );
-		bool b2 = BrInput.Player.GetButtonDown( 116 );
-		bool b3 = BrInput.Player.GetButtonDown( 99 );
+		bool toggleUIPressed = BrInput.Player.GetButtonDown( 118 );
+		bool cycleCameraPressed = BrInput.Player.GetButtonDown( 116 );
+		bool nextHardpointPressed = BrInput.Player.GetButtonDown( 99 );
 
-		if (b1) { CycleUIVisibility(); }
-		if (b2) { CycleCameraMode(); }
+		if (toggleUIPressed) { CycleUIVisibility(); }
+		if (cycleCameraPressed) { CycleCameraMode(); }
 		// The hardpoint step is ignored in every other camera mode.
-		if ((b3) && (_ref_gameCam.CurrentCamMode == CameraMode.Hardpoint)) {
+		if ((nextHardpointPressed) && (_ref_gameCam.CurrentCamMode == CameraMode.Hardpoint)) {
 			_ref_gameCam.CinematicModeUI_IncrementHardpoint();
 		}
 
