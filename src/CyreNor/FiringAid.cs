@@ -109,12 +109,12 @@ public class FiringAid : MonoBehaviour {
                         int i = ghost.MostRecentIndex;
                         int finalIndex = ghost.GameplayStatesPredicted.Length - 1;
 
-                        AircraftGameplayStates gghoststate = ghost.GameplayStatesPredicted[i];
+                        AircraftGameplayStates ghostState = ghost.GameplayStatesPredicted[i];
 
-                        Vector3 pos = gghoststate.PhysicsStates.Position;
-                        Vector3 forward = gghoststate.PhysicsStates.Forward_Aero();
-                        Quaternion quat = gghoststate.PhysicsStates.AerodynamicQuaternion;
-                        float currentSpeed = gghoststate.PhysicsStates.Airspeed;
+                        Vector3 pos = ghostState.PhysicsStates.Position;
+                        Vector3 forward = ghostState.PhysicsStates.Forward_Aero();
+                        Quaternion quat = ghostState.PhysicsStates.AerodynamicQuaternion;
+                        float currentSpeed = ghostState.PhysicsStates.Airspeed;
 
                         // Bullet speed is the shooter's airspeed plus muzzle speed from the first
                         // weapon only; other weapons are not considered.
@@ -137,10 +137,10 @@ public class FiringAid : MonoBehaviour {
                         
                         
                         
-                        AircraftGameplayStates ggend = ghost.GameplayStatesPredicted[finalIndex];
+                        AircraftGameplayStates ghostEndState = ghost.GameplayStatesPredicted[finalIndex];
 
-                        Vector3 finalPos = ggend.PhysicsStates.Position;
-                        Quaternion finalQuat = ggend.PhysicsStates.AerodynamicQuaternion;
+                        Vector3 finalPos = ghostEndState.PhysicsStates.Position;
+                        Quaternion finalQuat = ghostEndState.PhysicsStates.AerodynamicQuaternion;
                         
                         Vector3 finalEnd = Vector3.forward * _gunLineLength;
                         
@@ -160,10 +160,10 @@ public class FiringAid : MonoBehaviour {
 
 
                         if (_selectedAircraft.MyTarget != null) {
-                            AircraftGameplayStates gghoststate2 = _selectedAircraft.MyTarget.GhostObject.GameplayStatesPredicted[i];
+                            AircraftGameplayStates targetGhostState = _selectedAircraft.MyTarget.GhostObject.GameplayStatesPredicted[i];
                             
-                            Vector3 targetPos = gghoststate2.PhysicsStates.Position;
-                            Vector3 targetVelocity = gghoststate2.PhysicsStates.Velocity;
+                            Vector3 targetPos = targetGhostState.PhysicsStates.Position;
+                            Vector3 targetVelocity = targetGhostState.PhysicsStates.Velocity;
                             _aimpointInSpace = EngagementDefinition.CalcInterceptPosition(targetPos, targetVelocity, pos, new_bulletSpeed);
 
                             float aimingError = EngagementDefinition.AimingError(pos, forward, _aimpointInSpace);
