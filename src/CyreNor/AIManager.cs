@@ -656,17 +656,17 @@ namespace CyreNor
       {
         if (botPlayer.ShouldProcessLocally)
         {
-          List<Aircraft> falseCraft = new List<Aircraft>();
+          List<Aircraft> hiddenCraft = new List<Aircraft>();
           foreach (Aircraft craft in botPlayer.MyPlanes())
           {
             if (!ShowTruth(craft))
             {
-              falseCraft.Add(craft);
+              hiddenCraft.Add(craft);
             }
           }
-          if (falseCraft.Count > 0)
+          if (hiddenCraft.Count > 0)
           {
-            ProcessAircraftBatch(falseCraft, botPlayer, false);
+            ProcessAircraftBatch(hiddenCraft, botPlayer, false);
           }
         }
       }
