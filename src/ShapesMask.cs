@@ -45,7 +45,7 @@ public class ShapesMask : MonoBehaviour
 
         CalculateHeight();
         fillableComponent.FillSpace = FillSpace.World;
-        fillableComponent.FillType = FillType.Linear;
+        fillableComponent.FillType = FillType.LinearGradient;
         CalculateMask();
         _hasInitialized = true;
     }

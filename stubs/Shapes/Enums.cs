@@ -52,8 +52,8 @@ namespace Shapes
 
     public enum FillType
     {
-        Linear,
-        Radial
+        LinearGradient,
+        RadialGradient
     }
 
     public enum FillSpace

@@ -70,7 +70,7 @@ namespace Shapes
 
     public class FillableShapeRenderer : ShapeRenderer, IFillable
     {
-        [SerializeField] private FillType _fillType = FillType.Linear;
+        [SerializeField] private FillType _fillType = FillType.LinearGradient;
         [SerializeField] private FillSpace _fillSpace = FillSpace.Local;
         [SerializeField] private Color _fillColorStart = Color.black;
         [SerializeField] private Color _fillColorEnd = Color.white;
