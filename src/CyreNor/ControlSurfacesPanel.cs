@@ -616,12 +616,12 @@ namespace CyreNor
             // Once bailout is set, the normal controls are skipped and any of bail, fire or a long
             // fire press toggles bailout back. This lets the player cancel with the fire button
             // too.
-            if (!(bool)tmp_cmdToSet.Bailout)
+            if (!tmp_cmdToSet.Bailout)
             {
                 bool cancelWingsLevel = BrInput.Player.GetButtonDown((int) InputConsts.Actions.BRCONTROLINPUT_CANCEL);
                 if (aircraftControlMode)
                 {
-                    var nocmdWingsLevel = (bool) tmp_cmdToSet.WingsLevelOverride;
+                    var nocmdWingsLevel = tmp_cmdToSet.WingsLevelOverride;
 
                     // With wings-level override on, the stick is ignored but the action buttons
                     // below still work.
@@ -1465,7 +1465,7 @@ namespace CyreNor
 
             SetBlackoutGraphics(aircraftSimState.PilotStates.IsPassedOut);
             RenderAmmoGraphics(cmd.FireGuns, _currentlySelectedAircraft.AmmoRemaining(), _currentlySelectedAircraft.AmmoPercentage());
-            ChaseTailButton.isOn = (bool) cmd.AllowAutopilotControl;
+            ChaseTailButton.isOn = cmd.AllowAutopilotControl;
 
             RenderEscapeButtonGraphics(cmd.TryEscape);
             RenderWingsLevelGraphics(cmd.WingsLevelOverride);
