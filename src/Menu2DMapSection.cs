@@ -82,7 +82,7 @@ public class Menu2DMapSection : MonoBehaviour, IScrollHandler, IPointerDownHandl
         sectionSquadronID = associatedButton.AssociatedSquadron.SquadronID;
         airforce = associatedButton.AssociatedSquadron.AirForce;
 
-        ((TMPro.TMP_Text)altitudeText).text = ((int)associatedButton.Section.PlaneSlots[0].Position.y).ToString() + " ft";
+        altitudeText.text = ((int)associatedButton.Section.PlaneSlots[0].Position.y).ToString() + " ft";
 
         OrientPointer();
 
