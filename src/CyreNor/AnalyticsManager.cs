@@ -85,7 +85,7 @@ namespace CyreNor
         {
             // The prefab must sit at Resources/AnalyticsConsentScreen. It is parented to this
             // manager so that it has the same lifetime.
-            GameObject consentScreen = Instantiate(Resources.Load("AnalyticsConsentScreen") as GameObject, this.transform, false) as GameObject;
+            GameObject consentScreen = Instantiate(Resources.Load("AnalyticsConsentScreen") as GameObject, this.transform, false);
             consentScreen.SetActive(true);
             _consentScreen = consentScreen.GetComponent<AnalyticsConsentScreen>();
         }
