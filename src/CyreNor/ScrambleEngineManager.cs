@@ -171,7 +171,7 @@ namespace CyreNor
         {
             SetAirspaceMode(AirspaceMode.Inactive);
 
-            EventAggregator.Emit(EventDef.PlayerSelected, (LocalPlayerManager)PlayerModel.MainPlayer());
+            EventAggregator.Emit(EventDef.PlayerSelected, PlayerModel.MainPlayer());
 
 
             GameSettings = new GameSettings();
