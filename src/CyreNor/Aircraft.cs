@@ -2292,7 +2292,7 @@ namespace CyreNor
             states.Position = aeroTransform.position;
             states.Orientation = aeroTransform.rotation;
             states.AerodynamicQuaternion = aeroTransform.rotation;
-            states.Time = (float)SimulationMaster.CurrentSimTime;
+            states.Time = SimulationMaster.CurrentSimTime;
 
             float speed = FlightModel.RatioToAirspeed(_InitialForwardSpeedRatio);
             if (_isBomber)

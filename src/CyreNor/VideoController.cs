@@ -225,7 +225,7 @@ namespace CyreNor
             // Frame to milliseconds: frame 90 at 30 fps gives 3000 ms.
             uint milliseconds = (uint)(frame / _videoPlayer.frameRate * 1000);
 
-            channel.setPosition((uint)milliseconds, FMOD.TIMEUNIT.MS);
+            channel.setPosition(milliseconds, FMOD.TIMEUNIT.MS);
         }
 
         public void Update()
