@@ -67,8 +67,8 @@ public class CinematicControls_V2 : UIBaseObject {
 	void Update() {
 		// The first button cycles the UI visibility, the second cycles the camera mode,
 		// and the third steps to the next hardpoint while in hardpoint mode
-		bool toggleUIPressed = BrInput.Player.GetButtonDown( 118 );
-		bool cycleCameraPressed = BrInput.Player.GetButtonDown( 116 );
+		bool toggleUIPressed = BrInput.Player.GetButtonDown( InputConsts.Actions.ACTION_CINEMATIC_TOGGLE_UI );
+		bool cycleCameraPressed = BrInput.Player.GetButtonDown( InputConsts.Actions.ACTION_CINEMATIC_CYCLE_DOWN );
 		bool nextHardpointPressed = BrInput.Player.GetButtonDown( 99 );
 
 		if (toggleUIPressed) { CycleUIVisibility(); }

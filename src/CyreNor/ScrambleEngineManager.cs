@@ -197,7 +197,7 @@ namespace CyreNor
                 SetupFirstFrame();
             }
 
-            if (BrInput.Player.GetButtonDown(3))
+            if (BrInput.Player.GetButtonDown(InputConsts.Actions.Start))
             {
                 // Pause toggles only in the default state or during Gameplay, so the set-up
                 // screens ignore the pause button.

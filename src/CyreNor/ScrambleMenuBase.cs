@@ -27,7 +27,7 @@ namespace CyreNor
         /// </summary>
         protected virtual void Update()
         {
-            if (BrInput.Player.GetButtonDown(122))
+            if (BrInput.Player.GetButtonDown(InputConsts.Actions.Cancel))
             {
                 if (IsActiveMenu)
                 {

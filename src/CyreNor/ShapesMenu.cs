@@ -138,8 +138,8 @@ namespace CyreNor
                 var menuVertAxis = BrInput.Player.GetAxis(48);
                 Vector2 axes = new Vector2(menuHoriAxis, menuVertAxis);
 
-                var pSelect = BrInput.Player.GetButtonDown(121);
-                var pCancel = BrInput.Player.GetButtonDown(122);
+                var pSelect = BrInput.Player.GetButtonDown(InputConsts.Actions.Select);
+                var pCancel = BrInput.Player.GetButtonDown(InputConsts.Actions.Cancel);
 
                 _state_frameMenuInputs = new ShapesMenuInputs
                 {

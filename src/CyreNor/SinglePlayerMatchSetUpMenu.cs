@@ -141,7 +141,7 @@ namespace CyreNor
         {
             // This button steps focus back one level: start button to chosen scenario, scenario to
             // chosen pack, pack to exit button, and exit button to the main menu.
-            if (BrInput.Player.GetButtonDown(122))
+            if (BrInput.Player.GetButtonDown(InputConsts.Actions.Cancel))
             {
                 GameObject selectedUIObject = UIFocusManager.SelectedObject;
 

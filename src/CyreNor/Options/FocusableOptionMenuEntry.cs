@@ -50,7 +50,7 @@ namespace CyreNor.Options
             {
                 // Focus is dropped by this action, or as soon as the mouse becomes the last active
                 // controller.
-                if (BrInput.Player.GetButtonDown(122))
+                if (BrInput.Player.GetButtonDown(InputConsts.Actions.Cancel))
                 {
                     LoseFocus();
                 }
