@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     [Collection("Engine")]
-    public class OwnClassesTests
+    public class PilotNameTests
     {
         [Fact]
         public void NewPilotsAvoidTakenNamesUntilEveryCombinationIsUsed()
