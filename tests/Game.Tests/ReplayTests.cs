@@ -55,15 +55,22 @@ namespace Game.Tests
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             EngineLoop.Run(2);
-            while (!(MatchManager.CurrentMatchState == MatchState.Planning && SimulationMaster.CurrentTurnIndex == Turns
-                && ScrambleEngineManager.AIManager.AllBotsCalculated) && clock.Elapsed.TotalSeconds < 40)
+            while (!(MatchManager.CurrentMatchState == MatchState.Planning && SimulationMaster.CurrentTurnIndex == Turns)
+                && clock.Elapsed.TotalSeconds < 40)
             {
                 EngineLoop.Step();
             }
             Assert.Equal(Turns, SimulationMaster.CurrentTurnIndex);
-            return Airspace.AllPlanes().OrderBy(p => p.info.AirspaceID).Select(p => p._simStates).Select(s =>
+            List<string> states = Airspace.AllPlanes().OrderBy(p => p.info.AirspaceID).Select(p => p._simStates).Select(s =>
                 $"{SimulationMaster.CurrentSimFrame_Absolute} {s.PhysicsStates.Position.x:R} {s.PhysicsStates.Position.y:R} {s.PhysicsStates.Position.z:R} "
                 + $"{s.PhysicsStates.Velocity.x:R} {s.DamageStates.ComponentStates.Sum(c => c.HPRemaining):R} {s.DamageStates.FullyDestroyed}").ToList();
+            // The states are read as the turn's planning opens: the AI can finish and the bots end the planning phase
+            // between two frames. The AI thread is then let go idle before the match is ended.
+            while (!ScrambleEngineManager.AIManager.AllBotsCalculated && clock.Elapsed.TotalSeconds < 40)
+            {
+                EngineLoop.Step();
+            }
+            return states;
         }
     }
 }
