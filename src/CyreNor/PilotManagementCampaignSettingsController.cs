@@ -59,6 +59,21 @@ namespace CyreNor
             gameObject.SetActive(false);
         }
 
+        /// <summary>
+        /// Rewrites the field's decimal separator to the one the current culture uses (see usesDot).
+        /// </summary>
+        private void UseCultureSeparator(TMP_InputField field)
+        {
+            if (usesDot == true && field.text.Contains(','))
+            {
+                field.text = field.text.Replace(',', '.');
+            }
+            else if (usesDot == false && field.text.Contains('.'))
+            {
+                field.text = field.text.Replace('.', ',');
+            }
+        }
+
         public void OnConfirmButtonPressed()
         {
             // Fields are parsed in order, and the first failure logs and returns before
@@ -68,14 +83,7 @@ namespace CyreNor
 
             // Each decimal field gets this separator swap, so edits typed with the other
             // separator are read in the current culture's notation.
-            if (usesDot == true && _missionChanceInputField.text.Contains(','))
-            {
-                _missionChanceInputField.text = _missionChanceInputField.text.Replace(',', '.');
-            }
-            else if (usesDot == false && _missionChanceInputField.text.Contains('.'))
-            {
-                _missionChanceInputField.text = _missionChanceInputField.text.Replace('.', ',');
-            }
+            UseCultureSeparator(_missionChanceInputField);
             // float.TryParse uses the current culture. With a comma culture, "0.5" may read as 5
             // rather than fail, which is why the separator is normalised first.
             if (float.TryParse(_missionChanceInputField.text, out float f))
@@ -88,14 +96,7 @@ namespace CyreNor
                 return;
             }
 
-            if (usesDot == true && _mission110AppearanceChanceInputField.text.Contains(','))
-            {
-                _mission110AppearanceChanceInputField.text = _mission110AppearanceChanceInputField.text.Replace(',', '.');
-            }
-            else if (usesDot == false && _mission110AppearanceChanceInputField.text.Contains('.'))
-            {
-                _mission110AppearanceChanceInputField.text = _mission110AppearanceChanceInputField.text.Replace('.', ',');
-            }
+            UseCultureSeparator(_mission110AppearanceChanceInputField);
             if (float.TryParse(_mission110AppearanceChanceInputField.text, out f))
             {
                 cp.Mission110AppearanceChance = f;
@@ -106,14 +107,7 @@ namespace CyreNor
                 return;
             }
 
-            if (usesDot == true && _staminaDrainInputField.text.Contains(','))
-            {
-                _staminaDrainInputField.text = _staminaDrainInputField.text.Replace(',', '.');
-            }
-            else if (usesDot == false && _staminaDrainInputField.text.Contains('.'))
-            {
-                _staminaDrainInputField.text = _staminaDrainInputField.text.Replace('.', ',');
-            }
+            UseCultureSeparator(_staminaDrainInputField);
             if (float.TryParse(_staminaDrainInputField.text, out f))
             {
                 cp.PerMissionStaminaDeduction = f;
@@ -124,14 +118,7 @@ namespace CyreNor
                 return;
             }
 
-            if (usesDot == true && _availablePilotStaminaRecoveryInputField.text.Contains(','))
-            {
-                _availablePilotStaminaRecoveryInputField.text = _availablePilotStaminaRecoveryInputField.text.Replace(',', '.');
-            }
-            else if (usesDot == false && _availablePilotStaminaRecoveryInputField.text.Contains('.'))
-            {
-                _availablePilotStaminaRecoveryInputField.text = _availablePilotStaminaRecoveryInputField.text.Replace('.', ',');
-            }
+            UseCultureSeparator(_availablePilotStaminaRecoveryInputField);
             if (float.TryParse(_availablePilotStaminaRecoveryInputField.text, out f))
             {
                 cp.AvailablePilotStaminaRecovery = f;
@@ -142,14 +129,7 @@ namespace CyreNor
                 return;
             }
 
-            if (usesDot == true && _unavailablePilotStaminaRecoveryInputField.text.Contains(','))
-            {
-                _unavailablePilotStaminaRecoveryInputField.text = _unavailablePilotStaminaRecoveryInputField.text.Replace(',', '.');
-            }
-            else if (usesDot == false && _unavailablePilotStaminaRecoveryInputField.text.Contains('.'))
-            {
-                _unavailablePilotStaminaRecoveryInputField.text = _unavailablePilotStaminaRecoveryInputField.text.Replace('.', ',');
-            }
+            UseCultureSeparator(_unavailablePilotStaminaRecoveryInputField);
             if (float.TryParse(_unavailablePilotStaminaRecoveryInputField.text, out f))
             {
                 cp.UnavailablePilotStaminaRecovery = f;
