@@ -47,7 +47,7 @@ namespace DG.Tweening
             int n = 0;
             foreach (var t in _tweens.ToArray())
             {
-                if (t.active && targetOrId != null && (ReferenceEquals(targetOrId, t.target) || targetOrId.Equals(t.id)))
+                if (IsTweenOf(t, targetOrId))
                 {
                     t.DoKill(complete);
                     n++;
@@ -56,8 +56,10 @@ namespace DG.Tweening
             return n;
         }
 
-        public static bool IsTweening(object targetOrId) =>
-            targetOrId != null && _tweens.Exists(t => t.active && (ReferenceEquals(targetOrId, t.target) || targetOrId.Equals(t.id)));
+        public static bool IsTweening(object targetOrId) => _tweens.Exists(t => IsTweenOf(t, targetOrId));
+
+        static bool IsTweenOf(Tween t, object targetOrId) =>
+            t.active && targetOrId != null && (ReferenceEquals(targetOrId, t.target) || targetOrId.Equals(t.id));
 
         public static Tweener To<T>(object target, DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
         {
