@@ -32,12 +32,6 @@ public static class JsonHelper
     }
 
     [Serializable]
-    private class DictionaryWrapper<T, U>
-    {
-        public Dictionary<T, U> dictionary;
-    }
-
-    [Serializable]
     private class KeyValuePairWrapper<T, U>
     {
         public T Key;
