@@ -40,7 +40,16 @@ namespace CyreNor
 				{
 					relevantStateSet = aircraft._simStates;
 				}
-				float fillAmt = 0f;
+				// The fill is the HP left over all components, and zero once the aircraft is
+				// destroyed.
+				float totalHPMax = 0f;
+				float totalHPRemaining = 0f;
+				for (int i = 0; i < aircraft._damageableComponents.Count; i++)
+				{
+					totalHPRemaining += Mathf.Max(0f, relevantStateSet.DamageStates.ComponentStates[i].HPRemaining);
+					totalHPMax += aircraft._damageableComponents[i]._definition.TotalHP;
+				}
+				float fillAmt = (relevantStateSet.DamageStates.FullyDestroyed || totalHPMax <= 0f) ? 0f : totalHPRemaining / totalHPMax;
 
 
 				Color col = _param_healthyColor;
