@@ -141,9 +141,9 @@ namespace CyreNor
                     }
                     break;
                 case ColorObjectType.HeightStick:
-                    // Both the P1 and P2 grid colours are read from the enemy palette, and the
-                    // palette is left set to it afterwards.
-                    _myPalette = PaletteManagerSO.Instance.PaletteEnemy;
+                    // P1's grid colours are read from the friendly palette and P2's from the enemy
+                    // palette, which is left set afterwards.
+                    _myPalette = PaletteManagerSO.Instance.PaletteFriendly;
                     Grid.P1GhostHigherThanColor = _myPalette._heightStickColors.GhostHigherThanColor;
                     Grid.P1GhostLowerThanColor = _myPalette._heightStickColors.GhostLowerThanColor;
                     Grid.P1HigherThanColor = _myPalette._heightStickColors.HigherThanColor;
