@@ -481,10 +481,8 @@ namespace CyreNor
 
             List<CampaignPilotToken> enemySection = new List<CampaignPilotToken>();
 
-           // The random draw overwrites the player's toggle choice: Random.value is in [0,1], so
-           // rounding gives 0 or 1 and picks blue or green with roughly even odds. Index 1 needs
-           // GetSectionsComposition to keep returning exactly two sections.
-           _toggleUsedIndex = Mathf.RoundToInt(UnityEngine.Random.value);
+            // The section the player's toggles picked flies. Index 1 needs
+            // GetSectionsComposition to keep returning exactly two sections.
             foreach (CampaignPilotToken pilot in sections[_toggleUsedIndex].Pilots)
             {
                 if (pilot != null)
