@@ -624,10 +624,18 @@ namespace CyreNor
             string replayFilePath = Application.persistentDataPath + "/Replays/User/" + fileName;
             if (File.Exists(replayFilePath))
             {
-                StreamReader streamReader = new StreamReader(replayFilePath);
-                string json = streamReader.ReadToEnd();
-                streamReader.Close();
-                return JsonUtility.FromJson<ReplayDefinition>(json);
+                try
+                {
+                    StreamReader streamReader = new StreamReader(replayFilePath);
+                    string json = streamReader.ReadToEnd();
+                    streamReader.Close();
+                    return JsonUtility.FromJson<ReplayDefinition>(json);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning("Failed to read replay file " + fileName + ": " + e);
+                    return null;
+                }
             }
             else
             {
@@ -647,11 +655,12 @@ namespace CyreNor
 
         /// <summary>
         /// Replay playback starts only once the match is in Planning and the camera has left
-        /// pre-match control. _ready makes this fire once per Initialise.
+        /// pre-match control. _ready makes this fire once per Initialise, which also sets
+        /// _matchManager.
         /// </summary>
         public void Update()
         {
-            if (_isInReplay && !_ready && _matchManager.MatchState == MatchState.Planning
+            if (_isInReplay && !_ready && _matchManager != null && _matchManager.MatchState == MatchState.Planning
                 && !ScrambleEngineManager.ScrambleCam_Game.PreMatchControlMode)
             {
                 _ready = true;
