@@ -68,11 +68,12 @@ public class DebrisMaster : PoolingSimulationSystem<LiveDebris, DebrisState, Deb
 			InitialState = initialState
 		};
 
-		// The schema is a ScriptableObject, so this is the same asset: setting VisualPrefab
-		// changes the shared schema for every later request.
+		// The schema is a shared ScriptableObject asset, so a given prefab goes on a copy of it
+		// and later requests still get the asset's own visual.
 		var modifiedSchema = schema;
 		if (objectToInstantiate != null)
 		{
+			modifiedSchema = Instantiate(schema);
 			modifiedSchema.VisualPrefab = objectToInstantiate;
 		}
 
