@@ -30,9 +30,11 @@ public class StaticGhostMask : MonoBehaviour
 
     private void LateUpdate()
     {
-        // Retries every frame; if no Ghost is found the loop below dereferences a null aircraft.
+        // Retries every frame until a Ghost with an aircraft is found; until then nothing is set.
         if (ParentAircraft == null) 
             GetAircraftParent();
+        if (ParentAircraft == null)
+            return;
 
         foreach(Renderer renderer in ghostRenderers)
         {
