@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -44,8 +45,8 @@ namespace Torletro.RoutingServer
             public byte[] data;
         }
 
-        private Queue<BeheadedReceivedMessage> _beheadedReceivedMessages = new Queue<BeheadedReceivedMessage>();
-        public Queue<BeheadedReceivedMessage> BeheadedReceivedMessages => _beheadedReceivedMessages;
+        private ConcurrentQueue<BeheadedReceivedMessage> _beheadedReceivedMessages = new ConcurrentQueue<BeheadedReceivedMessage>();
+        public ConcurrentQueue<BeheadedReceivedMessage> BeheadedReceivedMessages => _beheadedReceivedMessages;
 
         public NetServerConnection(NetServerManager netServerManager, NetServerManager.IPPortPair serverDetails, int localPlayerID)
         {

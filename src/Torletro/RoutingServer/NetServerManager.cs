@@ -113,13 +113,13 @@ namespace Torletro.RoutingServer
 		protected virtual void Update() {
 			if (_lobbyConnection != null) {
 				while (_lobbyConnection != null && _lobbyConnection.BeheadedReceivedMessages != null && _lobbyConnection.BeheadedReceivedMessages.Count > 0) {
-					NetServerConnection.BeheadedReceivedMessage message = _lobbyConnection.BeheadedReceivedMessages.Dequeue();
+					_lobbyConnection.BeheadedReceivedMessages.TryDequeue(out NetServerConnection.BeheadedReceivedMessage message);
 					ReceiveMessage(message.data, message.sender);
 				}
 			}
 			if (_gameConnection != null) {
 				while (_gameConnection != null && _gameConnection.BeheadedReceivedMessages != null && _gameConnection.BeheadedReceivedMessages.Count > 0) {
-					NetServerConnection.BeheadedReceivedMessage message = _gameConnection.BeheadedReceivedMessages.Dequeue();
+					_gameConnection.BeheadedReceivedMessages.TryDequeue(out NetServerConnection.BeheadedReceivedMessage message);
 					ReceiveMessage(message.data, message.sender);
 				}
 			}
@@ -1093,6 +1093,7 @@ namespace Torletro.RoutingServer
 				yield return null;
 				Debug.Log("Client wait for host start. (" + (Time.time - timeStart).ToString("0.0") + " s)");
 			}
+			OnMatchStart(true, "");
 		}
 
 		private IEnumerator WaitingForQuickMatchClientConnectionHelper(System.Action<bool, string> OnMatchStart) {
@@ -1106,6 +1107,7 @@ namespace Torletro.RoutingServer
 				_canCancelQuickMatchProcess = false;
 				Debug.Log("NetServerManager :: Other player has connected, start game.");
 				StartGame();
+				OnMatchStart(true, "");
 			} else {
 				OnMatchStart(false, "Room null after waiting for players to connect.");
 			}
