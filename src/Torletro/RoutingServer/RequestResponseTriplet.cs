@@ -14,7 +14,7 @@ namespace Torletro.RoutingServer
 			new RequestResponseTriplet() { _request = NetMessageType.PostMatchStarted_Request, _response = NetMessageType.PostMatchStarted_Response, _acknowledgement = NetMessageType.PostMatchStarted_Acknowledgement },
 			new RequestResponseTriplet() { _request = NetMessageType.SubmitControls_Request, _response = NetMessageType.SubmitControls_Response, _acknowledgement = NetMessageType.SubmitControls_Acknowledgement },
 			new RequestResponseTriplet() { _request = NetMessageType.ScenarioLoaded_Request, _response = NetMessageType.ScenarioLoaded_Response, _acknowledgement = NetMessageType.ScenarioLoaded_Acknowledgement },
-			new RequestResponseTriplet() { _request = NetMessageType.ScenarioSectionUpdate_Request, _response = NetMessageType.ScenarioSectionUpdate_Response, _acknowledgement = NetMessageType.SpawnScenario_Acknowledgement },
+			new RequestResponseTriplet() { _request = NetMessageType.ScenarioSectionUpdate_Request, _response = NetMessageType.ScenarioSectionUpdate_Response, _acknowledgement = NetMessageType.ScenarioSectionUpdate_Acknowledgement },
 
 			new RequestResponseTriplet() { _request = NetMessageType.RoomScrambleSquadrons_Request, _response = NetMessageType.RoomScrambleSquadrons_Response, _acknowledgement = NetMessageType.RoomScrambleSquadrons_Acknowledgement },
 			new RequestResponseTriplet() { _request = NetMessageType.RoomScrambleSquadronsPlayerReadyState_Request, _response = NetMessageType.RoomScrambleSquadronsPlayerReadyState_Response, _acknowledgement = NetMessageType.RoomScrambleSquadronsPlayerReadyState_Acknowledgement },
