@@ -140,12 +140,13 @@ public class StatTracker : MonoBehaviour
     }
     
     /// <summary>
-    /// Logs one damage event for both attacker and defender, records every component now destroyed,
+    /// Logs one damage event for both attacker and defender, records each destroyed component once,
     /// and counts a kill only between different air forces.
     /// </summary>
     private void TrackDamage(DamageStatItem damage)
     {
-        var damagedState = Airspace.GetPlaneByID(damage.DamagedPlaneID).CurrentDamageState();
+        Aircraft damagedPlane = Airspace.GetPlaneByID(damage.DamagedPlaneID);
+        var damagedState = damagedPlane.CurrentDamageState();
 
         DamageComponentState[] components = damagedState.ComponentStates;
         
@@ -169,14 +170,15 @@ public class StatTracker : MonoBehaviour
 
         for(int i = 0; i < components.Length; i++)
         {
-             // Every destroyed component on the plane adds a record each hit, all tagged with the
-             // part just hit, so repeated hits log the same losses again.
-             if(components[i].Status == DamageStatus.Destroyed)
+             // Each destroyed component is recorded once, at the first hit that finds it
+             // destroyed, under its own part type.
+             DamagePartType partType = damagedPlane._damageableComponents[i]._definition.PartType;
+             if(components[i].Status == DamageStatus.Destroyed && !defendingPlane.destroyedComponents.Exists(track => track.partType == partType))
              {
                 DestroyedComponentTrack destroyedComponent = new DestroyedComponentTrack
                 {
                     Frame = frame,
-                    partType = damage.PartDamaged
+                    partType = partType
                 };
                 defendingPlane.destroyedComponents.Add(destroyedComponent);
              }
