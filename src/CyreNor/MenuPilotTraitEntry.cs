@@ -43,8 +43,9 @@ namespace CyreNor{
 
         public void UpdateInfo(){
             var pilot = MenuSquadronManagement.Instance.GetPilots()[MenuSquadronManagement.Instance.PilotIndex];
-            // The pilot's trait is found by matching the serialized trait's name.
-            var traitToChange = pilot._associatedPilot.Traits.Where(t => t.Name == trait.Name).FirstOrDefault();
+            // The pilot's trait is found by matching the serialized trait's name; a trait the
+            // pilot lacks, such as one just downgraded, shows as the serialized trait.
+            var traitToChange = pilot._associatedPilot.Traits.Where(t => t.Name == trait.Name).FirstOrDefault() ?? trait;
             traitNameText.text = traitToChange.Name;
             traitDescriptionText.text = traitToChange.Description;
 
