@@ -1147,7 +1147,7 @@ namespace CyreNor
                     }
                 case AirForceType.Luftwaffe:
                     {
-                        eventType = SimEventType.KilledRAFPlane;
+                        eventType = SimEventType.KilledLWPlane;
                         break;
                     }
             }
