@@ -83,8 +83,8 @@ namespace Game.Tests
             Until(() => m_Client.ActiveRoom._connectedPlayers.Count == 2, "the joiner in the host's room");
         }
 
-        static string Room(int host, string name, bool password) => "{\"_connectedPlayers\":[{\"_id\":" + host + "}],\"_appVersion\":\"" + Application.version
-            + "\",\"_roomName\":\"" + name + "\",\"_hostID\":" + host + ",\"_isPasswordProtected\":" + (password ? "true" : "false") + ",\"_isQuickMatch\":false,\"_maxPlayerCount\":2}";
+        static string Room(int host, string name, bool password, bool quick = false) => "{\"_connectedPlayers\":[{\"_id\":" + host + "}],\"_appVersion\":\"" + Application.version
+            + "\",\"_roomName\":\"" + name + "\",\"_hostID\":" + host + ",\"_isPasswordProtected\":" + (password ? "true" : "false") + ",\"_isQuickMatch\":" + (quick ? "true" : "false") + ",\"_maxPlayerCount\":2}";
 
         [Fact]
         public void HostedRoomIsListedJoinedGivenTheScenarioAndChatIsRelayed()
@@ -193,6 +193,8 @@ namespace Game.Tests
             Until(() => m_Client.IsGameEstablished(), "the host to see everyone on the game server");
             Assert.True(m_Client.IsInMultiplayerMatch());
             Assert.Contains("game: player " + m_Id + " registered", m_Server.Output);
+            peerInGame.Send((int)NetMessageType.ScenarioSectionUpdate_Response, m_Id, "RESPONSE");
+            Await(peerInGame, (int)NetMessageType.ScenarioSectionUpdate_Acknowledgement);
 
             // The joiner's side of the turn exchange: loaded, planning started, ready, its controls, simulation.
             Assert.Contains("\"Sections\":[", Await(peerInGame, (int)NetMessageType.SpawnScenario_Request).Body);
@@ -226,6 +228,27 @@ namespace Game.Tests
             m_Client.DoDisconnect();
             Assert.Equal(m_Id, Await(peerInGame, (int)NetMessageType.LeaveMatch_Request).Sender);
             Until(() => m_Client.GameStatus == NetServerConnectionStatus.Disconnected, "the host to leave after the joiner's answer");
+        }
+
+        [Fact]
+        public void QuickMatchJoinsAnOpenQuickMatchRoomAndReportsTheStart()
+        {
+            bool connected = false;
+            m_Client.ConnectToLobbyHelper(() => connected = true);
+            Until(() => connected, "the lobby connection");
+            RawPeer host = Peer(1);
+            host.Send((int)NetMessageType.RoomBroadcast, 0, Room(host.Id, "Quick", false, true));
+            Until(() => m_Client.ReceivedRooms.ContainsKey(host.Id), "the room in the list");
+
+            (bool ok, string details)? started = null;
+            m_Client.QuickMatchHelper((ok, details) => started = (ok, details));
+            Await(host, (int)NetMessageType.RoomJoinRequest);
+            host.Send((int)NetMessageType.RoomJoinResponse, m_Id, "{\"_netRoom\":" + Room(host.Id, "Quick", false, true) + ",\"_joinSuccessful\":true,\"_details\":\"\"}");
+            Await(host, (int)NetMessageType.RoomJoinAcknowledgement);
+            Assert.False(m_Client.CanCancelQuickMatch());
+            host.Send((int)NetMessageType.RoomStartGame, m_Id, "{\"_ipAddress\":\"127.0.0.1\",\"_port\":\"" + m_Server.GamePort + "\"}");
+            Until(() => started != null, "the quick match's start");
+            Assert.True(started.Value.ok);
         }
 
         [Fact]

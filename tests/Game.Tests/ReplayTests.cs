@@ -39,6 +39,8 @@ namespace Game.Tests
 
                 Application.version = version;
                 MainScene.Engine._runMatchesAsBotMatches = false;
+                // A file that is no replay, beside the saved one, does not stop the list.
+                File.WriteAllText(Path.Combine(dir, "Replays", "User", "notes.txt"), "not a replay");
                 Assert.Contains("older version of the game (0.9.0)", Replays.Load("three turns", ReplayMode.TurnByTurn));
                 Assert.True(ReplayManager.IsInReplay);
                 Assert.Equal(recorded, RunTurns());

@@ -34,6 +34,9 @@ namespace Game.Tests
                 {
                     EngineLoop.Step();
                     screens.Poll(frame);
+                    // A kill is reported under the air force of the plane shot down.
+                    Assert.All(SimulationMaster.CurrentTurnSimEvents.Where(e => e.Type == SimEventType.KilledLWPlane || e.Type == SimEventType.KilledRAFPlane),
+                        e => Assert.Contains(e.Type == SimEventType.KilledLWPlane ? "Luftwaffe" : "RoyalAirForce", e.Description));
                     if (frame == 40)
                     {
                         // The game-over screen's open-overlay and exit buttons, pressed mid-match:
@@ -50,6 +53,19 @@ namespace Game.Tests
                 Assert.Equal(MatchState.Postmatch, ScrambleEngineManager.CurrentMatchState);
                 Assert.StartsWith("Result:", ((TextMeshProUGUI)MainScene.GameOver.Get("winnerText")).text);
                 Assert.True(File.Exists(squadron), "the match end writes the squadron file");
+                // A component shot off is listed once, however often it is hit again.
+                Aircraft plane = Airspace.AllPlanes()[0];
+                var hit = new DamageInfo { PartType = DamagePartType.Elevator_Left, DamagePoints = 10000, AttackingPlaneID = Airspace.AllPlanes().Last().info.AirspaceID, HurtPlaneID = plane.info.AirspaceID };
+                plane.HandleDamageType(hit);
+                string lost = ScrambleEngineManager.StatTracker.GetNameOfComponentsLostByAircraft(plane.info.AirspaceID);
+                Assert.Contains("Elevator_Left", lost);
+                plane.HandleDamageType(hit);
+                Assert.Equal(lost, ScrambleEngineManager.StatTracker.GetNameOfComponentsLostByAircraft(plane.info.AirspaceID));
+                // A failed part's debris takes the part's look without changing the shared debris schema.
+                FailureDebrisDefinition wing = plane._FailureDebrisDefinitions[0];
+                GameObject look = wing.Schema.VisualPrefab;
+                DebrisMaster.RequestDebris(wing.ObjectToDuplicate, wing.Schema, plane, Vector3.zero, Quaternion.identity);
+                Assert.Same(look, wing.Schema.VisualPrefab);
             }
             finally
             {
