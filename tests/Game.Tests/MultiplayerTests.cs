@@ -75,6 +75,17 @@ namespace Game.Tests
             Until(() => hosted, "the lobby connection and the hosted room");
         }
 
+        RawPeer ConnectAndListPeerRoom(string room, bool password, bool quick = false)
+        {
+            bool connected = false;
+            m_Client.ConnectToLobbyHelper(() => connected = true);
+            Until(() => connected, "the lobby connection");
+            RawPeer host = Peer(1);
+            host.Send((int)NetMessageType.RoomBroadcast, 0, Room(host.Id, room, password, quick));
+            Until(() => m_Client.ReceivedRooms.ContainsKey(host.Id), "the room in the list");
+            return host;
+        }
+
         void JoinHostedRoom(RawPeer peer, string password)
         {
             peer.Send((int)NetMessageType.RoomJoinRequest, m_Id, "{\"_netPlayer\":{\"_id\":" + peer.Id + "},\"_password\":\"" + password + "\"}");
@@ -139,12 +150,7 @@ namespace Game.Tests
         [Fact]
         public void JoinerListsARoomHearsARefusalJoinsAndChats()
         {
-            bool connected = false;
-            m_Client.ConnectToLobbyHelper(() => connected = true);
-            Until(() => connected, "the lobby connection");
-            RawPeer host = Peer(1);
-            host.Send((int)NetMessageType.RoomBroadcast, 0, Room(host.Id, "Peer Room", true));
-            Until(() => m_Client.ReceivedRooms.ContainsKey(host.Id), "the room in the list");
+            RawPeer host = ConnectAndListPeerRoom("Peer Room", true);
             Assert.Equal("Peer Room", m_Client.ReceivedRooms[host.Id]._roomName);
 
             (bool ok, string details)? answer = null;
@@ -233,13 +239,7 @@ namespace Game.Tests
         [Fact]
         public void QuickMatchJoinsAnOpenQuickMatchRoomAndReportsTheStart()
         {
-            bool connected = false;
-            m_Client.ConnectToLobbyHelper(() => connected = true);
-            Until(() => connected, "the lobby connection");
-            RawPeer host = Peer(1);
-            host.Send((int)NetMessageType.RoomBroadcast, 0, Room(host.Id, "Quick", false, true));
-            Until(() => m_Client.ReceivedRooms.ContainsKey(host.Id), "the room in the list");
-
+            RawPeer host = ConnectAndListPeerRoom("Quick", false, true);
             (bool ok, string details)? started = null;
             m_Client.QuickMatchHelper((ok, details) => started = (ok, details));
             Await(host, (int)NetMessageType.RoomJoinRequest);
